@@ -1,0 +1,5 @@
+namespace Volo.AIManagement.Blazor.Pages.AIManagement.Chat;
+
+public partial class Chat
+{
+}

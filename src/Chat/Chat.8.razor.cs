@@ -1,0 +1,189 @@
+using System;
+using System.Buffers;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text.Json;
+using System.Threading.Tasks;
+using Blazorise;
+using Blazorise.DataGrid;
+using Blazorise.Extensions;
+using Microsoft.AspNetCore.Authorization;
+using Microsoft.AspNetCore.Components;
+using Microsoft.AspNetCore.Components.Web;
+using Microsoft.AspNetCore.Components.Web.Virtualization;
+using Volo.AIManagement.Client.Blazor.Components.ChatClientChat;
+using Volo.AIManagement.Workspaces;
+
+namespace Volo.AIManagement.Blazor.Pages.AIManagement.Chat;
+
+[Route("/ai-management/workspaces/{WorkspaceName}")]
+[Authorize("AIManagement.Workspaces.Playground")]
+public partial class Chat : AIManagementComponentBase
+{
+    private async Task HandleEnterKeyAsync(KeyboardEventArgs e)
+    {
+        if (e.Key == "Enter")
+        {
+            await TYgcRkdJqG();
+        }
+    }
+
+    /// <summary>
+    /// Escape clears the pending selection and input, then re-renders.
+    /// </summary>
+    private async Task HandleEscapeKeyAsync(KeyboardEventArgs e)
+    {
+        if (e.Key == "Escape")
+        {
+            EvdMfgLhIf = null;
+            HN7MNJOn2g = null;
+            u6VMd3ZVWT = string.Empty;
+            await InvokeAsync(StateHasChanged);
+        }
+    }
+
+    private async Task LoadProvidersAsync()
+    {
+        try
+        {
+            var workspace = await zJt40PnOph.GetProvidersAsync(new WorkspaceGetProvidersInput());
+            ProvidersData = workspace.Items.ToList();
+        }
+        catch (Exception ex)
+        {
+            await HandleErrorAsync(ex);
+        }
+    }
+
+    private async Task LoadEmbedderProvidersAsync()
+    {
+        try
+        {
+            var workspace = await zJt40PnOph.GetEmbedderProvidersAsync();
+            EmbedderProvidersData = workspace.Items.ToList();
+        }
+        catch (Exception ex)
+        {
+            await HandleErrorAsync(ex);
+        }
+    }
+
+    private async Task LoadVectorStoreProvidersAsync()
+    {
+        try
+        {
+            var workspace = await zJt40PnOph.GetVectorStoreProvidersAsync();
+            VectorStoreProvidersData = workspace.Items.ToList();
+        }
+        catch (Exception ex)
+        {
+            await HandleErrorAsync(ex);
+        }
+    }
+
+    /// <summary>
+    /// With no stored conversations a new one is created; otherwise the first item of the returned
+    /// list is opened, which must be non-empty here.
+    /// </summary>
+    private async Task SelectOrCreateConversationAsync()
+    {
+        if (!hra4Jfc9XD.Any())
+        {
+            await khlcSgXZQI();
+        }
+        else
+        {
+            var item = JwfcOJvvSj();
+            await ptmcpFZb6L(item[0].Id);
+        }
+        await InvokeAsync(StateHasChanged);
+    }
+
+    /// <summary>
+    /// Rebuilds the conversation list from browser storage. Entries without an Id are dropped and
+    /// entries without a Name get a generated one; either repair, or unreadable JSON, writes the
+    /// cleaned list back so storage matches memory.
+    /// </summary>
+    private async Task LoadConversationsAsync()
+    {
+        var cache = D3FciJRMSn();
+        var json = await GetStorageValueAsync(cache);
+        var needsSave = false;
+
+        if (!string.IsNullOrEmpty(json))
+        {
+            try
+            {
+                // A JSON "null" payload deserializes to null and is treated as an empty list
+                // rather than an error.
+                var items = JsonSerializer.Deserialize<List<ChatListItem>>(json, (JsonSerializerOptions)null) ?? new List<ChatListItem>();
+                hra4Jfc9XD = new List<ChatListItem>(items.Count);
+                foreach (var item in items)
+                {
+                    if (string.IsNullOrWhiteSpace(item.Id))
+                    {
+                        needsSave = true;
+                        continue;
+                    }
+
+                    if (string.IsNullOrWhiteSpace(item.Name))
+                    {
+                        item.Name = k99cKBuTE5();
+                        needsSave = true;
+                    }
+                    // Everything read from storage counts as persisted.
+                    item.IsPersisted = true;
+                    hra4Jfc9XD.Add(item);
+                }
+            }
+            catch
+            {
+                hra4Jfc9XD = new List<ChatListItem>();
+                needsSave = true;
+            }
+        }
+        else
+        {
+            hra4Jfc9XD = new List<ChatListItem>();
+        }
+
+        if (needsSave)
+        {
+            await sVcckpvK7G();
+        }
+    }
+
+    /// <summary>
+    /// Names a conversation after its first message. Empty ids or messages, and ids not in the
+    /// list, are ignored.
+    /// </summary>
+    private async Task OnFirstMessageAsync(FirstMessageEventArgs args)
+    {
+        if (string.IsNullOrEmpty(args.ConversationId) || string.IsNullOrEmpty(args.Message))
+        {
+            return;
+        }
+
+        var message = args.Message.Trim();
+        // Trimmed before truncation so leading whitespace does not use up the 30-character limit.
+        message = message.TruncateWithPostfix(30);
+        // Newlines are replaced after truncation, so a line break inside the kept text still
+        // becomes a single space.
+        message = message.Replace("\n", " ");
+        var matched = hra4Jfc9XD.FirstOrDefault(c => c.Id == args.ConversationId);
+
+        if (matched != null)
+        {
+            matched.Name = message;
+            matched.IsPersisted = true;
+
+            await sVcckpvK7G();
+            await InvokeAsync(StateHasChanged);
+        }
+    }
+
+    private async Task<string> GetStorageValueAsync(string key)
+    {
+        return await LocalStorageService.GetItemAsync(key);
+    }
+}

@@ -1,0 +1,170 @@
+using Microsoft.AspNetCore.Authorization;
+using System;
+using System.Linq;
+using System.Text.Json;
+using System.Threading.Tasks;
+using Volo.AIManagement.Workspaces;
+
+namespace Volo.AIManagement.Blazor.Pages.AIManagement.Chat;
+
+public partial class Chat
+{
+    protected override async Task OnAfterRenderAsync(bool firstRender)
+    {
+        await base.OnAfterRenderAsync(firstRender);
+
+        // Loading runs only after the first render, so the stored chats are read once per
+        // component instance.
+        if (!firstRender)
+        {
+            return;
+        }
+
+        try
+        {
+            // Stored messages load before the chat history so the history can start from them. The
+            // finally block always clears the loading flag, even when a load throws.
+            await LoadStoredMessagesAsync();
+            await LoadChatHistoryAsync();
+        }
+        finally
+        {
+            IsLoading = false;
+            await InvokeAsync(StateHasChanged);
+        }
+    }
+
+    protected async override Task SetPermissionsAsync()
+    {
+        HasUpdatePermission = await AuthorizationService.IsGrantedAsync("AIManagement.Workspaces.Update");
+        HasDataSourcePermission = await AuthorizationService.IsGrantedAsync("AIManagement.WorkspaceDataSources");
+    }
+
+    private async Task OnEditModalOpenValueChangedAsync(bool value)
+    {
+        EditingEntity.OverrideSystemConfiguration = value;
+        await InvokeAsync(StateHasChanged);
+    }
+
+    private async Task OpenEditWorkspaceModalAsync()
+    {
+        if (Workspace == null)
+        {
+            return;
+        }
+
+        try
+        {
+            // Clears any data-source state left over from the previous time the editor was opened.
+            if (DataSourceDialog != null)
+            {
+                await DataSourceDialog.ClearAll();
+            }
+
+            EditingEntityDto = Workspace;
+            EditingEntity = ObjectMapper.Map<WorkspaceDetailDto, WorkspaceUpdateInput>(EditingEntityDto);
+            
+            // Null providers become empty strings so the editor starts from an empty value instead
+            // of null.
+            if (EditingEntity.EmbedderProvider == null)
+                EditingEntity.EmbedderProvider = string.Empty;
+            
+            if (EditingEntity.VectorStoreProvider == null)
+                EditingEntity.VectorStoreProvider = string.Empty;
+            
+            EditModalSelectedTab = "Basics";
+            ShowEditApiKeyPassword = false;
+            ShowEditEmbedderApiKeyPassword = false;
+            await LoadAvailableApiKeysAsync();
+            await LoadAvailableModelsAsync();
+            await LoadAvailableEmbedderModelsAsync();
+            await InvokeAsync(ShowEditWorkspaceModalAsync);
+        }
+        catch (Exception ex)
+        {
+            await HandleErrorAsync(ex);
+        }
+    }
+
+    private async Task RemoveValueFromLocalStorage(string key)
+    {
+        await LocalStorageService.RemoveItemAsync(key);
+    }
+
+    private async Task StartRenameChatAsync(string chatId, string currentName)
+    {
+        // Switching first makes the renamed chat the current one before the rename input is shown.
+        await SwitchConversationAsync(chatId);
+        RenamingChatId = chatId;
+        RenamingChatName = currentName;
+        await InvokeAsync(StateHasChanged);
+
+        // The input reference may still be null if it has not rendered yet, so focusing is skipped
+        // in that case.
+        if (RenameChatInput != null)
+        {
+            await RenameChatInput.Focus(true);
+        }
+    }
+
+    private async Task CommitRenameChatAsync()
+    {
+        // No chat is being renamed, so there is nothing to commit.
+        if (string.IsNullOrEmpty(RenamingChatId))
+            return;
+
+        var chat = Chats.FirstOrDefault(x => x.Id == RenamingChatId);
+        if (chat != null)
+        {
+            // A blank name is rejected and the chat keeps its old name. The input is reset to that
+            // old name.
+            if (string.IsNullOrWhiteSpace(RenamingChatName))
+            {
+                RenamingChatName = chat.Name;
+            }
+            else
+            {
+                chat.Name = RenamingChatName.Trim();
+
+                // Only persisted chats are written back to storage. A chat that was never saved
+                // stays in memory only.
+                if (chat.IsPersisted)
+                {
+                    await PersistMessagesAsync();
+                }
+            }
+        }
+
+        RenamingChatId = null;
+        RenameChatInput = null;
+        await InvokeAsync(StateHasChanged);
+    }
+
+    private async Task PersistMessagesAsync()
+    {
+        var storageKey = GetChatStorageKey();
+        // Chats that are not persisted or have a blank Id are left out, so they are dropped from
+        // storage on each save.
+        var chatsToSave = Chats
+            .Where(chat => chat.IsPersisted && !string.IsNullOrWhiteSpace(chat.Id))
+            .ToList();
+        var serializedChats = JsonSerializer.Serialize(chatsToSave);
+        await SaveStateToStorage(storageKey, serializedChats);
+    }
+
+    private async Task SaveStateToStorage(string key, string value)
+    {
+        await LocalStorageService.SetItemAsync(key, value);
+    }
+
+    private async Task SwitchConversationAsync(string id)
+    {
+        CurrentConversationId = id;
+        if (ChatHistoryRef != null)
+        {
+            await ChatHistoryRef.SwitchConversationAsync(id);
+        }
+
+        await InvokeAsync(StateHasChanged);
+    }
+}

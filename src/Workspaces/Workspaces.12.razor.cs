@@ -1,0 +1,50 @@
+using System;
+using System.Collections.Generic;
+using Blazorise;
+using Blazorise.DataGrid;
+using Microsoft.AspNetCore.Authorization;
+using Microsoft.AspNetCore.Components;
+using Microsoft.AspNetCore.Components.Forms;
+using Volo.Abp.AspNetCore.Components.Web.Theming.PageToolbars;
+using Volo.Abp.BlazoriseUI;
+using Volo.Abp.BlazoriseUI.Components;
+using Volo.AIManagement.Localization;
+using Volo.AIManagement.Workspaces;
+using Volo.AIManagement.Workspaces.GlobalFeatures;
+using Volo.Abp.GlobalFeatures;
+using Volo.Abp.Utilities;
+
+namespace Volo.AIManagement.Blazor.Pages.AIManagement.Workspaces;
+
+[Authorize(AIManagementPermissions.Workspaces.Default)]
+public partial class Workspaces : AbpCrudPageBase<
+    IWorkspaceAppService,
+    WorkspaceDetailDto,
+    WorkspaceDto,
+    Guid,
+    WorkspaceGetListInput,
+    WorkspaceCreateInput,
+    WorkspaceUpdateInput>
+{
+    /// <summary>
+    /// Holds the detail DTO of the workspace being edited; the edit form reads IsSystem from it to
+    /// disable name, status and provider inputs. Null is treated as not system.
+    /// </summary>
+    protected WorkspaceDetailDto? EditingEntityDto { get; set; }
+
+    protected List<VectorStoreProviderDto> VectorStoreProvidersData { get; set; } = [];
+
+    /// <summary>
+    /// False masks the edit form's embedder API key as a password field; toggling shows it as plain
+    /// text.
+    /// </summary>
+    protected bool ShowEditEmbedderApiKeyPassword { get; set; }
+
+    public Workspaces()
+    {
+        // Create, update and delete each need their own permission beyond the page's default one.
+        CreatePolicyName = AIManagementPermissions.Workspaces.Create;
+        UpdatePolicyName = AIManagementPermissions.Workspaces.Update;
+        DeletePolicyName = AIManagementPermissions.Workspaces.Delete;
+    }
+}

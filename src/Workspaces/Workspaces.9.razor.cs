@@ -1,0 +1,5 @@
+namespace Volo.AIManagement.Blazor.Pages.AIManagement.Workspaces;
+
+public partial class Workspaces
+{
+}
