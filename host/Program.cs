@@ -1,0 +1,24 @@
+// The host application's part, and no more: runs the module, signs in the local user with every
+// AIManagement permission, and serves the module's pages as an interactive server Blazor app.
+using Host.Components;
+using Microsoft.Extensions.Options;
+using Volo.Abp;
+using Volo.Abp.AspNetCore.Components.Web.Theming.Routing;
+using Volo.Abp.Users;
+using Volo.AIManagement.Blazor;
+using Volo.AIManagement.Permissions;
+
+var builder = WebApplication.CreateBuilder(args);
+builder.Services.AddApplication<AIManagementBlazorModule>();
+builder.Services.Configure<LocalUserOptions>(options => options.GrantedPermissions.UnionWith(AIManagementPermissions.GetAll()));
+builder.Services.AddRazorComponents().AddInteractiveServerComponents();
+
+var app = builder.Build();
+app.UseAuthentication();
+app.UseAuthorization();
+app.UseAntiforgery();
+app.MapStaticAssets();
+app.MapRazorComponents<App>()
+    .AddInteractiveServerRenderMode()
+    .AddAdditionalAssemblies(app.Services.GetRequiredService<IOptions<AbpRouterOptions>>().Value.AdditionalAssemblies.ToArray());
+app.Run();

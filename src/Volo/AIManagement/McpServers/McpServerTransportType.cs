@@ -1,0 +1,16 @@
+namespace Volo.AIManagement.McpServers;
+
+public enum McpServerTransportType
+{
+    Stdio,
+    Sse,
+    StreamableHttp
+}
+
+public enum McpServerAuthType
+{
+    None,
+    ApiKey,
+    Bearer,
+    Custom
+}

@@ -1,0 +1,27 @@
+// Stand-in for the framework's Blazor theming module: the menu manager, the router's extra
+// assemblies and the localization it builds on.
+using System.Reflection;
+using Microsoft.Extensions.DependencyInjection;
+using Volo.Abp.Localization;
+using Volo.Abp.Modularity;
+using Volo.Abp.UI.Navigation;
+
+namespace Volo.Abp.AspNetCore.Components.Web.Theming
+{
+    [DependsOn(typeof(AbpLocalizationModule))]
+    public class AbpAspNetCoreComponentsWebThemingModule : AbpModule
+    {
+        public override void ConfigureServices(ServiceConfigurationContext context)
+        {
+            context.Services.AddTransient<IMenuManager, MenuManager>();
+        }
+    }
+}
+
+namespace Volo.Abp.AspNetCore.Components.Web.Theming.Routing
+{
+    public class AbpRouterOptions
+    {
+        public List<Assembly> AdditionalAssemblies { get; } = new();
+    }
+}
