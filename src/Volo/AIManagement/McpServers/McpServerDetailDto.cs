@@ -40,5 +40,11 @@ public class McpServerDetailDto : ExtensibleEntityDto<Guid>
 
     public int RetryDelayMilliseconds { get; set; }
 
+    public string? InputSchema { get; set; }
+
+    public string? ToolsConfiguration { get; set; }
+
+    public List<string> Warnings { get; set; } = new();
+
     public DateTime CreationTime { get; set; }
 }

@@ -4,6 +4,34 @@ namespace Volo.AIManagement.McpServers;
 
 public class McpServerUpdateInput : IHasConcurrencyStamp
 {
+    public McpServerUpdateInput()
+    {
+    }
+
+    public McpServerUpdateInput(McpServerDetailDto detail)
+    {
+        Name = detail.Name;
+        DisplayName = detail.DisplayName;
+        Description = detail.Description;
+        IsActive = detail.IsActive;
+        TransportType = detail.TransportType;
+        Command = detail.Command;
+        Arguments = detail.Arguments;
+        WorkingDirectory = detail.WorkingDirectory;
+        EnvironmentVariables = detail.EnvironmentVariables;
+        Endpoint = detail.Endpoint;
+        Headers = detail.Headers;
+        AuthType = detail.AuthType;
+        ApiKey = detail.ApiKey;
+        CustomAuthHeaderName = detail.CustomAuthHeaderName;
+        CustomAuthHeaderValue = detail.CustomAuthHeaderValue;
+        TimeoutSeconds = detail.TimeoutSeconds;
+        MaxRetryAttempts = detail.MaxRetryAttempts;
+        RetryDelayMilliseconds = detail.RetryDelayMilliseconds;
+        InputSchema = detail.InputSchema;
+        ToolsConfiguration = detail.ToolsConfiguration;
+    }
+
     public string Name { get; set; } = string.Empty;
 
     public string? DisplayName { get; set; }
@@ -39,6 +67,10 @@ public class McpServerUpdateInput : IHasConcurrencyStamp
     public int MaxRetryAttempts { get; set; }
 
     public int RetryDelayMilliseconds { get; set; }
+
+    public string? InputSchema { get; set; }
+
+    public string? ToolsConfiguration { get; set; }
 
     public string? ConcurrencyStamp { get; set; }
 }
