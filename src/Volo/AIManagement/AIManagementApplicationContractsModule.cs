@@ -1,6 +1,8 @@
+using Microsoft.Extensions.DependencyInjection;
 using Volo.Abp.Localization;
 using Volo.Abp.Modularity;
 using Volo.AIManagement.Localization;
+using Volo.AIManagement.WorkspaceDataSources;
 
 namespace Volo.AIManagement;
 
@@ -12,6 +14,14 @@ public class AIManagementApplicationContractsModule : AbpModule
         Configure<AbpLocalizationOptions>(options =>
         {
             options.Resources.Add<AIManagementResource>("en").AddVirtualJson("/Localization/AIManagement");
+        });
+
+        context.Services.AddSingleton<WorkspaceDataSourceIndex>();
+        context.Services.AddSingleton<IWorkspaceDataSourceAppService, WorkspaceDataSourceAppService>();
+        Configure<WorkspaceDataSourceOptions>(options =>
+        {
+            options.AllowedFileExtensions.AddRange([".txt", ".md", ".pdf"]);
+            options.MaxFileSize = 10 * 1024 * 1024;
         });
     }
 }
