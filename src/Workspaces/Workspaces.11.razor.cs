@@ -19,17 +19,17 @@ namespace Volo.AIManagement.Blazor.Pages.AIManagement.Workspaces;
 
 public partial class Workspaces : AbpCrudPageBase<IWorkspaceAppService, WorkspaceDetailDto, WorkspaceDto, Guid, WorkspaceGetListInput, WorkspaceCreateInput, WorkspaceUpdateInput>
 {
-    private void BuildTemperatureFieldContent(RenderTreeBuilder builder)
+    private void BuildEditTemperatureFieldContent(RenderTreeBuilder builder)
     {
         // The sequence numbers are fixed constants that the render tree diff uses to match frames
         // between renders. Keep each number unique and increasing within its method, and don't
         // compute them at runtime, or the diff can mismatch or rebuild components.
         builder.OpenComponent<FieldLabel>(795);
-        builder.AddAttribute(796, "ChildContent", new RenderFragment(BuildTemperatureLabel));
+        builder.AddAttribute(796, "ChildContent", new RenderFragment(BuildEditTemperatureLabel));
         builder.CloseComponent();
         builder.AddMarkupContent(798, "\r\n                                        ");
         builder.OpenComponent<NumericInput<float?>>(799);
-        builder.AddComponentParameter(800, "Decimals", "2");
+        builder.AddComponentParameter(800, "Decimals", 2);
         // With a step of 0.1 and two decimals, spinning up from 0.7 gives 0.8. Typed values such
         // as 0.75 keep two places.
         builder.AddComponentParameter(801, "Step", (decimal?)0.1M);
@@ -37,7 +37,7 @@ public partial class Workspaces : AbpCrudPageBase<IWorkspaceAppService, Workspac
         // The callback is created with this as the receiver, so after SetTemperature runs the page
         // re-renders and Value picks up the new number. Clearing the input passes null, which is
         // stored as is.
-        builder.AddComponentParameter(803, "ValueChanged", EventCallback.Factory.Create<float?>(this, SetTemperature));
+        builder.AddComponentParameter(803, "ValueChanged", EventCallback.Factory.Create<float?>(this, SetEditTemperature));
         // The surrounding Validation and the Feedback content use ValueExpression to find which
         // property they validate. It must name the same member that Value reads and SetTemperature
         // writes, or validation messages attach to the wrong field.
@@ -46,7 +46,7 @@ public partial class Workspaces : AbpCrudPageBase<IWorkspaceAppService, Workspac
         builder.CloseComponent();
     }
 
-    private void BuildTemperatureLabel(RenderTreeBuilder builder)
+    private void BuildEditTemperatureLabel(RenderTreeBuilder builder)
     {
         builder.AddContent(797, (string)L["Temperature"]);
     }
@@ -55,46 +55,46 @@ public partial class Workspaces : AbpCrudPageBase<IWorkspaceAppService, Workspac
     /// This writes straight to EditingEntity. Nothing here clamps the range, so any bounds come
     /// from validation.
     /// </summary>
-    private void SetTemperature(float? value)
+    private void SetEditTemperature(float? value)
     {
         EditingEntity.Temperature = value;
     }
 
-    private void BuildSystemPromptField(RenderTreeBuilder builder)
+    private void BuildEditSystemPromptField(RenderTreeBuilder builder)
     {
         // Unlike the embedder fields, this Field is not wrapped in a Validation here. The Feedback
         // content alone shows messages for SystemPrompt.
         builder.OpenComponent<Field>(811);
-        builder.AddAttribute(812, "ChildContent", new RenderFragment(BuildSystemPromptFieldContent));
+        builder.AddAttribute(812, "ChildContent", new RenderFragment(BuildEditSystemPromptFieldContent));
         builder.CloseComponent();
     }
 
-    private void BuildSystemPromptFieldContent(RenderTreeBuilder builder)
+    private void BuildEditSystemPromptFieldContent(RenderTreeBuilder builder)
     {
         builder.OpenComponent<FieldLabel>(813);
-        builder.AddAttribute(814, "ChildContent", new RenderFragment(BuildSystemPromptLabel));
+        builder.AddAttribute(814, "ChildContent", new RenderFragment(BuildEditSystemPromptLabel));
         builder.CloseComponent();
         builder.AddMarkupContent(816, "\r\n                                        ");
         builder.OpenComponent<MemoInput>(817);
         builder.AddComponentParameter(818, "Rows", (int?)5);
         builder.AddComponentParameter(819, "Value", EditingEntity.SystemPrompt);
-        builder.AddComponentParameter(820, "ValueChanged", EventCallback.Factory.Create<string>(this, SetSystemPrompt));
+        builder.AddComponentParameter(820, "ValueChanged", EventCallback.Factory.Create<string>(this, SetEditSystemPrompt));
         builder.AddComponentParameter(821, "ValueExpression", (Expression<Func<string>>)(() => EditingEntity.SystemPrompt));
         builder.AddAttribute(822, "Feedback", new RenderFragment(BuildSystemPromptFeedback));
         builder.CloseComponent();
     }
 
-    private void BuildSystemPromptLabel(RenderTreeBuilder builder)
+    private void BuildEditSystemPromptLabel(RenderTreeBuilder builder)
     {
         builder.AddContent(815, (string)L["SystemPrompt"]);
     }
 
-    private void SetSystemPrompt(string value)
+    private void SetEditSystemPrompt(string value)
     {
         EditingEntity.SystemPrompt = value;
     }
 
-    private void BuildEmbedderSection(RenderTreeBuilder builder)
+    private void BuildEditEmbedderSection(RenderTreeBuilder builder)
     {
         builder.OpenComponent<Alert>(828);
         builder.AddComponentParameter(829, "Color", Color.Info);
@@ -106,23 +106,23 @@ public partial class Workspaces : AbpCrudPageBase<IWorkspaceAppService, Workspac
         builder.OpenComponent<Validation>(836);
         // Each embedder field gets its own Validation, so one field's error doesn't mark the
         // others invalid. The delegate passes the message and its arguments to
-        // MessageLocalizerHelper.Localize.
-        builder.AddComponentParameter(837, "MessageLocalizer", new Func<string, IEnumerable<string>, string>(MessageLocalizerHelper.Localize));
+        // LH.Localize.
+        builder.AddComponentParameter(837, "MessageLocalizer", new Func<string, IEnumerable<string>, string>(LH.Localize));
         builder.AddAttribute(838, "ChildContent", new RenderFragment(BuildEmbedderProviderValidation));
         builder.CloseComponent();
         builder.AddMarkupContent(860, "\r\n                                ");
         builder.OpenComponent<Validation>(861);
-        builder.AddComponentParameter(862, "MessageLocalizer", new Func<string, IEnumerable<string>, string>(MessageLocalizerHelper.Localize));
+        builder.AddComponentParameter(862, "MessageLocalizer", new Func<string, IEnumerable<string>, string>(LH.Localize));
         builder.AddAttribute(863, "ChildContent", new RenderFragment(BuildEmbedderModelNameValidation));
         builder.CloseComponent();
         builder.AddMarkupContent(876, "\r\n                                ");
         builder.OpenComponent<Validation>(877);
-        builder.AddComponentParameter(878, "MessageLocalizer", new Func<string, IEnumerable<string>, string>(MessageLocalizerHelper.Localize));
+        builder.AddComponentParameter(878, "MessageLocalizer", new Func<string, IEnumerable<string>, string>(LH.Localize));
         builder.AddAttribute(879, "ChildContent", new RenderFragment(BuildThirdEmbedderValidation));
         builder.CloseComponent();
         builder.AddMarkupContent(892, "\r\n                                ");
         builder.OpenComponent<Validation>(893);
-        builder.AddComponentParameter(894, "MessageLocalizer", new Func<string, IEnumerable<string>, string>(MessageLocalizerHelper.Localize));
+        builder.AddComponentParameter(894, "MessageLocalizer", new Func<string, IEnumerable<string>, string>(LH.Localize));
         builder.AddAttribute(895, "ChildContent", new RenderFragment(BuildFourthEmbedderValidation));
         builder.CloseComponent();
     }
@@ -142,44 +142,44 @@ public partial class Workspaces : AbpCrudPageBase<IWorkspaceAppService, Workspac
     private void BuildEmbedderProviderValidation(RenderTreeBuilder builder)
     {
         builder.OpenComponent<Field>(839);
-        builder.AddAttribute(840, "ChildContent", new RenderFragment(BuildEmbedderProviderFieldContent));
+        builder.AddAttribute(840, "ChildContent", new RenderFragment(BuildEditEmbedderProviderFieldContent));
         builder.CloseComponent();
     }
 
-    private void BuildEmbedderProviderFieldContent(RenderTreeBuilder builder)
+    private void BuildEditEmbedderProviderFieldContent(RenderTreeBuilder builder)
     {
         builder.OpenComponent<FieldLabel>(841);
-        builder.AddAttribute(842, "ChildContent", new RenderFragment(BuildEmbedderProviderLabel));
+        builder.AddAttribute(842, "ChildContent", new RenderFragment(BuildEditEmbedderProviderLabel));
         builder.CloseComponent();
         builder.AddMarkupContent(844, "\r\n                                        ");
         builder.OpenComponent<Select<string>>(845);
         builder.AddComponentParameter(846, "Value", EditingEntity.EmbedderProvider);
-        builder.AddComponentParameter(847, "ValueChanged", EventCallback.Factory.Create<string>(this, SetEmbedderProvider));
+        builder.AddComponentParameter(847, "ValueChanged", EventCallback.Factory.Create<string>(this, SetEditEmbedderProvider));
         // The Select has no Feedback content, unlike the other inputs, so validation for the
         // provider is shown only through the wrapping Validation's styling.
         builder.AddComponentParameter(848, "ValueExpression", (Expression<Func<string>>)(() => EditingEntity.EmbedderProvider));
-        builder.AddAttribute(849, "ChildContent", new RenderFragment(BuildEmbedderProviderOptions));
+        builder.AddAttribute(849, "ChildContent", new RenderFragment(BuildEditEmbedderProviderOptions));
         builder.CloseComponent();
     }
 
-    private void BuildEmbedderProviderLabel(RenderTreeBuilder builder)
+    private void BuildEditEmbedderProviderLabel(RenderTreeBuilder builder)
     {
         builder.AddContent(843, (string)L["EmbedderProvider"]);
     }
 
-    private void SetEmbedderProvider(string value)
+    private void SetEditEmbedderProvider(string value)
     {
         EditingEntity.EmbedderProvider = value;
     }
 
-    private void BuildEmbedderProviderOptions(RenderTreeBuilder builder)
+    private void BuildEditEmbedderProviderOptions(RenderTreeBuilder builder)
     {
         // This placeholder item comes first and has the value string.Empty. Picking it sets
         // EmbedderProvider to an empty string, not null, so any required check must treat empty as
         // unset.
         builder.OpenComponent<SelectItem<string>>(850);
         builder.AddComponentParameter(851, "Value", string.Empty);
-        builder.AddAttribute(852, "ChildContent", new RenderFragment(BuildSelectPlaceholder));
+        builder.AddAttribute(852, "ChildContent", new RenderFragment(BuildEditSelectPlaceholder));
         builder.CloseComponent();
         // Every provider reuses sequence numbers 856 to 859 because they come from one source
         // location in the loop. The diff then matches items by position, so reordering
@@ -195,7 +195,7 @@ public partial class Workspaces : AbpCrudPageBase<IWorkspaceAppService, Workspac
         }
     }
 
-    private void BuildSelectPlaceholder(RenderTreeBuilder builder)
+    private void BuildEditSelectPlaceholder(RenderTreeBuilder builder)
     {
         // The localized word is framed by literal dashes. For example, if L["Select"] is "Select",
         // the item reads "-- Select --".
@@ -207,30 +207,30 @@ public partial class Workspaces : AbpCrudPageBase<IWorkspaceAppService, Workspac
     private void BuildEmbedderModelNameValidation(RenderTreeBuilder builder)
     {
         builder.OpenComponent<Field>(864);
-        builder.AddAttribute(865, "ChildContent", new RenderFragment(BuildEmbedderModelNameFieldContent));
+        builder.AddAttribute(865, "ChildContent", new RenderFragment(BuildEditEmbedderModelNameFieldContent));
         builder.CloseComponent();
     }
 
-    private void BuildEmbedderModelNameFieldContent(RenderTreeBuilder builder)
+    private void BuildEditEmbedderModelNameFieldContent(RenderTreeBuilder builder)
     {
         builder.OpenComponent<FieldLabel>(866);
-        builder.AddAttribute(867, "ChildContent", new RenderFragment(BuildEmbedderModelNameLabel));
+        builder.AddAttribute(867, "ChildContent", new RenderFragment(BuildEditEmbedderModelNameLabel));
         builder.CloseComponent();
         builder.AddMarkupContent(869, "\r\n                                        ");
         builder.OpenComponent<TextInput>(870);
         builder.AddComponentParameter(871, "Value", EditingEntity.EmbedderModelName);
-        builder.AddComponentParameter(872, "ValueChanged", EventCallback.Factory.Create<string>(this, SetEmbedderModelName));
+        builder.AddComponentParameter(872, "ValueChanged", EventCallback.Factory.Create<string>(this, SetEditEmbedderModelName));
         builder.AddComponentParameter(873, "ValueExpression", (Expression<Func<string>>)(() => EditingEntity.EmbedderModelName));
         builder.AddAttribute(874, "Feedback", new RenderFragment(BuildEmbedderModelNameFeedback));
         builder.CloseComponent();
     }
 
-    private void BuildEmbedderModelNameLabel(RenderTreeBuilder builder)
+    private void BuildEditEmbedderModelNameLabel(RenderTreeBuilder builder)
     {
         builder.AddContent(868, (string)L["EmbedderModelName"]);
     }
 
-    private void SetEmbedderModelName(string value)
+    private void SetEditEmbedderModelName(string value)
     {
         EditingEntity.EmbedderModelName = value;
     }
@@ -239,6 +239,41 @@ public partial class Workspaces : AbpCrudPageBase<IWorkspaceAppService, Workspac
     {
         builder.OpenComponent<Field>(880);
         builder.AddAttribute(881, "ChildContent", new RenderFragment(BuildThirdEmbedderFieldContent));
+        builder.CloseComponent();
+    }
+
+    private void BuildThirdEmbedderFieldContent(RenderTreeBuilder builder)
+    {
+        builder.OpenComponent<FieldLabel>(882);
+        builder.AddAttribute(883, "ChildContent", (RenderFragment)(label => label.AddContent(884, (string)L["ModelName"])));
+        builder.CloseComponent();
+        builder.OpenComponent<TextInput>(885);
+        builder.AddComponentParameter(886, "Value", EditingEntity.ModelName);
+        builder.AddComponentParameter(887, "ValueChanged", EventCallback.Factory.Create<string>(this, value => EditingEntity.ModelName = value));
+        builder.AddComponentParameter(888, "ValueExpression", (Expression<Func<string>>)(() => EditingEntity.ModelName));
+        builder.CloseComponent();
+    }
+
+    // The embedder block has no checks beyond its fields.
+    private void BuildFourthEmbedderValidation(RenderTreeBuilder builder)
+    {
+    }
+
+    private void BuildTemperatureFeedback(RenderTreeBuilder builder)
+    {
+        builder.OpenComponent<ValidationError>(0);
+        builder.CloseComponent();
+    }
+
+    private void BuildSystemPromptFeedback(RenderTreeBuilder builder)
+    {
+        builder.OpenComponent<ValidationError>(0);
+        builder.CloseComponent();
+    }
+
+    private void BuildEmbedderModelNameFeedback(RenderTreeBuilder builder)
+    {
+        builder.OpenComponent<ValidationError>(0);
         builder.CloseComponent();
     }
 }

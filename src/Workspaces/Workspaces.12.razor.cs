@@ -9,8 +9,8 @@ using Volo.Abp.AspNetCore.Components.Web.Theming.PageToolbars;
 using Volo.Abp.BlazoriseUI;
 using Volo.Abp.BlazoriseUI.Components;
 using Volo.AIManagement.Localization;
+using Volo.AIManagement.Permissions;
 using Volo.AIManagement.Workspaces;
-using Volo.AIManagement.Workspaces.GlobalFeatures;
 using Volo.Abp.GlobalFeatures;
 using Volo.Abp.Utilities;
 
@@ -26,20 +26,6 @@ public partial class Workspaces : AbpCrudPageBase<
     WorkspaceCreateInput,
     WorkspaceUpdateInput>
 {
-    /// <summary>
-    /// Holds the detail DTO of the workspace being edited; the edit form reads IsSystem from it to
-    /// disable name, status and provider inputs. Null is treated as not system.
-    /// </summary>
-    protected WorkspaceDetailDto? EditingEntityDto { get; set; }
-
-    protected List<VectorStoreProviderDto> VectorStoreProvidersData { get; set; } = [];
-
-    /// <summary>
-    /// False masks the edit form's embedder API key as a password field; toggling shows it as plain
-    /// text.
-    /// </summary>
-    protected bool ShowEditEmbedderApiKeyPassword { get; set; }
-
     public Workspaces()
     {
         // Create, update and delete each need their own permission beyond the page's default one.

@@ -18,17 +18,4 @@ namespace Volo.AIManagement.Blazor.Pages.AIManagement.Workspaces;
 [Authorize("AIManagement.Workspaces")]
 public partial class Workspaces
 {
-    protected ResourcePermissionManagementModal PermissionManagementModal { get; set; }
-    protected Modal DuplicateModal { get; set; }
-    protected Validations DuplicateValidationsRef;
-    /// <summary>
-    /// The duplicate form binds Name on this and uses it as the validation model, so it must be
-    /// non-null whenever that form renders.
-    /// </summary>
-    protected WorkspaceDuplicateInput DuplicatingEntity { get; set; }
-    /// <summary>
-    /// The connection modal reads Count and iterates this list with no null check, so it must be
-    /// assigned before that markup renders. An empty list shows the "no servers connected" alert.
-    /// </summary>
-    protected List<WorkspaceMcpServerDto> WorkspaceMcpServers { get; set; }
 }

@@ -24,10 +24,10 @@ namespace Volo.AIManagement.Blazor.Pages.AIManagement.Workspaces;
 public partial class Workspaces
 {
     /// <summary>
-    /// Overrides the base create-modal opener; renders first so the modal's bound state is current
-    /// before it is shown, and does nothing visible if the modal reference is not yet set.
+    /// Shows the create modal; renders first so the modal's bound state is current before it is
+    /// shown, and does nothing visible if the modal reference is not yet set.
     /// </summary>
-    protected override async Task OpenCreateModalAsync()
+    protected override async Task ShowCreateModalAsync()
     {
         StateHasChanged();
         if (CreateModal != null)
@@ -37,9 +37,9 @@ public partial class Workspaces
     }
 
     /// <summary>
-    /// The entity argument is not used here; only a re-render and showing the edit modal happen.
+    /// Only a re-render and showing the edit modal happen.
     /// </summary>
-    protected override async Task OpenEditModalAsync(WorkspaceDto entity)
+    protected override async Task ShowEditModalAsync()
     {
         StateHasChanged();
         if (EditModal != null)

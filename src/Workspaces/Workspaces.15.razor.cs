@@ -11,7 +11,7 @@ namespace Volo.AIManagement.Blazor.Pages.AIManagement.Workspaces;
 
 public partial class Workspaces : AbpCrudPageBase<IWorkspaceAppService, WorkspaceDetailDto, WorkspaceDto, Guid, WorkspaceGetListInput, WorkspaceCreateInput, WorkspaceUpdateInput>
 {
-    protected virtual async Task OpenMcpServerConnectionModalAsync()
+    protected virtual async Task ShowMcpServerConnectionModalAsync()
     {
         // Requests a render before showing so the modal sees current page state.
         StateHasChanged();
@@ -22,7 +22,7 @@ public partial class Workspaces : AbpCrudPageBase<IWorkspaceAppService, Workspac
         }
     }
 
-    protected virtual async Task OpenSelectMcpServerModalAsync()
+    protected virtual async Task ShowSelectMcpServerModalAsync()
     {
         StateHasChanged();
         if (SelectMcpServerModal is not null)
@@ -40,10 +40,10 @@ public partial class Workspaces : AbpCrudPageBase<IWorkspaceAppService, Workspac
             AddEntityAction(actionsBuilder, 0, L["Edit"], HasUpdatePermission,
                 () => OpenEditModalAsync(context.Item));
             AddEntityAction(actionsBuilder, 1, L["McpServers"], HasUpdatePermission,
-                () => OpenMcpServersAsync(context.Item));
+                () => OpenMcpServerConnectionModalAsync(context.Item));
             // System workspaces are never offered for duplication.
             AddEntityAction(actionsBuilder, 2, L["Duplicate"], HasCreatePermission && !context.Item.IsSystem,
-                () => DuplicateAsync(context.Item));
+                () => OpenDuplicateModalAsync(context.Item));
             // Shown for non-system workspaces, or for system ones only when they belong to this
             // application.
             AddEntityAction(actionsBuilder, 3, L["GoToChatPlayground"],
@@ -52,7 +52,7 @@ public partial class Workspaces : AbpCrudPageBase<IWorkspaceAppService, Workspac
             AddEntityAction(actionsBuilder, 4, L["ManageDataSources"], HasDataSourcesPermission,
                 () => ManageDataSourcesAsync(context.Item));
             AddEntityAction(actionsBuilder, 5, L["ManagePermissions"], HasManagePermissionsPermission,
-                () => OpenPermissionModalAsync(context.Item));
+                () => OpenManagePermissionsModalAsync(context.Item));
             AddEntityAction(actionsBuilder, 6, L["Delete"], HasDeletePermission,
                 () => DeleteEntityAsync(context.Item),
                 () => GetDeleteConfirmationMessage(context.Item));

@@ -25,10 +25,9 @@ using Volo.AIManagement.Blazor;
 namespace Volo.AIManagement.Blazor.Pages.AIManagement.Workspaces
 {
     [Authorize("AIManagement.Workspaces")]
-    [Route("/ai-management/workspaces")]
     public partial class Workspaces : AbpCrudPageBase<IWorkspaceAppService, WorkspaceDetailDto, WorkspaceDto, Guid, WorkspaceGetListInput, WorkspaceCreateInput, WorkspaceUpdateInput>
     {
-        private async Task ConnectMcpServer(McpServerDto mcpServer)
+        private async Task ConnectMcpServerAsync(McpServerDto mcpServer)
         {
             try
             {
@@ -97,9 +96,9 @@ namespace Volo.AIManagement.Blazor.Pages.AIManagement.Workspaces
             {
                 // Nothing is sent unless every field in the duplicate form passes validation; on
                 // failure the modal stays open.
-                if (await DuplicateValidationsRef?.ValidateAll())
+                if (DuplicateValidationsRef != null && await DuplicateValidationsRef.ValidateAll())
                 {
-                    await AppService.DuplicateAsync(DuplicatingEntityId!, DuplicatingEntity!);
+                    await AppService.DuplicateAsync(DuplicatingEntityId, DuplicateWorkspaceInput);
                     await Message.Success(L["SuccessfullyDuplicated"]);
                     await GetEntitiesAsync();
                     await CloseDuplicateModalAsync();
@@ -108,6 +107,29 @@ namespace Volo.AIManagement.Blazor.Pages.AIManagement.Workspaces
             catch (Exception ex)
             {
                 await HandleErrorAsync(ex);
+            }
+        }
+
+        protected virtual async Task CloseSelectMcpServerModalAsync()
+        {
+            SelectedMcpServerId = Guid.Empty;
+            AvailableMcpServers = new List<McpServerDto>();
+
+            if (SelectMcpServerModal != null)
+            {
+                await SelectMcpServerModal.Hide();
+            }
+        }
+
+        protected virtual async Task CloseMcpServerConnectionModalAsync()
+        {
+            // The list is cleared on close so a reopen cannot flash stale rows before the reload
+            // finishes.
+            WorkspaceMcpServers = new List<WorkspaceMcpServerDto>();
+
+            if (McpServerConnectionModal != null)
+            {
+                await McpServerConnectionModal.Hide();
             }
         }
     }

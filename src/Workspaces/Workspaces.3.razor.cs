@@ -6,34 +6,20 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using Volo.AIManagement.Client.Blazor.Providers;
-using Volo.AIManagement.DevelopmentSessions;
 using Volo.AIManagement.McpServers;
+using Volo.AIManagement.Permissions;
 using Volo.AIManagement.Workspaces;
 using Volo.Abp.AspNetCore.Components.Web.Theming.PageToolbars;
 using Volo.Abp.BlazoriseUI;
+using Volo.Abp.BlazoriseUI.Components;
+using Volo.AIManagement.Blazor.Components;
 using Volo.Abp.Security.Encryption;
 
 namespace Volo.AIManagement.Blazor.Pages.AIManagement.Workspaces;
 
 [Authorize(AIManagementPermissions.Workspaces.Default)]
-[Route("/ai-management/workspaces")]
 public partial class Workspaces : AbpCrudPageBase<IWorkspaceAppService, WorkspaceDetailDto, WorkspaceDto, Guid, WorkspaceGetListInput, WorkspaceCreateInput, WorkspaceUpdateInput>
 {
-    protected string CreateModalSelectedTab { get; set; }
-
-    protected string ApplicationName { get; set; }
-
-    /// <summary>
-    /// The grid links a workspace name to its playground only when this is true and the workspace
-    /// is either not a system one or belongs to ApplicationName.
-    /// </summary>
-    protected bool HasPlaygroundPermission { get; set; }
-
-    protected Guid SelectedMcpServerId { get; set; } = Guid.Empty;
-
-    private readonly PageToolbar Toolbar = new PageToolbar();
-
     private WorkspaceDuplicateInput DuplicateWorkspaceInput = new WorkspaceDuplicateInput();
     private string DuplicateWorkspaceModalSelectedTab = "Basics";
     private string DuplicateWorkspaceModalProviderSelectedTab = "Basics";
@@ -43,25 +29,27 @@ public partial class Workspaces : AbpCrudPageBase<IWorkspaceAppService, Workspac
     private List<WorkspaceMcpServerDto> _workspaceMcpServers = [];
     private List<McpServerDto> _availableMcpServers = [];
 
-    protected override Task OnInitializedAsync()
-    {
-        return base.OnInitializedAsync();
-    }
+    // The template of the provider chosen in the create or duplicate modal.
+    protected ProviderInformationDto? SelectedWorkspaceProvider { get; set; }
+    protected bool UpdatingModelList { get; set; }
 
-    protected override async Task OpenEditModalAsync(WorkspaceDto entity)
-    {
-        // Loads the template for the workspace's current provider first, so the model list and API
-        // key/URL fields match that provider when the modal opens.
-        var providerInformationDto = await AppService.GetProviderTemplateAsync(entity.Provider);
-        _workspaceProviders = providerInformationDto.Providers;
+    // State of the in-place MCP server dialogs of the create and duplicate modals.
+    protected McpServerDialogState McpServerModal { get; } = new();
+    protected McpServerDialogState DuplicateMcpServer { get; } = new();
+    protected Guid? EditingMcpServerId { get; set; }
+    private McpServerDialog _mcpServerModalForm = default!;
+    private McpServerDialog _mcpServerModalFormForDuplicate = default!;
 
-        _embedderProviders = await GetEmbedderProvidersAsync();
+    // The name picked in the MCP server autocomplete.
+    protected string? NewMcpServerName { get; set; }
+    protected DataGridEntityActionsColumn<WorkspaceMcpServerCreateInput> McpServerActionsColumn { get; set; } = default!;
+    protected DataGridEntityActionsColumn<WorkspaceMcpServerCreateInput> DuplicateMcpServerActionsColumn { get; set; } = default!;
 
-        _vectorStoreProviders = await GetVectorStoreProvidersAsync();
+    protected List<McpServerDto> NotExistsMcpServers =>
+        _availableMcpServers.Where(x => !NewEntity.McpServers.Exists(s => s.McpServerId == x.Id)).ToList();
 
-        // Called last so every option list is filled before the edit modal renders.
-        await base.OpenEditModalAsync(entity);
-    }
+    protected List<McpServerDto> NotExistsMcpServersForDuplicate =>
+        _availableMcpServers.Where(x => !DuplicateWorkspaceInput.McpServers.Exists(s => s.McpServerId == x.Id)).ToList();
 
     /// <summary>
     /// Fills every lookup before mapping the row and showing the modal, so the form never renders
@@ -69,6 +57,7 @@ public partial class Workspaces : AbpCrudPageBase<IWorkspaceAppService, Workspac
     /// </summary>
     protected virtual async Task OpenDuplicateModalAsync(WorkspaceDto entity)
     {
+        DuplicatingEntityId = entity.Id;
         ChangeProviderTypeTab(DuplicateWorkspaceModalProviderSelectedTab);
         
         var providerInformationDto = await AppService.GetProviderTemplateAsync();
@@ -81,13 +70,13 @@ public partial class Workspaces : AbpCrudPageBase<IWorkspaceAppService, Workspac
             PageSize = int.MaxValue
         })).Items.ToList();
 
-        _embedderProviders = await GetEmbedderProvidersAsync();
+        await GetEmbedderProvidersAsync();
 
-        _vectorStoreProviders = await GetVectorStoreProvidersAsync();
+        await GetVectorStoreProvidersAsync();
 
         DuplicateWorkspaceInput = ObjectMapper.Map<WorkspaceDto, WorkspaceDuplicateInput>(entity);
 
-        await DuplicateWorkspaceModal.Show();
+        await DuplicateModal.Show();
     }
     
     /// <summary>
@@ -97,27 +86,79 @@ public partial class Workspaces : AbpCrudPageBase<IWorkspaceAppService, Workspac
     protected async Task ProviderValueChanged(string value)
     {
         SelectedWorkspaceProvider = await AppService.GetProviderTemplateAsync(value);
-        ValidationsRef.ClearAll();
+        await (CreateValidationsRef?.ClearAll() ?? Task.CompletedTask);
+        await (DuplicateValidationsRef?.ClearAll() ?? Task.CompletedTask);
     }
 
-    private async Task<List<EmbedderProviderDto>> GetEmbedderProvidersAsync()
+    protected async Task RefreshModels()
     {
-        return await ApplicationApiRequestProvider.List<EmbedderProviderDto>(new ApplicationApiRequestConfiguration
+        UpdatingModelList = true;
+        try
         {
-            Url = "/api/ai-management/vector-store/providers",
-            FailMessage = base.L[AIManagementGlobalizationKeys.UnableToLoadEmbedderProviders],
-            SuppressError = true
-        });
+            SelectedWorkspaceProvider = await AppService.GetProviderTemplateAsync(NewEntity.Provider);
+        }
+        finally
+        {
+            UpdatingModelList = false;
+        }
     }
 
-    private async Task<List<VectorStoreProviderDto>> GetVectorStoreProvidersAsync()
+    protected Task TextEmbeddingProviderChanged(string value, WorkspaceCreateInput input)
     {
-        return await ApplicationApiRequestProvider.List<VectorStoreProviderDto>(new ApplicationApiRequestConfiguration
+        input.EmbedderProvider = value;
+        return Task.CompletedTask;
+    }
+
+    protected Task TextEmbeddingProviderChanged(string value, WorkspaceDuplicateInput input)
+    {
+        input.EmbedderProvider = value;
+        return Task.CompletedTask;
+    }
+
+    protected Task VectorStoreProviderChanged(string value, WorkspaceCreateInput input)
+    {
+        input.VectorStoreProvider = value;
+        return Task.CompletedTask;
+    }
+
+    protected Task VectorStoreProviderChanged(string value, WorkspaceDuplicateInput input)
+    {
+        input.VectorStoreProvider = value;
+        return Task.CompletedTask;
+    }
+
+    // Reloads the servers offered by the autocompletes, e.g. after one was created in place.
+    protected async Task LoadAvailableMcpServersAsync()
+    {
+        _availableMcpServers = (await AppService.GetMcpServersAsync(new GetWorkspaceMcpServerLookupInput
         {
-            Url = "/api/ai-management/vector-store/providers",
-            FailMessage = base.L[AIManagementGlobalizationKeys.UnableToLoadEmbedderProviders],
-            SuppressError = true
-        });
+            PageSize = int.MaxValue
+        })).Items.ToList();
+    }
+
+    protected void AddMcpServer()
+    {
+        var item = _availableMcpServers.FirstOrDefault(x => x.Name == NewMcpServerName);
+        if (item != null)
+        {
+            PrepareMcpServerLookup(item);
+        }
+        NewMcpServerName = null;
+    }
+
+    protected void AddMcpServerForDuplicate()
+    {
+        var item = _availableMcpServers.FirstOrDefault(x => x.Name == NewMcpServerName);
+        if (item != null)
+        {
+            PrepareMcpServerLookupForDuplicate(item);
+        }
+        NewMcpServerName = null;
+    }
+
+    protected void RemoveItem(List<WorkspaceMcpServerCreateInput> items, WorkspaceMcpServerCreateInput item)
+    {
+        items.Remove(item);
     }
 
     /// <summary>
@@ -126,7 +167,7 @@ public partial class Workspaces : AbpCrudPageBase<IWorkspaceAppService, Workspac
     /// </summary>
     private void PrepareMcpServerLookup(McpServerDto item)
     {
-        if (!EditingMcpServers.Contains(item.Id))
+        if (!NewEntity.McpServers.Exists(x => x.McpServerId == item.Id))
         {
             WorkspaceMcpServerCreateInput workspaceMcpServerCreateInput = new()
             {
@@ -192,6 +233,6 @@ public partial class Workspaces : AbpCrudPageBase<IWorkspaceAppService, Workspac
 
     public void ChangeProviderTypeTab(string tabName)
     {
-        DuplicateWorkspaceModalProviderSelectedTab = tabName;
+        DuplicateWorkspaceModalSelectedTab = tabName;
     }
 }

@@ -35,7 +35,7 @@ public partial class Workspaces : AbpCrudPageBase<IWorkspaceAppService, Workspac
         // Nullable float lets the input stay empty, so an unset temperature reaches NewEntity as
         // null rather than 0.
         builder.OpenComponent<NumericInput<float?>>(349);
-        builder.AddComponentParameter(350, "Decimals", "2");
+        builder.AddComponentParameter(350, "Decimals", 2);
         // Each arrow click moves the value by 0.1, e.g. 0.7 becomes 0.8; typed values may be
         // finer, down to the two decimals set above.
         builder.AddComponentParameter(351, "Step", (decimal?)0.1m);
@@ -247,4 +247,27 @@ public partial class Workspaces : AbpCrudPageBase<IWorkspaceAppService, Workspac
         builder.AddAttribute(431, "ChildContent", new RenderFragment(BuildModelNameFieldContent));
         builder.CloseComponent();
     }
+
+    private void BuildModelNameFieldContent(RenderTreeBuilder builder)
+    {
+        builder.OpenComponent<FieldLabel>(432);
+        builder.AddAttribute(433, "ChildContent", (RenderFragment)(label => label.AddContent(434, L["ModelName"])));
+        builder.CloseComponent();
+        builder.OpenComponent<TextInput>(435);
+        builder.AddComponentParameter(436, "Value", NewEntity.ModelName);
+        builder.AddComponentParameter(437, "ValueChanged", EventCallback.Factory.Create<string>(this, value => NewEntity.ModelName = value));
+        builder.AddComponentParameter(438, "ValueExpression", (Expression<Func<string>>)(() => NewEntity.ModelName));
+        builder.CloseComponent();
+    }
+
+    // The embedder block has no checks beyond its fields.
+    private void BuildAdditionalValidationContent(RenderTreeBuilder builder)
+    {
+    }
+
+    private RenderFragment TemperatureFeedback => BuildTemperatureFeedback;
+
+    private RenderFragment SystemPromptFeedback => BuildSystemPromptFeedback;
+
+    private RenderFragment EmbedderModelNameFeedback => BuildEmbedderModelNameFeedback;
 }

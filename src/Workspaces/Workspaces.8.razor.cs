@@ -15,9 +15,4 @@ namespace Volo.AIManagement.Blazor.Pages.AIManagement.Workspaces;
 
 public partial class Workspaces : AbpCrudPageBase<IWorkspaceAppService, WorkspaceDetailDto, WorkspaceDto, Guid, WorkspaceGetListInput, WorkspaceCreateInput, WorkspaceUpdateInput>
 {
-    /// <summary>
-    /// Bound two-way to the edit modal's Tabs, so it holds one of that modal's tab names; it starts
-    /// null because nothing shown here assigns it.
-    /// </summary>
-    protected string EditModalSelectedTab { get; set; }
 }

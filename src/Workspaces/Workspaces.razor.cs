@@ -100,6 +100,7 @@ public partial class Workspaces : AbpCrudPageBase<
         CreatePolicyName = "AIManagement.Workspaces.Create";
         UpdatePolicyName = "AIManagement.Workspaces.Update";
         DeletePolicyName = "AIManagement.Workspaces.Delete";
+        await base.OnInitializedAsync();
 
         // Check permissions
         HasPlaygroundPermission = await AuthorizationService.IsGrantedAsync("AIManagement.Workspaces.Playground");
@@ -109,15 +110,12 @@ public partial class Workspaces : AbpCrudPageBase<
         HasDataSourcesPermission = await AuthorizationService.IsGrantedAsync("AIManagement.WorkspaceDataSources");
 
         InitializeApplicationName();
-        // This runs last so that the policy names, permission flags and application name are all
-        // set before any edit modal opened from the query string uses them.
-        await TryHandleEditModalByQueryAsync();
     }
 
     private void InitializeApplicationName()
     {
         // A null application name becomes an empty string, so bindings never see null.
-        ApplicationName = _applicationInfoAccessor.ApplicationName ?? string.Empty;
+        ApplicationName = ApplicationInfoAccessor.ApplicationName ?? string.Empty;
     }
 
     protected override ValueTask SetBreadcrumbItemsAsync()
@@ -160,6 +158,8 @@ public partial class Workspaces : AbpCrudPageBase<
             
             // Load vector store providers data for dropdown
             await GetVectorStoreProvidersAsync();
+
+            await LoadAvailableMcpServersAsync();
             
             // Focus on Name field after modal opens
             await InvokeAsync(async () => 
@@ -179,6 +179,7 @@ public partial class Workspaces : AbpCrudPageBase<
                         }
                     }, 50);");
             });
+            await ShowCreateModalAsync();
         }
         catch (Exception ex)
         {
@@ -241,6 +242,7 @@ public partial class Workspaces : AbpCrudPageBase<
                         }}
                     }}, 50);");
             });
+            await ShowEditModalAsync();
         }
         catch (Exception ex)
         {
@@ -268,53 +270,9 @@ public partial class Workspaces : AbpCrudPageBase<
         }
     }
     
-    protected virtual async Task OpenDuplicateModalAsync(WorkspaceDto entity)
-    {
-        try
-        {
-            if (DuplicateValidationsRef != null)
-            {
-                await DuplicateValidationsRef.ClearAll();
-            }
-
-            // Only the source id and the new name are kept. The rest of the copy is decided by the
-            // service from this id.
-            DuplicatingEntityId = entity.Id;
-            DuplicatingEntity = new WorkspaceDuplicateInput
-            {
-                Name = entity.Name + "_Copy"
-            };
-
-            await InvokeAsync(async () =>
-            {
-                await Task.Delay(100);
-                await JsRuntime.InvokeVoidAsync("eval",
-                    @"setTimeout(() => {
-                        const modal = document.querySelector('#DuplicateWorkspaceModal');
-                        if (modal) {
-                            const nameInput = modal.querySelector('input#Name');
-                            if (nameInput) {
-                                nameInput.focus();
-                            }
-                        }
-                    }, 50);");
-            });
-        }
-        catch (Exception ex)
-        {
-            await HandleErrorAsync(ex);
-        }
-    }
-
     protected virtual async Task CloseDuplicateModalAsync()
     {
-        await InvokeAsync(async () =>
-        {
-            // This closes the dialog by clicking its own close button through JavaScript, which
-            // sends the close through the normal Blazorise closing path. If the modal element or
-            // its close button is missing, the script throws in the browser.
-            await JsRuntime.InvokeVoidAsync("eval", "document.getElementById('DuplicateWorkspaceModal').querySelector('.btn-close').click()");
-        });
+        await DuplicateModal.Hide();
     }
 
     protected virtual Task ClosingDuplicateModal(ModalClosingEventArgs eventArgs)

@@ -1,7 +1,9 @@
 using Microsoft.Extensions.DependencyInjection;
+using Volo.Abp.Authorization.Permissions;
 using Volo.Abp.Localization;
 using Volo.Abp.Modularity;
 using Volo.AIManagement.Localization;
+using Volo.AIManagement.Permissions;
 using Volo.AIManagement.WorkspaceDataSources;
 
 namespace Volo.AIManagement;
@@ -15,6 +17,7 @@ public class AIManagementApplicationContractsModule : AbpModule
         {
             options.Resources.Add<AIManagementResource>("en").AddVirtualJson("/Localization/AIManagement");
         });
+        Configure<PermissionDefinitionOptions>(options => options.Permissions.AddRange(AIManagementPermissions.GetAll()));
 
         context.Services.AddSingleton<WorkspaceDataSourceIndex>();
         context.Services.AddSingleton<IWorkspaceDataSourceAppService, WorkspaceDataSourceAppService>();

@@ -72,3 +72,9 @@ public class PermissionPolicyProvider : DefaultAuthorizationPolicyProvider
         await base.GetPolicyAsync(policyName)
         ?? new AuthorizationPolicyBuilder().AddRequirements(new PermissionRequirement(policyName)).Build();
 }
+
+/// <summary>The permission names that the modules define; the permission modal lists them.</summary>
+public class PermissionDefinitionOptions
+{
+    public List<string> Permissions { get; } = new();
+}

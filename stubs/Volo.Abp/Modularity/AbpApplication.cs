@@ -10,6 +10,7 @@ public static class AbpApplicationServiceCollectionExtensions
     public static IServiceCollection AddApplication<TStartupModule>(this IServiceCollection services)
         where TStartupModule : AbpModule
     {
+        services.AddSingleton<IApplicationInfoAccessor, ApplicationInfoAccessor>();
         var context = new ServiceConfigurationContext(services);
         foreach (var moduleType in SortByDependency(typeof(TStartupModule)))
         {
