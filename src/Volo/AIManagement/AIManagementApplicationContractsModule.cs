@@ -1,6 +1,8 @@
+using Microsoft.Extensions.DependencyInjection;
 using Volo.Abp.Localization;
 using Volo.Abp.Modularity;
 using Volo.AIManagement.Localization;
+using Volo.AIManagement.McpServers;
 
 namespace Volo.AIManagement;
 
@@ -13,5 +15,9 @@ public class AIManagementApplicationContractsModule : AbpModule
         {
             options.Resources.Add<AIManagementResource>("en").AddVirtualJson("/Localization/AIManagement");
         });
+
+        // The module's data lives in one in-memory store for the life of the process.
+        context.Services.AddSingleton<AIManagementInMemoryStore>();
+        context.Services.AddSingleton<IMcpServerAppService, McpServerAppService>();
     }
 }
