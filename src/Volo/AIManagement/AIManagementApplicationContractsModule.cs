@@ -3,6 +3,7 @@ using Volo.Abp.Localization;
 using Volo.Abp.Modularity;
 using Volo.AIManagement.Localization;
 using Volo.AIManagement.McpServers;
+using Volo.AIManagement.Workspaces;
 
 namespace Volo.AIManagement;
 
@@ -19,5 +20,6 @@ public class AIManagementApplicationContractsModule : AbpModule
         // The module's data lives in one in-memory store for the life of the process.
         context.Services.AddSingleton<AIManagementInMemoryStore>();
         context.Services.AddSingleton<IMcpServerAppService, McpServerAppService>();
+        context.Services.AddSingleton<IWorkspaceAppService, WorkspaceAppService>();
     }
 }

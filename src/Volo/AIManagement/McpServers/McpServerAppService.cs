@@ -1,4 +1,5 @@
 using Riok.Mapperly.Abstractions;
+using Volo.Abp;
 using Volo.Abp.Application.Dtos;
 
 namespace Volo.AIManagement.McpServers;
@@ -80,7 +81,7 @@ public class McpServerAppService : IMcpServerAppService
 
     private McpServerRecord GetRecord(Guid id)
     {
-        return _store.McpServers.GetValueOrDefault(id) ?? throw new KeyNotFoundException($"There is no MCP server with id {id}.");
+        return _store.McpServers.GetValueOrDefault(id) ?? throw new UserFriendlyException($"There is no MCP server with id {id}.");
     }
 }
 

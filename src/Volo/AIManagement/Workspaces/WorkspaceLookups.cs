@@ -88,6 +88,13 @@ public enum WorkspaceCeTenantTab
     VectorStore
 }
 
+/// <summary>The chat and embedding providers the module can call.</summary>
+public static class AIManagementProviders
+{
+    /// <summary>An OpenAI-compatible endpoint, reached at the workspace's ApiBaseUrl.</summary>
+    public const string OpenAI = "OpenAI";
+}
+
 public static class AIManagementVectorStoreProviders
 {
     public const string InMemory = "InMemory";
