@@ -42,4 +42,41 @@ public class McpServerAppServiceTests
         var stored = await _service.GetAsync(created.Id);
         Assert.Equal(("everything", "node", created.CreationTime), (stored.Name, stored.Command, stored.CreationTime));
     }
+
+    [Fact]
+    public async Task Test_connection_lists_the_tools_of_a_stdio_server_and_keeps_the_outcome()
+    {
+        var root = AppContext.BaseDirectory;
+        while (!File.Exists(Path.Combine(root, "package.json")))
+        {
+            root = Path.GetDirectoryName(root)!;
+        }
+
+        var server = await _service.CreateAsync(new McpServerCreateInput
+        {
+            Name = "everything", TransportType = McpServerTransportType.Stdio, Command = "node", WorkingDirectory = root,
+            Arguments = "\"node_modules/@modelcontextprotocol/server-everything/dist/index.js\" stdio", TimeoutSeconds = 60
+        });
+
+        var result = await _service.TestConnectionAsync(server.Id);
+
+        Assert.True(result.Success, result.ErrorMessage);
+        Assert.Equal(("mcp-servers/everything", "Everything Reference Server"), (result.ServerName, result.DisplayName));
+        Assert.Contains("\"message\"", Assert.Single(result.Tools, x => x.Name == "echo").ParametersSchema);
+        var listed = Assert.Single((await _service.GetListAsync(new McpServerGetListInput())).Items);
+        Assert.Equal((result.Tools.Count, null, true), (listed.ToolCount, listed.ConnectionError, listed.LastConnectedAt != null));
+    }
+
+    [Fact]
+    public async Task Test_connection_returns_the_failure_of_a_command_that_cannot_start()
+    {
+        var server = await _service.CreateAsync(new McpServerCreateInput { Name = "missing", Command = "no-such-mcp-server-command", TimeoutSeconds = 10 });
+
+        var result = await _service.TestConnectionAsync(server.Id);
+
+        Assert.False(result.Success);
+        Assert.False(string.IsNullOrWhiteSpace(result.ErrorMessage));
+        var listed = Assert.Single((await _service.GetListAsync(new McpServerGetListInput())).Items);
+        Assert.Equal((0, result.ErrorMessage, null), (listed.ToolCount, listed.ConnectionError, listed.LastConnectedAt));
+    }
 }

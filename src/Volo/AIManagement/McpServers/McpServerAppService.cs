@@ -74,9 +74,60 @@ public class McpServerAppService : IMcpServerAppService
         return Task.CompletedTask;
     }
 
-    public Task<McpServerTestConnectionResultDto> TestConnectionAsync(Guid id)
+    /// <summary>
+    /// Connects to the server and lists its tools. A failure to connect is returned as the result (with
+    /// the last lines the server wrote to standard error), not thrown. The outcome is kept on the server
+    /// (ToolCount, ConnectionError, LastConnectedAt).
+    /// </summary>
+    public async Task<McpServerTestConnectionResultDto> TestConnectionAsync(Guid id)
     {
-        throw new NotImplementedException();
+        McpServerDetailDto server;
+        lock (_store)
+        {
+            server = McpServerStoreMapper.ToDetail(GetRecord(id));
+        }
+
+        var result = new McpServerTestConnectionResultDto();
+        var standardError = new List<string>();
+        using var timeout = new CancellationTokenSource(McpServerClientFactory.GetTimeout(server));
+        try
+        {
+            await using var client = await McpServerClientFactory.CreateAsync(server, line => { lock (standardError) standardError.Add(line); }, timeout.Token);
+            var tools = await client.ListToolsAsync(cancellationToken: timeout.Token);
+            result.ServerName = client.ServerInfo.Name;
+            result.DisplayName = client.ServerInfo.Title ?? client.ServerInfo.Name;
+            result.Tools = tools.Select(x => new McpServerToolDto { Name = x.Name, Description = x.Description, ParametersSchema = x.JsonSchema.GetRawText() }).ToList();
+            result.Success = true;
+        }
+        catch (Exception) when (result.Success)
+        {
+            // Once the tools are listed, a failure while closing the connection is not the server's.
+        }
+        catch (Exception ex)
+        {
+            result.ErrorMessage = timeout.IsCancellationRequested
+                ? $"The MCP server did not answer within {McpServerClientFactory.GetTimeout(server).TotalSeconds} seconds."
+                : ex.Message;
+            lock (standardError)
+            {
+                result.ErrorMessage = string.Join(Environment.NewLine, standardError.TakeLast(5).Prepend(result.ErrorMessage));
+            }
+        }
+
+        lock (_store)
+        {
+            if (_store.McpServers.TryGetValue(id, out var record))
+            {
+                record.ConnectionError = result.ErrorMessage;
+                if (result.Success)
+                {
+                    record.ToolCount = result.Tools.Count;
+                    record.LastConnectedAt = DateTime.Now;
+                }
+            }
+        }
+
+        return result;
     }
 
     private McpServerRecord GetRecord(Guid id)
