@@ -75,8 +75,8 @@ public class McpServerAppService : IMcpServerAppService
     }
 
     /// <summary>
-    /// Connects to the server and lists its tools. A failure to connect is returned as the result (with
-    /// the last lines the server wrote to standard error), not thrown. The outcome is kept on the server
+    /// Connects to the server and lists its tools. A failure to connect is returned as the result (the
+    /// messages of the exception and its inner exceptions), not thrown. The outcome is kept on the server
     /// (ToolCount, ConnectionError, LastConnectedAt).
     /// </summary>
     public async Task<McpServerTestConnectionResultDto> TestConnectionAsync(Guid id)
@@ -88,11 +88,10 @@ public class McpServerAppService : IMcpServerAppService
         }
 
         var result = new McpServerTestConnectionResultDto();
-        var standardError = new List<string>();
         using var timeout = new CancellationTokenSource(McpServerClientFactory.GetTimeout(server));
         try
         {
-            await using var client = await McpServerClientFactory.CreateAsync(server, line => { lock (standardError) standardError.Add(line); }, timeout.Token);
+            await using var client = await McpServerClientFactory.CreateAsync(server, timeout.Token);
             var tools = await client.ListToolsAsync(cancellationToken: timeout.Token);
             result.ServerName = client.ServerInfo.Name;
             result.DisplayName = client.ServerInfo.Title ?? client.ServerInfo.Name;
@@ -107,11 +106,7 @@ public class McpServerAppService : IMcpServerAppService
         {
             result.ErrorMessage = timeout.IsCancellationRequested
                 ? $"The MCP server did not answer within {McpServerClientFactory.GetTimeout(server).TotalSeconds} seconds."
-                : ex.Message;
-            lock (standardError)
-            {
-                result.ErrorMessage = string.Join(Environment.NewLine, standardError.TakeLast(5).Prepend(result.ErrorMessage));
-            }
+                : string.Join(Environment.NewLine, GetMessages(ex).Distinct());
         }
 
         lock (_store)
@@ -128,6 +123,14 @@ public class McpServerAppService : IMcpServerAppService
         }
 
         return result;
+    }
+
+    private static IEnumerable<string> GetMessages(Exception? exception)
+    {
+        for (; exception != null; exception = exception.InnerException)
+        {
+            yield return exception.Message;
+        }
     }
 
     private McpServerRecord GetRecord(Guid id)

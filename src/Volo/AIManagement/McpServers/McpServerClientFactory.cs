@@ -14,8 +14,7 @@ public static class McpServerClientFactory
         return TimeSpan.FromSeconds(server.TimeoutSeconds > 0 ? server.TimeoutSeconds : 30);
     }
 
-    /// <param name="standardErrorLine">Receives each line the stdio server writes to standard error.</param>
-    public static Task<McpClient> CreateAsync(McpServerDetailDto server, Action<string>? standardErrorLine = null, CancellationToken cancellationToken = default)
+    public static Task<McpClient> CreateAsync(McpServerDetailDto server, CancellationToken cancellationToken = default)
     {
         IClientTransport transport = server.TransportType == McpServerTransportType.Stdio
             ? new StdioClientTransport(new StdioClientTransportOptions
@@ -24,8 +23,7 @@ public static class McpServerClientFactory
                 Command = server.Command ?? string.Empty,
                 Arguments = SplitArguments(server.Arguments),
                 WorkingDirectory = string.IsNullOrWhiteSpace(server.WorkingDirectory) ? null : server.WorkingDirectory,
-                EnvironmentVariables = ParseLines(server.EnvironmentVariables, '=').ToDictionary(x => x.Key, x => (string?)x.Value),
-                StandardErrorLines = standardErrorLine
+                EnvironmentVariables = ParseLines(server.EnvironmentVariables, '=').ToDictionary(x => x.Key, x => (string?)x.Value)
             })
             : new HttpClientTransport(new HttpClientTransportOptions
             {
