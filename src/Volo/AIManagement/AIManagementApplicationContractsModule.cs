@@ -3,7 +3,9 @@ using Volo.Abp.Authorization.Permissions;
 using Volo.Abp.Localization;
 using Volo.Abp.Modularity;
 using Volo.AIManagement.Localization;
+using Volo.AIManagement.McpServers;
 using Volo.AIManagement.Permissions;
+using Volo.AIManagement.Workspaces;
 using Volo.AIManagement.WorkspaceDataSources;
 
 namespace Volo.AIManagement;
@@ -18,6 +20,11 @@ public class AIManagementApplicationContractsModule : AbpModule
             options.Resources.Add<AIManagementResource>("en").AddVirtualJson("/Localization/AIManagement");
         });
         Configure<PermissionDefinitionOptions>(options => options.Permissions.AddRange(AIManagementPermissions.GetAll()));
+
+        // The module's data lives in one in-memory store for the life of the process.
+        context.Services.AddSingleton<AIManagementInMemoryStore>();
+        context.Services.AddSingleton<IMcpServerAppService, McpServerAppService>();
+        context.Services.AddSingleton<IWorkspaceAppService, WorkspaceAppService>();
 
         context.Services.AddSingleton<WorkspaceDataSourceIndex>();
         context.Services.AddSingleton<IWorkspaceDataSourceAppService, WorkspaceDataSourceAppService>();
