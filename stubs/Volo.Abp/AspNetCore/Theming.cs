@@ -1,10 +1,11 @@
-// Stand-in for the framework's Blazor theming module: the menu manager, the router's extra
-// assemblies and the localization it builds on.
+// Stand-in for the framework's Blazor theming module: the menu manager, local storage, the current
+// user, the router's extra assemblies and the localization it builds on.
 using System.Reflection;
 using Microsoft.Extensions.DependencyInjection;
 using Volo.Abp.Localization;
 using Volo.Abp.Modularity;
 using Volo.Abp.UI.Navigation;
+using Volo.Abp.Users;
 
 namespace Volo.Abp.AspNetCore.Components.Web.Theming
 {
@@ -14,6 +15,8 @@ namespace Volo.Abp.AspNetCore.Components.Web.Theming
         public override void ConfigureServices(ServiceConfigurationContext context)
         {
             context.Services.AddTransient<IMenuManager, MenuManager>();
+            context.Services.AddScoped<ILocalStorageService, LocalStorageService>();
+            context.Services.AddTransient<ICurrentUser, CurrentUser>();
         }
     }
 }

@@ -1,0 +1,149 @@
+using System.ClientModel;
+using System.Runtime.CompilerServices;
+using System.Text.RegularExpressions;
+using Microsoft.Extensions.AI;
+using ModelContextProtocol.Client;
+using OpenAI;
+using Volo.AIManagement.McpServers;
+using Volo.AIManagement.Workspaces;
+
+namespace Volo.AIManagement.Chats;
+
+/// <summary>
+/// Chats with the model of a workspace: its provider settings, temperature and system prompt, and
+/// the tools of its enabled MCP server connections, which the model may call.
+/// </summary>
+public class WorkspaceChatService
+{
+    private readonly IWorkspaceAppService _workspaceAppService;
+    private readonly IMcpServerAppService _mcpServerAppService;
+
+    public WorkspaceChatService(IWorkspaceAppService workspaceAppService, IMcpServerAppService mcpServerAppService)
+    {
+        _workspaceAppService = workspaceAppService;
+        _mcpServerAppService = mcpServerAppService;
+    }
+
+    /// <summary>
+    /// Answers the last message of the history: piece by piece while streaming, else in one piece.
+    /// </summary>
+    public async IAsyncEnumerable<string> ChatAsync(string workspaceName, IEnumerable<ChatMessage> history, bool streaming,
+        [EnumeratorCancellation] CancellationToken cancellationToken = default)
+    {
+        var workspace = await _workspaceAppService.GetByNameAsync(workspaceName);
+        var mcpClients = new List<McpClient>();
+        try
+        {
+            var tools = new List<AITool>();
+            foreach (var connection in (await _workspaceAppService.GetMcpServerConnectionsAsync(workspace.Id)).Where(c => c.IsEnabled))
+            {
+                var mcpClient = await McpClient.CreateAsync(
+                    CreateTransport(await _mcpServerAppService.GetAsync(connection.McpServerId)), cancellationToken: cancellationToken);
+                mcpClients.Add(mcpClient);
+                tools.AddRange(await mcpClient.ListToolsAsync(cancellationToken: cancellationToken));
+            }
+
+            using var chatClient = CreateChatClient(workspace);
+            var messages = BuildMessages(workspace, history);
+            var options = new ChatOptions { Temperature = workspace.Temperature, Tools = tools.Count > 0 ? tools : null };
+            if (streaming)
+            {
+                await foreach (var update in chatClient.GetStreamingResponseAsync(messages, options, cancellationToken))
+                {
+                    if (!string.IsNullOrEmpty(update.Text))
+                    {
+                        yield return update.Text;
+                    }
+                }
+            }
+            else
+            {
+                yield return (await chatClient.GetResponseAsync(messages, options, cancellationToken)).Text;
+            }
+        }
+        finally
+        {
+            foreach (var mcpClient in mcpClients)
+            {
+                await mcpClient.DisposeAsync();
+            }
+        }
+    }
+
+    /// <summary>
+    /// Every provider is reached over the OpenAI-compatible chat API at the workspace's base URL
+    /// (the OpenAI service when none is set); tool calls are run and their results sent back.
+    /// </summary>
+    private static IChatClient CreateChatClient(WorkspaceDetailDto workspace)
+    {
+        var options = new OpenAIClientOptions();
+        if (!string.IsNullOrEmpty(workspace.ApiBaseUrl))
+        {
+            options.Endpoint = new Uri(workspace.ApiBaseUrl);
+        }
+
+        // A local server may need no key, but the client wants one.
+        var credential = new ApiKeyCredential(string.IsNullOrEmpty(workspace.ApiKey) ? "none" : workspace.ApiKey);
+        return new OpenAIClient(credential, options).GetChatClient(workspace.ModelName).AsIChatClient()
+            .AsBuilder()
+            .UseFunctionInvocation()
+            .Build();
+    }
+
+    private static List<ChatMessage> BuildMessages(WorkspaceDetailDto workspace, IEnumerable<ChatMessage> history)
+    {
+        var messages = new List<ChatMessage>();
+        if (!string.IsNullOrWhiteSpace(workspace.SystemPrompt))
+        {
+            messages.Add(new ChatMessage(ChatRole.System, workspace.SystemPrompt));
+        }
+
+        // Retrieval goes here: the best-matching chunks of the workspace's data sources join the
+        // prompt as a system message, before the conversation.
+        messages.AddRange(history);
+        return messages;
+    }
+
+    /// <summary>
+    /// The transport of an MCP server: its command over stdio (arguments split at spaces, quotes
+    /// keep a spaced argument whole; environment variables one NAME=value a line), or its endpoint
+    /// over SSE or streamable HTTP (headers one "Name: value" a line, plus the auth header).
+    /// </summary>
+    public static IClientTransport CreateTransport(McpServerDetailDto server)
+    {
+        if (server.TransportType == McpServerTransportType.Stdio)
+        {
+            return new StdioClientTransport(new StdioClientTransportOptions
+            {
+                Name = server.Name,
+                Command = server.Command!,
+                Arguments = Regex.Matches(server.Arguments ?? string.Empty, "\"[^\"]*\"|\\S+").Select(m => m.Value.Trim('"')).ToList(),
+                WorkingDirectory = string.IsNullOrEmpty(server.WorkingDirectory) ? null : server.WorkingDirectory,
+                EnvironmentVariables = Lines(server.EnvironmentVariables, '=')
+            });
+        }
+
+        var headers = Lines(server.Headers, ':');
+        if (server.AuthType is McpServerAuthType.Bearer or McpServerAuthType.ApiKey)
+        {
+            headers["Authorization"] = "Bearer " + server.ApiKey;
+        }
+        else if (server.AuthType == McpServerAuthType.Custom)
+        {
+            headers[server.CustomAuthHeaderName!] = server.CustomAuthHeaderValue;
+        }
+
+        return new HttpClientTransport(new HttpClientTransportOptions
+        {
+            Name = server.Name,
+            Endpoint = new Uri(server.Endpoint!),
+            TransportMode = server.TransportType == McpServerTransportType.Sse ? HttpTransportMode.Sse : HttpTransportMode.StreamableHttp,
+            AdditionalHeaders = headers!
+        });
+    }
+
+    private static Dictionary<string, string?> Lines(string? text, char separator) =>
+        (text ?? string.Empty).Split('\n', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries)
+            .Where(line => line.Contains(separator))
+            .ToDictionary(line => line[..line.IndexOf(separator)].Trim(), line => (string?)line[(line.IndexOf(separator) + 1)..].Trim());
+}
