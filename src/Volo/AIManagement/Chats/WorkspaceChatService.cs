@@ -1,6 +1,5 @@
 using System.ClientModel;
 using System.Runtime.CompilerServices;
-using System.Text.RegularExpressions;
 using Microsoft.Extensions.AI;
 using ModelContextProtocol.Client;
 using OpenAI;
@@ -37,8 +36,8 @@ public class WorkspaceChatService
             var tools = new List<AITool>();
             foreach (var connection in (await _workspaceAppService.GetMcpServerConnectionsAsync(workspace.Id)).Where(c => c.IsEnabled))
             {
-                var mcpClient = await McpClient.CreateAsync(
-                    CreateTransport(await _mcpServerAppService.GetAsync(connection.McpServerId)), cancellationToken: cancellationToken);
+                var mcpClient = await McpServerClientFactory.CreateAsync(
+                    await _mcpServerAppService.GetAsync(connection.McpServerId), cancellationToken);
                 mcpClients.Add(mcpClient);
                 tools.AddRange(await mcpClient.ListToolsAsync(cancellationToken: cancellationToken));
             }
@@ -103,47 +102,4 @@ public class WorkspaceChatService
         messages.AddRange(history);
         return messages;
     }
-
-    /// <summary>
-    /// The transport of an MCP server: its command over stdio (arguments split at spaces, quotes
-    /// keep a spaced argument whole; environment variables one NAME=value a line), or its endpoint
-    /// over SSE or streamable HTTP (headers one "Name: value" a line, plus the auth header).
-    /// </summary>
-    public static IClientTransport CreateTransport(McpServerDetailDto server)
-    {
-        if (server.TransportType == McpServerTransportType.Stdio)
-        {
-            return new StdioClientTransport(new StdioClientTransportOptions
-            {
-                Name = server.Name,
-                Command = server.Command!,
-                Arguments = Regex.Matches(server.Arguments ?? string.Empty, "\"[^\"]*\"|\\S+").Select(m => m.Value.Trim('"')).ToList(),
-                WorkingDirectory = string.IsNullOrEmpty(server.WorkingDirectory) ? null : server.WorkingDirectory,
-                EnvironmentVariables = Lines(server.EnvironmentVariables, '=')
-            });
-        }
-
-        var headers = Lines(server.Headers, ':');
-        if (server.AuthType is McpServerAuthType.Bearer or McpServerAuthType.ApiKey)
-        {
-            headers["Authorization"] = "Bearer " + server.ApiKey;
-        }
-        else if (server.AuthType == McpServerAuthType.Custom)
-        {
-            headers[server.CustomAuthHeaderName!] = server.CustomAuthHeaderValue;
-        }
-
-        return new HttpClientTransport(new HttpClientTransportOptions
-        {
-            Name = server.Name,
-            Endpoint = new Uri(server.Endpoint!),
-            TransportMode = server.TransportType == McpServerTransportType.Sse ? HttpTransportMode.Sse : HttpTransportMode.StreamableHttp,
-            AdditionalHeaders = headers!
-        });
-    }
-
-    private static Dictionary<string, string?> Lines(string? text, char separator) =>
-        (text ?? string.Empty).Split('\n', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries)
-            .Where(line => line.Contains(separator))
-            .ToDictionary(line => line[..line.IndexOf(separator)].Trim(), line => (string?)line[(line.IndexOf(separator) + 1)..].Trim());
 }
