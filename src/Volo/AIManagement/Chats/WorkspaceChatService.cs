@@ -4,6 +4,7 @@ using Microsoft.Extensions.AI;
 using ModelContextProtocol.Client;
 using OpenAI;
 using Volo.AIManagement.McpServers;
+using Volo.AIManagement.WorkspaceDataSources;
 using Volo.AIManagement.Workspaces;
 
 namespace Volo.AIManagement.Chats;
@@ -16,11 +17,17 @@ public class WorkspaceChatService
 {
     private readonly IWorkspaceAppService _workspaceAppService;
     private readonly IMcpServerAppService _mcpServerAppService;
+    private readonly WorkspaceDataSourceIndex _dataSourceIndex;
 
-    public WorkspaceChatService(IWorkspaceAppService workspaceAppService, IMcpServerAppService mcpServerAppService)
+    /// <summary>How many of the best-matching chunks of the workspace's data sources join the prompt.</summary>
+    public const int RetrievedChunkCount = 3;
+
+    public WorkspaceChatService(IWorkspaceAppService workspaceAppService, IMcpServerAppService mcpServerAppService,
+        WorkspaceDataSourceIndex dataSourceIndex)
     {
         _workspaceAppService = workspaceAppService;
         _mcpServerAppService = mcpServerAppService;
+        _dataSourceIndex = dataSourceIndex;
     }
 
     /// <summary>
@@ -43,7 +50,7 @@ public class WorkspaceChatService
             }
 
             using var chatClient = CreateChatClient(workspace);
-            var messages = BuildMessages(workspace, history);
+            var messages = await BuildMessagesAsync(workspace, history.ToList());
             var options = new ChatOptions { Temperature = workspace.Temperature, Tools = tools.Count > 0 ? tools : null };
             if (streaming)
             {
@@ -89,7 +96,7 @@ public class WorkspaceChatService
             .Build();
     }
 
-    private static List<ChatMessage> BuildMessages(WorkspaceDetailDto workspace, IEnumerable<ChatMessage> history)
+    private async Task<List<ChatMessage>> BuildMessagesAsync(WorkspaceDetailDto workspace, List<ChatMessage> history)
     {
         var messages = new List<ChatMessage>();
         if (!string.IsNullOrWhiteSpace(workspace.SystemPrompt))
@@ -97,8 +104,17 @@ public class WorkspaceChatService
             messages.Add(new ChatMessage(ChatRole.System, workspace.SystemPrompt));
         }
 
-        // Retrieval goes here: the best-matching chunks of the workspace's data sources join the
-        // prompt as a system message, before the conversation.
+        // The best-matching chunks of the workspace's data sources join the prompt as a system
+        // message, before the conversation.
+        var question = history.LastOrDefault(m => m.Role == ChatRole.User)?.Text;
+        var chunks = string.IsNullOrWhiteSpace(question)
+            ? new List<string>()
+            : await _dataSourceIndex.SearchAsync(workspace, question, RetrievedChunkCount);
+        if (chunks.Count > 0)
+        {
+            messages.Add(new ChatMessage(ChatRole.System, "Context from the workspace's data sources:\n\n" + string.Join("\n\n", chunks)));
+        }
+
         messages.AddRange(history);
         return messages;
     }
