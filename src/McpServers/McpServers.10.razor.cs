@@ -20,10 +20,6 @@ namespace Volo.AIManagement.Blazor.Pages.AIManagement.McpServers;
 [Authorize("AIManagement.McpServers")]
 public partial class McpServers : AbpCrudPageBase<IMcpServerAppService, McpServerDetailDto, McpServerDto, Guid, McpServerGetListInput, McpServerCreateInput, McpServerUpdateInput>
 {
-    protected Modal TestConnectionModal { get; set; }
-    protected bool IsTestingConnection { get; set; }
-    protected McpServerTestConnectionResultDto TestConnectionResult { get; set; }
-
     public McpServers() : base()
     {
         // These policy names decide whether the create, edit and delete actions are visible.
@@ -34,135 +30,73 @@ public partial class McpServers : AbpCrudPageBase<IMcpServerAppService, McpServe
         DeletePolicyName = AIManagementPermissions.McpServers.Delete;
     }
 
-    protected override Guid GetEntityIdFromEntityDto(McpServerDto entity) => entity.Id;
-
-    protected override async Task OpenCreateModalAsync()
-    {
-        await base.OpenCreateModalAsync();
-        // The page is re-rendered before Show so the modal binds to the freshly reset
-        // EditingEntity.
-        StateHasChanged();
-        await CreateModal.Show();
-    }
-
-    protected override async Task OpenEditModalAsync(McpServerDto entity)
-    {
-        await base.OpenEditModalAsync(entity);
-        // The page is re-rendered so the edit form shows the selected row's values before it
-        // opens.
-        StateHasChanged();
-        await EditModal.Show();
-    }
+    protected Guid GetEntityIdFromEntityDto(McpServerDto entity) => entity.Id;
 
     protected override async Task CreateEntityAsync()
     {
         try
         {
-            Animate(AnimationTarget.Create, AnimationType.Start);
+            if (!await CreateValidationsRef.ValidateAll())
+            {
+                return;
+            }
+
             // Whitespace-only text becomes null and other text is trimmed, so "  {...} " is sent
             // as "{...}" and a blank box is sent as no value.
-            EditingEntity.CustomHeaders = string.IsNullOrWhiteSpace(EditingEntity.CustomHeaders) ? null : EditingEntity.CustomHeaders.Trim();
-            EditingEntity.InputSchema = string.IsNullOrWhiteSpace(EditingEntity.InputSchema) ? null : EditingEntity.InputSchema.Trim();
-            EditingEntity.ToolsConfiguration = string.IsNullOrWhiteSpace(EditingEntity.ToolsConfiguration) ? null : EditingEntity.ToolsConfiguration.Trim();
+            NewEntity.Headers = string.IsNullOrWhiteSpace(NewEntity.Headers) ? null : NewEntity.Headers.Trim();
+            NewEntity.InputSchema = string.IsNullOrWhiteSpace(NewEntity.InputSchema) ? null : NewEntity.InputSchema.Trim();
+            NewEntity.ToolsConfiguration = string.IsNullOrWhiteSpace(NewEntity.ToolsConfiguration) ? null : NewEntity.ToolsConfiguration.Trim();
 
-            var createResult = await AppService.CreateAsync(EditingEntity);
+            var createResult = await AppService.CreateAsync(NewEntity);
 
             if (createResult != null && createResult.Warnings.Count > 0)
             {
                 // Only the first warning is shown, and it is used as a localization key rather
                 // than as display text.
-                UiMessageService.Warn(L[createResult.Warnings.FirstOrDefault()]);
+                await Message.Warn(L[createResult.Warnings.FirstOrDefault()]);
             }
 
             await CreateModal.Hide();
-            await SetBreadcrumbItemsAsync();
-            await ClearCreateFormAsync();
+            await CreateValidationsRef.ClearAll();
             await InvokeAsync(StateHasChanged);
             await GetEntitiesAsync();
-            Animate(AnimationTarget.Create, AnimationType.Stop);
         }
-        finally
+        catch (Exception ex)
         {
-            Animate(AnimationTarget.Create, AnimationType.Stop);
+            await HandleErrorAsync(ex);
         }
     }
 
     protected override async Task UpdateEntityAsync()
     {
-        Animate(AnimationTarget.Update, AnimationType.Start);
-
-        await HandleErrorsAsync(async () =>
         {
             try
             {
-                Animate(AnimationTarget.Update, AnimationType.Start);
-                EditingEntity.CustomHeaders = string.IsNullOrWhiteSpace(EditingEntity.CustomHeaders) ? null : EditingEntity.CustomHeaders.Trim();
+                if (!await EditValidationsRef.ValidateAll())
+                {
+                    return;
+                }
+
+                EditingEntity.Headers = string.IsNullOrWhiteSpace(EditingEntity.Headers) ? null : EditingEntity.Headers.Trim();
                 EditingEntity.InputSchema = string.IsNullOrWhiteSpace(EditingEntity.InputSchema) ? null : EditingEntity.InputSchema.Trim();
                 EditingEntity.ToolsConfiguration = string.IsNullOrWhiteSpace(EditingEntity.ToolsConfiguration) ? null : EditingEntity.ToolsConfiguration.Trim();
 
-                var updateResult = await AppService.UpdateAsync(SelectedEntity.Id, EditingEntity);
+                var updateResult = await AppService.UpdateAsync(EditingEntityId, EditingEntity);
 
                 if (updateResult != null && updateResult.Warnings.Count > 0)
                 {
-                    UiMessageService.Warn(L[updateResult.Warnings.FirstOrDefault()]);
+                    await Message.Warn(L[updateResult.Warnings.FirstOrDefault()]);
                 }
 
                 await EditModal.Hide();
-                await SetBreadcrumbItemsAsync();
-                await ClearEditFormAsync();
+                await EditValidationsRef.ClearAll();
                 await InvokeAsync(StateHasChanged);
                 await GetEntitiesAsync();
             }
-            finally
+            catch (Exception ex)
             {
-                Animate(AnimationTarget.Update, AnimationType.Stop);
+                await HandleErrorAsync(ex);
             }
-        });
-    }
-
-    protected virtual async Task OpenTestConnectionModalAsync(McpServerDto entity)
-    {
-        // SetEditEntityAsync fills SelectedEntity, and the test below reads its settings from it,
-        // so the test uses the saved row values and not any unsaved form edits.
-        await SetEditEntityAsync(entity);
-        // Clearing the old result and raising the flag before Show makes the modal open on the
-        // spinner rather than on the previous server's outcome.
-        TestConnectionResult = null;
-        IsTestingConnection = true;
-        StateHasChanged();
-        await TestConnectionModal.Show();
-
-        try
-        {
-            TestConnectionResult = await AppService.TestConnectionAsync(new McpServerTestConnectionInput
-            {
-                TransportType = SelectedEntity.TransportType,
-                Url = SelectedEntity.Url,
-                CustomHeaders = SelectedEntity.CustomHeaders,
-                InputSchema = SelectedEntity.InputSchema,
-                ToolsConfiguration = SelectedEntity.ToolsConfiguration,
-                AllToolsAllowed = SelectedEntity.AllToolsAllowed,
-                AllToolsApprovalRequired = SelectedEntity.AllToolsApprovalRequired,
-                TimeoutSeconds = SelectedEntity.TimeoutSeconds,
-            });
-        }
-        catch (Exception ex)
-        {
-            // A thrown exception becomes a failed result, so the modal shows the message instead
-            // of the error leaving the page; the name fields come from the selected row.
-            TestConnectionResult = new McpServerTestConnectionResultDto
-            {
-                Success = false,
-                ServerName = SelectedEntity.Name,
-                DisplayName = SelectedEntity.DisplayName,
-                ErrorMessage = ex.Message
-            };
-        }
-        finally
-        {
-            // This runs on success and on failure, so the spinner always gives way to a result.
-            IsTestingConnection = false;
-            StateHasChanged();
         }
     }
 
@@ -171,13 +105,6 @@ public partial class McpServers : AbpCrudPageBase<IMcpServerAppService, McpServe
         await TestConnectionModal.Hide();
         // The result is reset after hiding so the next open starts empty.
         TestConnectionResult = null;
-    }
-
-    protected virtual bool HasParametersSchema(McpServerToolDto tool)
-    {
-        // Only a JSON object counts as a schema; a null, array or scalar value gets no parameters
-        // button.
-        return tool.ParametersSchema is not null && tool.ParametersSchema.Value.ValueKind == System.Text.Json.JsonValueKind.Object;
     }
 
     protected virtual string FormatJsonSchema(System.Text.Json.JsonElement? schema)

@@ -14,7 +14,6 @@ using Volo.AIManagement.McpServers;
 namespace Volo.AIManagement.Blazor.Pages.AIManagement.McpServers;
 
 [Authorize("AIManagement.McpServers")]
-[Route("/ai-management/mcp-servers")]
 public partial class McpServers : AbpCrudPageBase<IMcpServerAppService, McpServerDetailDto, McpServerDto, Guid, McpServerGetListInput, McpServerCreateInput, McpServerUpdateInput>
 {
     protected override ValueTask SetToolbarItemsAsync()
@@ -31,7 +30,7 @@ public partial class McpServers : AbpCrudPageBase<IMcpServerAppService, McpServe
     /// Validation state left over from an earlier opening is cleared first, then the tab that
     /// matches the transport is chosen. Any transport other than Stdio gets the HTTP tab.
     /// </summary>
-    protected override async Task OnCreateModalShowingAsync()
+    protected async Task OnCreateModalShowingAsync()
     {
         await CreateValidationsRef.ClearAll();
         
@@ -45,25 +44,11 @@ public partial class McpServers : AbpCrudPageBase<IMcpServerAppService, McpServe
         }
     }
 
-    protected override Task SetEntityActionsAsync()
+    protected override ValueTask SetEntityActionsAsync()
     {
-        return Task.CompletedTask;
+        return ValueTask.CompletedTask;
     }
 
-    protected override async Task OnAfterRenderAsync(bool firstRender)
-    {
-        // Call the base class's OnAfterRenderAsync method to ensure proper framework operation.
-        await base.OnAfterRenderAsync(firstRender);
-
-        // The create modal opens automatically only once, on the first render, and only when it
-        // was requested and the user may create.
-        if (firstRender && OpenCreateModal && HasCreatePermission)
-        {
-            await OpenCreateModalAsync();
-        }
-    }
-
-    private bool IsCreateInProgress = false;
     /// <summary>
     /// Guard against re-entry: while a create is opening, further calls return at once. The flag is
     /// reset in finally, so a failed open never leaves creating blocked.
@@ -82,7 +67,7 @@ public partial class McpServers : AbpCrudPageBase<IMcpServerAppService, McpServe
         
         try
         {
-           await base.OpenCreateModalAsync();
+           await OpenFreshCreateModalAsync();
         }
         finally
         {

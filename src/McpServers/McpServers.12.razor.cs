@@ -1,9 +1,9 @@
 using System.Threading.Tasks;
 using Volo.Abp.AspNetCore.Components.Messages;
 using Volo.Abp.BlazoriseUI;
-using Volo.Abp.PermissionManagement.Blazor.Components;
 using Volo.AIManagement.Localization;
 using Volo.AIManagement.McpServers;
+using Volo.AIManagement.Permissions;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Components;
 using Blazorise;
@@ -14,10 +14,9 @@ using Microsoft.AspNetCore.Components.Web;
 namespace Volo.AIManagement.Blazor.Pages.AIManagement.McpServers;
 
 [Authorize(AIManagementPermissions.McpServers.Default)]
-[Route("/ai-management/mcp-servers")]
 public partial class McpServers : AbpCrudPageBase<IMcpServerAppService, McpServerDetailDto, McpServerDto, Guid, McpServerGetListInput, McpServerCreateInput, McpServerUpdateInput>
 {
-    protected override async Task SetToEditAsync(McpServerDto entity)
+    protected async Task SetToEditAsync(McpServerDto entity)
     {
         try
         {
@@ -48,12 +47,12 @@ public partial class McpServers : AbpCrudPageBase<IMcpServerAppService, McpServe
         ObjectMapperContext = typeof(AIManagementBlazorModule);
 
         // Newest servers are listed first by default.
-        GetListInput.Sorting = "CreationTime DESC";
+        CurrentSorting = "CreationTime DESC";
         CreatePolicyName = AIManagementPermissions.McpServers.Create;
         UpdatePolicyName = AIManagementPermissions.McpServers.Update;
         DeletePolicyName = AIManagementPermissions.McpServers.Delete;
 
-        await SetPermissionsAsync();
+        await base.OnInitializedAsync();
     }
 
     /// <summary>

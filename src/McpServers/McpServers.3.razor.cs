@@ -3,10 +3,12 @@ using Blazorise.DataGrid;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Components;
 using Microsoft.Extensions.Localization;
+using Volo.Abp.AspNetCore.Components.Messages;
+using Volo.Abp.AspNetCore.Components.Notifications;
+using Volo.Abp.AspNetCore.Components.Web;
 using Volo.Abp.AspNetCore.Components.Web.Theming.PageToolbars;
 using Volo.Abp.BlazoriseUI;
 using Volo.Abp.BlazoriseUI.Components;
-using Volo.AIManagement.Blazor.Components;
 using Volo.AIManagement.Localization;
 using Volo.AIManagement.McpServers;
 
@@ -26,24 +28,11 @@ public partial class McpServers : AbpCrudPageBase<IMcpServerAppService, McpServe
 	[Inject] private new IUiNotificationService UiNotificationService { get; set; } = default!;
 	[Inject] private new Microsoft.Extensions.Options.IOptions<AbpBlazorMessageLocalizerHelperOptions> AbpBlazorMessageLocalizerHelperOptions { get; set; } = default!;
 
-	protected override string ModalSelectorCssClass => "modal";
-	protected override string DataGridCssClass => "ai-management-blazor-datagrid";
+	protected string ModalSelectorCssClass => "modal";
+	protected string DataGridCssClass => "ai-management-blazor-datagrid";
 	protected DataGrid<McpServerDto>? McpServerDataGrid { get; set; }
 
-	/// <summary>
-	/// A new helper is built on each access, so validation messages are localized with the current
-	/// localizer and options.
-	/// </summary>
-	private AbpBlazorMessageLocalizerHelper<AIManagementResource> LH => new(L, StringLocalizerFactory, AbpBlazorMessageLocalizerHelperOptions);
-
-	/// <summary>
-	/// The permission names go to the base class in view, create, edit, delete order.
-	/// </summary>
-	public McpServers() : base(AIManagementPermissions.McpServers.Default, AIManagementPermissions.McpServers.Create, AIManagementPermissions.McpServers.Edit, AIManagementPermissions.McpServers.Delete)
-	{
-	}
-
-	protected override AbpCrudPageOperations GetManageOperations()
+	protected AbpCrudPageOperations GetManageOperations()
 	{
 		return AbpCrudPageOperations.All;
 	}
@@ -81,7 +70,7 @@ public partial class McpServers : AbpCrudPageBase<IMcpServerAppService, McpServe
 			Sortable = true
 		});
 
-		Columns.Add(new PropertyColumn<McpServerDto, bool>(x => x.IsEnabled)
+		Columns.Add(new PropertyColumn<McpServerDto, bool>(x => x.IsActive)
 		{
 			Title = L["IsEnabled"],
 			Sortable = true,
@@ -115,17 +104,17 @@ public partial class McpServers : AbpCrudPageBase<IMcpServerAppService, McpServe
 		return;
 	}
 
-	protected override Task OpenEditModalAsync(McpServerDetailDto entity)
+	protected Task OpenEditModalAsync(McpServerDetailDto entity)
 	{
 		// The grid reference is cleared whenever a modal opens or closes, on edit and on both
 		// close paths; the grid's @ref assigns it again on the next render.
 		McpServerDataGrid = null;
 		// The base class uses this id to pick which record UpdateEntityAsync writes, so it must be
 		// set before the modal opens.
-		ProtectedUpdatingEntityId = entity.Id;
+		EditingEntityId = entity.Id;
 		// Editing starts from a copy built from the detail DTO; validation is suppressed on open
 		// so empty required fields do not show errors before the user types.
-		return OpenModalAsync(new McpServerUpdateInput(entity), performValidation: false);
+		EditingEntity = new McpServerUpdateInput(entity); return EditModal.Show();
 	}
 
 	protected override Task CloseCreateModalAsync()

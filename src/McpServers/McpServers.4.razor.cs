@@ -3,7 +3,6 @@ using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Components;
 using Volo.Abp.BlazoriseUI;
 using Volo.Abp.BlazoriseUI.Components;
-using Volo.AIManagement.Blazor.Localization;
 using Volo.AIManagement.McpServers;
 using Volo.AIManagement.Permissions;
 

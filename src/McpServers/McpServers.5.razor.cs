@@ -23,12 +23,6 @@ public partial class McpServers : AbpCrudPageBase<
     McpServerUpdateInput>
 {
     /// <summary>
-    /// Holds a Tab Name from the edit modal (BasicInformation, StdioConfiguration,
-    /// HttpConfiguration or Authentication); which of these exist depends on the editing entity's
-    /// transport type.
-    /// </summary>
-    protected string EditModalSelectedTab { get; set; } = default!;
-    /// <summary>
     /// Switches the create modal's auth header value input between plain text and password.
     /// </summary>
     protected bool ShowCreateApiKeyPassword { get; set; }

@@ -7,7 +7,6 @@ using Volo.AIManagement.McpServers;
 namespace Volo.AIManagement.Blazor.Pages.AIManagement.McpServers;
 
 [Authorize("AIManagement.McpServers")]
-[Route("/ai-management/mcp-servers")]
 public partial class McpServers : AbpCrudPageBase<
     IMcpServerAppService,
     McpServerDetailDto,

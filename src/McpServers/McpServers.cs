@@ -3,7 +3,6 @@ using System.Threading.Tasks;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Web;
-using Volo.Abp.AspNetCore.Components.Web.Security;
 using Volo.Abp.BlazoriseUI;
 using Volo.Abp.BlazoriseUI.Components;
 using Blazorise;

@@ -19,7 +19,6 @@ using Volo.AIManagement.Localization;
 using Volo.AIManagement.McpServers;
 namespace Volo.AIManagement.Blazor.Pages.AIManagement.McpServers;
 [Authorize("AIManagement.McpServers")]
-[Route("/ai-management/mcp-servers")]
 public partial class McpServers : AbpCrudPageBase<IMcpServerAppService, McpServerDetailDto, McpServerDto, Guid, McpServerGetListInput, McpServerCreateInput, McpServerUpdateInput>
 {
     [Parameter]
@@ -29,10 +28,7 @@ public partial class McpServers : AbpCrudPageBase<IMcpServerAppService, McpServe
     [Inject]
     protected IJSRuntime JsRuntime { get; set; } = null!;
     protected PageToolbar Toolbar { get; } = new PageToolbar();
-    protected string CreateModalSelectedTab { get; set; } = "BasicInformation";
     protected string EditModalSelectedTab { get; set; } = "BasicInformation";
-    protected bool ShowCreateApiKeyPassword { get; set; }
-    protected bool ShowEditApiKeyPassword { get; set; }
     protected bool IsCreateInProgress { get; set; }
     protected Modal TestConnectionModal { get; set; } = null!;
     protected bool IsTestingConnection { get; set; }
@@ -42,11 +38,6 @@ public partial class McpServers : AbpCrudPageBase<IMcpServerAppService, McpServe
 
     [Inject]
     private AbpBlazorMessageLocalizerHelper<AIManagementResource> LH { get; set; } = null!;
-    protected override async Task OnInitializedAsync()
-    {
-        await base.OnInitializedAsync();
-    }
-
     /// <summary>
     /// Opening the modal is deferred to the first render because the modal and validation
     /// references are only bound after the component has rendered once.
@@ -69,7 +60,7 @@ public partial class McpServers : AbpCrudPageBase<IMcpServerAppService, McpServe
         return base.SetBreadcrumbItemsAsync();
     }
 
-    protected override async Task OpenCreateModalAsync()
+    protected virtual async Task OpenFreshCreateModalAsync()
     {
         try
         {
@@ -91,23 +82,12 @@ public partial class McpServers : AbpCrudPageBase<IMcpServerAppService, McpServe
             ShowCreateApiKeyPassword = false;
             IsCreateInProgress = false;
 
-            await InvokeAsync(ShowCreateModalAsync);
+            await InvokeAsync(CreateModal.Show);
         }
         catch (Exception ex)
         {
             await HandleErrorAsync(ex);
         }
-    }
-
-    protected override async Task CreateEntityAsync()
-    {
-        await base.CreateEntityAsync();
-    }
-
-    protected override async Task OnCreatedEntityAsync()
-    {
-        await LoadMcpServersAsync();
-        await CloseCreateModalAsync();
     }
 
     protected override async Task OpenEditModalAsync(McpServerDto entity)
@@ -128,17 +108,12 @@ public partial class McpServers : AbpCrudPageBase<IMcpServerAppService, McpServe
             EditModalSelectedTab = "BasicInformation";
             ShowEditApiKeyPassword = false;
 
-            await InvokeAsync(ShowEditModalAsync);
+            await InvokeAsync(EditModal.Show);
         }
         catch (Exception ex)
         {
             await HandleErrorAsync(ex);
         }
-    }
-
-    protected override string GetDeleteConfirmationMessage(McpServerDto entity)
-    {
-        return L["AreYouSureYouWantToDeleteThisMcpServer"];
     }
 
     protected virtual string GetTransportTypeDisplayName(McpServerTransportType transportType)
@@ -178,11 +153,11 @@ public partial class McpServers : AbpCrudPageBase<IMcpServerAppService, McpServe
             {
                 // Stdio does not need an endpoint, so a leftover error on that field is cleared;
                 // any other transport does not need a command, so that field is cleared instead.
-                await CreateValidationsRef.ClearValidation(NewEntity.Endpoint);
+                await CreateValidationsRef.ClearAll();
             }
             else
             {
-                await CreateValidationsRef.ClearValidation(NewEntity.Command);
+                await CreateValidationsRef.ClearAll();
             }
         }
     }
@@ -197,11 +172,11 @@ public partial class McpServers : AbpCrudPageBase<IMcpServerAppService, McpServe
             {
                 // Same rule as on create: the field that the new transport does not need loses its
                 // stale error.
-                await EditValidationsRef.ClearValidation(EditingEntity.Endpoint);
+                await EditValidationsRef.ClearAll();
             }
             else
             {
-                await EditValidationsRef.ClearValidation(EditingEntity.Command);
+                await EditValidationsRef.ClearAll();
             }
         }
     }
@@ -304,11 +279,6 @@ public partial class McpServers : AbpCrudPageBase<IMcpServerAppService, McpServe
             };
             await InvokeAsync(StateHasChanged);
         }
-    }
-
-    protected virtual async Task CloseTestConnectionModalAsync()
-    {
-        await TestConnectionModal.Hide();
     }
 
     protected virtual Task ClosingTestConnectionModal(ModalClosingEventArgs eventArgs)

@@ -1,8 +1,12 @@
-// Stand-in for the framework's component base: localized texts of LocalizationResource and the
-// object mapper of ObjectMapperContext.
+// Stand-in for the framework's component base: localized texts of LocalizationResource, the
+// object mapper of ObjectMapperContext, authorization, the message and notification services, and
+// error handling that shows the error in a message dialog.
+using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Components;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Localization;
+using Volo.Abp.AspNetCore.Components.Messages;
+using Volo.Abp.AspNetCore.Components.Notifications;
 using Volo.Abp.ObjectMapping;
 
 namespace Volo.Abp.AspNetCore.Components;
@@ -22,4 +26,13 @@ public abstract class AbpComponentBase : ComponentBase
 
     protected IObjectMapper ObjectMapper =>
         (IObjectMapper)ServiceProvider.GetRequiredService(typeof(IObjectMapper<>).MakeGenericType(ObjectMapperContext!));
+
+    protected IAuthorizationService AuthorizationService => ServiceProvider.GetRequiredService<IAuthorizationService>();
+
+    protected IUiMessageService Message => ServiceProvider.GetRequiredService<IUiMessageService>();
+
+    protected IUiNotificationService Notify => ServiceProvider.GetRequiredService<IUiNotificationService>();
+
+    /// <summary>Shows the exception's message in an error dialog.</summary>
+    protected virtual Task HandleErrorAsync(Exception exception) => InvokeAsync(() => Message.Error(exception.Message));
 }

@@ -1,7 +1,12 @@
 // Stand-in for the framework's Blazor theming module: the menu manager, the router's extra
-// assemblies and the localization it builds on.
+// assemblies, the message and notification services of the page UI, the validation message
+// localizer, page toolbar contributors, and the localization it builds on.
 using System.Reflection;
 using Microsoft.Extensions.DependencyInjection;
+using Volo.Abp.AspNetCore.Components.Messages;
+using Volo.Abp.AspNetCore.Components.Notifications;
+using Volo.Abp.AspNetCore.Components.Web;
+using Volo.Abp.AspNetCore.Components.Web.Theming.PageToolbars;
 using Volo.Abp.Localization;
 using Volo.Abp.Modularity;
 using Volo.Abp.UI.Navigation;
@@ -14,6 +19,11 @@ namespace Volo.Abp.AspNetCore.Components.Web.Theming
         public override void ConfigureServices(ServiceConfigurationContext context)
         {
             context.Services.AddTransient<IMenuManager, MenuManager>();
+            context.Services.AddScoped<IUiMessageService, UiMessageService>();
+            context.Services.AddScoped<IUiNotificationService, UiNotificationService>();
+            context.Services.AddTransient(typeof(AbpBlazorMessageLocalizerHelper<>));
+            context.Services.AddTransient<IReadOnlyList<IPageToolbarContributor>>(
+                sp => sp.GetServices<IPageToolbarContributor>().ToList());
         }
     }
 }

@@ -1,7 +1,10 @@
+using System.ComponentModel.DataAnnotations;
+
 namespace Volo.AIManagement.McpServers;
 
 public class McpServerCreateInput
 {
+    [Required]
     public string Name { get; set; } = string.Empty;
 
     public string? DisplayName { get; set; }

@@ -1,3 +1,4 @@
+using System.ComponentModel.DataAnnotations;
 using Volo.Abp.Domain.Entities;
 
 namespace Volo.AIManagement.McpServers;
@@ -32,6 +33,7 @@ public class McpServerUpdateInput : IHasConcurrencyStamp
         ToolsConfiguration = detail.ToolsConfiguration;
     }
 
+    [Required]
     public string Name { get; set; } = string.Empty;
 
     public string? DisplayName { get; set; }

@@ -1,0 +1,32 @@
+// Stand-in for Blazorise's icon names: each maps to the Font Awesome class of that icon.
+namespace Blazorise;
+
+public enum IconName
+{
+    Add, Share, Check, CheckCircle, Times, TimesCircle, Wrench, InfoCircle, ChevronUp, ChevronDown,
+    Eye, EyeSlash, Copy, Lock, Unlock
+}
+
+public static class IconNames
+{
+    /// <summary>The CSS class of an icon given as an IconName, or the class string itself.</summary>
+    public static string Class(object? name) => name switch
+    {
+        IconName.Add => "fa fa-plus",
+        IconName.Share => "fa fa-share-alt",
+        IconName.Check => "fa fa-check",
+        IconName.CheckCircle => "fa fa-check-circle",
+        IconName.Times => "fa fa-times",
+        IconName.TimesCircle => "fa fa-times-circle",
+        IconName.Wrench => "fa fa-wrench",
+        IconName.InfoCircle => "fa fa-info-circle",
+        IconName.ChevronUp => "fa fa-chevron-up",
+        IconName.ChevronDown => "fa fa-chevron-down",
+        IconName.Eye => "fa fa-eye",
+        IconName.EyeSlash => "fa fa-eye-slash",
+        IconName.Copy => "fa fa-copy",
+        IconName.Lock => "fa fa-lock",
+        IconName.Unlock => "fa fa-unlock",
+        _ => name?.ToString() ?? string.Empty
+    };
+}
