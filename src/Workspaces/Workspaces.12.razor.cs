@@ -11,8 +11,6 @@ using Volo.Abp.BlazoriseUI.Components;
 using Volo.AIManagement.Localization;
 using Volo.AIManagement.Permissions;
 using Volo.AIManagement.Workspaces;
-using Volo.Abp.GlobalFeatures;
-using Volo.Abp.Utilities;
 
 namespace Volo.AIManagement.Blazor.Pages.AIManagement.Workspaces;
 

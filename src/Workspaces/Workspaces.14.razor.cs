@@ -27,7 +27,7 @@ public partial class Workspaces
     /// Shows the create modal; renders first so the modal's bound state is current before it is
     /// shown, and does nothing visible if the modal reference is not yet set.
     /// </summary>
-    protected override async Task ShowCreateModalAsync()
+    protected virtual async Task ShowCreateModalAsync()
     {
         StateHasChanged();
         if (CreateModal != null)
@@ -39,7 +39,7 @@ public partial class Workspaces
     /// <summary>
     /// Only a re-render and showing the edit modal happen.
     /// </summary>
-    protected override async Task ShowEditModalAsync()
+    protected virtual async Task ShowEditModalAsync()
     {
         StateHasChanged();
         if (EditModal != null)

@@ -4,7 +4,7 @@ namespace Blazorise;
 public enum IconName
 {
     Add, Share, Check, CheckCircle, Times, TimesCircle, Wrench, InfoCircle, ChevronUp, ChevronDown,
-    Eye, EyeSlash, Copy, Lock, Unlock
+    Eye, EyeSlash, Copy, Lock, Unlock, Refresh
 }
 
 public static class IconNames
@@ -27,6 +27,7 @@ public static class IconNames
         IconName.Copy => "fa fa-copy",
         IconName.Lock => "fa fa-lock",
         IconName.Unlock => "fa fa-unlock",
+        IconName.Refresh => "fa fa-sync",
         _ => name?.ToString() ?? string.Empty
     };
 }
