@@ -6,6 +6,9 @@ namespace Volo.Abp.Users;
 public interface ICurrentUser
 {
     Guid? Id { get; }
+
+    /// <summary>The tenant the user belongs to; null for a user of the host.</summary>
+    Guid? TenantId { get; }
 }
 
 public class CurrentUser : ICurrentUser
@@ -18,4 +21,6 @@ public class CurrentUser : ICurrentUser
     }
 
     public Guid? Id => _user.Id;
+
+    public Guid? TenantId => _user.TenantId;
 }

@@ -13,6 +13,9 @@ public class LocalUserOptions
 
     public string UserName { get; set; } = "admin";
 
+    /// <summary>Null: the local user is a user of the host, not of a tenant.</summary>
+    public Guid? TenantId { get; set; }
+
     public HashSet<string> GrantedPermissions { get; } = new();
 }
 

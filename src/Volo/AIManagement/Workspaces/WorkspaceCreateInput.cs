@@ -1,7 +1,10 @@
+using System.ComponentModel.DataAnnotations;
+
 namespace Volo.AIManagement.Workspaces;
 
 public class WorkspaceCreateInput
 {
+    [Required]
     public string Name { get; set; } = string.Empty;
 
     public string? Description { get; set; }
@@ -39,6 +42,7 @@ public class WorkspaceCreateInput
 
 public class WorkspaceUpdateInput
 {
+    [Required]
     public string Name { get; set; } = string.Empty;
 
     public string? Description { get; set; }
@@ -77,6 +81,7 @@ public class WorkspaceUpdateInput
 /// <summary>A copy of a workspace under a new name; a null member keeps the source's value.</summary>
 public class WorkspaceDuplicateInput
 {
+    [Required]
     public string Name { get; set; } = string.Empty;
 
     public string? Provider { get; set; }
