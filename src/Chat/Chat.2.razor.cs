@@ -14,27 +14,35 @@ public partial class Chat : AIManagementComponentBase
     [Inject]
     private NavigationManager NavigationManager
     {
-        get => hUMMU7CDCh;
-        set => hUMMU7CDCh = value;
+        get => _navigationManager;
+        set => _navigationManager = value;
     }
 
     [Inject]
     private IMcpServerAppService McpServerAppService
     {
-        get => dWaM4Zrvn4;
-        set => dWaM4Zrvn4 = value;
+        get => _mcpServerAppService;
+        set => _mcpServerAppService = value;
     }
 
     [Inject]
     private IWorkspaceAppService WorkspaceAppService
     {
-        get => kT7MMk97Hg;
-        set => kT7MMk97Hg = value;
+        get => _workspaceAppService;
+        set => _workspaceAppService = value;
     }
+
+    private NavigationManager _navigationManager = default!;
+
+    private IMcpServerAppService _mcpServerAppService = default!;
+
+    private IWorkspaceAppService _workspaceAppService = default!;
 
     private List<BreadcrumbItem> _breadcrumbItems = new();
 
     private List<ChatListItem> _chats = new();
+
+    private bool _isChatsLoading = true;
 
     private bool _isWorkspaceSettingsModalVisible = true;
 
@@ -76,9 +84,9 @@ public partial class Chat : AIManagementComponentBase
 
     private bool IsChatSelected(ChatListItem chat)
     {
-        // The chat list marks one item active by comparing against EvdMfgLhIf, which the list
+        // The chat list marks one item active by comparing against _currentChatId, which the list
         // item's click handler assigns.
-        return chat.Id == EvdMfgLhIf;
+        return chat.Id == _currentChatId;
     }
 
     /// <summary>

@@ -51,14 +51,14 @@ public partial class Chat : AIManagementComponentBase
             {
                 // Marks the row as current through both the Active parameter and the "active"
                 // class.
-                var isActive = chat.Id == _conversationId;
+                var isActive = chat.Id == _currentChatId;
                 __builder.OpenComponent<ListGroupItem>(12);
                 __builder.AddComponentParameter(13, "Active", isActive);
                 __builder.AddComponentParameter(14, "Style", "cursor:pointer;");
                 __builder.AddComponentParameter(15, "Class", isActive ? "active" : "");
                 // foreach gives each pass its own chat variable, so every handler created in this
                 // loop acts on its own conversation, not on the last one in the list.
-                __builder.AddComponentParameter(16, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => SelectConversationAsync(chat.Id)));
+                __builder.AddComponentParameter(16, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => ActivateChatAsync(chat.Id)));
                 __builder.AddAttribute(17, "ChildContent", (RenderFragment)(item =>
                 {
                     item.OpenComponent<Div>(18);
@@ -66,33 +66,32 @@ public partial class Chat : AIManagementComponentBase
                     item.AddComponentParameter(20, "Flex", Flex.JustifyContent.Between.AlignItems.Center);
                     item.AddAttribute(21, "ChildContent", (RenderFragment)(row =>
                     {
-                        // Only one row is in edit mode at a time. A null or empty _editingChatId
+                        // Only one row is in edit mode at a time. A null or empty RenamingChatId
                         // means no row is being renamed, so every chat shows its plain name.
-                        if (!string.IsNullOrEmpty(_editingChatId) && _editingChatId == chat.Id)
+                        if (!string.IsNullOrEmpty(RenamingChatId) && RenamingChatId == chat.Id)
                         {
                             row.OpenComponent<TextInput>(22);
                             row.AddComponentParameter(23, "Size", (Size?)Size.Small);
-                            // Losing focus commits the rename. The key handlers receive the chat
-                            // id because this delegate does not carry one.
-                            row.AddComponentParameter(24, "Blur", EventCallback.Factory.Create<FocusEventArgs>(this, OnRenameCommitAsync));
-                            row.AddComponentParameter(25, "KeyPress", EventCallback.Factory.Create<KeyboardEventArgs>(this, (KeyboardEventArgs e) => OnRenameKeyPressAsync(e, chat.Id)));
-                            row.AddComponentParameter(26, "KeyDown", EventCallback.Factory.Create<KeyboardEventArgs>(this, (KeyboardEventArgs e) => OnRenameKeyDownAsync(e, chat.Id)));
+                            // Losing focus commits the rename.
+                            row.AddComponentParameter(24, "Blur", EventCallback.Factory.Create<FocusEventArgs>(this, CommitRenameChatAsync));
+                            row.AddComponentParameter(25, "KeyPress", EventCallback.Factory.Create<KeyboardEventArgs>(this, (KeyboardEventArgs e) => HandleEnterKeyAsync(e)));
+                            row.AddComponentParameter(26, "KeyDown", EventCallback.Factory.Create<KeyboardEventArgs>(this, (KeyboardEventArgs e) => HandleEscapeKeyAsync(e)));
                             // Stops clicks inside the rename box from bubbling up to the item's
                             // onclick, which would otherwise select the conversation while it is
                             // being renamed.
                             row.AddEventStopPropagationAttribute(27, "onclick", true);
-                            row.AddComponentParameter(28, "Value", _editingTitleValue);
-                            row.AddComponentParameter(29, "ValueChanged", EventCallback.Factory.Create<string>(this, (string c) => { _editingTitleValue = c; }));
+                            row.AddComponentParameter(28, "Value", _editingChatName);
+                            row.AddComponentParameter(29, "ValueChanged", EventCallback.Factory.Create<string>(this, (string c) => { _editingChatName = c; }));
                             // ValueExpression is needed alongside Value and ValueChanged so the
-                            // input can bind to _editingTitleValue and report validation against
+                            // input can bind to _editingChatName and report validation against
                             // it.
-                            row.AddComponentParameter(30, "ValueExpression", (Expression<Func<string>>)(() => _editingTitleValue));
+                            row.AddComponentParameter(30, "ValueExpression", (Expression<Func<string>>)(() => _editingChatName));
                             // Keys the input by chat id, so moving edit mode to another row
                             // creates a fresh input instead of reusing the previous row's one.
                             row.SetKey(chat.Id);
-                            // Only the row in edit mode renders this input, so _renameInputRef
+                            // Only the row in edit mode renders this input, so _editingChatNameInput
                             // points at the input of the chat being renamed.
-                            row.AddComponentReferenceCapture(31, component => _renameInputRef = (TextInput)component);
+                            row.AddComponentReferenceCapture(31, component => _editingChatNameInput = (TextInput)component);
                             row.CloseComponent();
                         }
                         else
@@ -141,7 +140,7 @@ public partial class Chat : AIManagementComponentBase
                             actions.AddComponentParameter(61, "Padding", Padding.Is1);
                             actions.AddComponentParameter(62, "TextColor", TextColor.Danger);
                             actions.AddComponentParameter(63, "Title", "Delete");
-                            actions.AddComponentParameter(64, "Clicked", EventCallback.Factory.Create<MouseEventArgs>(this, () => OnDeleteAsync(chat.Id)));
+                            actions.AddComponentParameter(64, "Clicked", EventCallback.Factory.Create<MouseEventArgs>(this, () => HandleDeleteChatAsync(chat.Id)));
                             // Stops propagation so pressing Delete does not first select the
                             // conversation that is being removed.
                             actions.AddEventStopPropagationAttribute(65, "onclick", true);
@@ -221,7 +220,7 @@ public partial class Chat : AIManagementComponentBase
             __builder.AddComponentParameter(19, "WorkspaceName", WorkspaceName);
             // Passes the selected conversation id, so selecting another chat in the sidebar
             // changes what the chat client shows.
-            __builder.AddComponentParameter(20, "ConversationId", _conversationId);
+            __builder.AddComponentParameter(20, "ConversationId", _currentChatId);
             __builder.AddComponentParameter(21, "ShowStreamCheckbox", true);
             // Streaming is on by default, and the checkbox lets the user turn it off.
             __builder.AddComponentParameter(22, "UseStreaming", true);
@@ -229,7 +228,7 @@ public partial class Chat : AIManagementComponentBase
             // Raised by the chat client when the first message of a conversation is sent.
             __builder.AddComponentParameter(24, "OnFirstMessage", EventCallback.Factory.Create<ChatClientChat.FirstMessageEventArgs>(this, OnFirstMessageAsync));
             // Keeps a reference to the chat client so this page can call into it directly.
-            __builder.AddComponentReferenceCapture(25, component => _chatComponent = (ChatClientChat)component);
+            __builder.AddComponentReferenceCapture(25, component => _chatClientChat = (ChatClientChat)component);
             __builder.CloseComponent();
             __builder.CloseElement();
         }
@@ -254,8 +253,8 @@ public partial class Chat : AIManagementComponentBase
                     header.CloseComponent();
                     header.OpenComponent<CloseButton>(9);
                     // The header close button hides the modal directly, while Cancel goes through
-                    // EditModalCloseClickedAsync.
-                    header.AddComponentParameter(10, "Clicked", EventCallback.Factory.Create<MouseEventArgs>(this, () => EditingModal.Hide()));
+                    // CloseEditWorkspaceModalAsync.
+                    header.AddComponentParameter(10, "Clicked", EventCallback.Factory.Create<MouseEventArgs>(this, () => WorkspaceSettingsModal.Hide()));
                     header.CloseComponent();
                 }));
                 form.CloseComponent();
@@ -279,7 +278,7 @@ public partial class Chat : AIManagementComponentBase
                         {
                             items.OpenComponent<Tab>(21);
                             // These tab names are the values EditModalSelectedTab holds. They must
-                            // match the panel names that RenderEditModalTabContents uses, or the
+                            // match the panel names that BuildWorkspaceTabs uses, or the
                             // tab will show no content.
                             items.AddComponentParameter(22, "Name", "Basics");
                             items.AddAttribute(23, "ChildContent", (RenderFragment)(tab => tab.AddContent(24, L["Basics"])));
@@ -302,7 +301,7 @@ public partial class Chat : AIManagementComponentBase
                         }));
                         // The tab panels are rendered separately, but they stay inside Validations
                         // so their fields are validated against EditingEntity.
-                        validations.AddAttribute(37, "Content", (RenderFragment)RenderEditModalTabContents);
+                        validations.AddAttribute(37, "Content", (RenderFragment)BuildWorkspaceTabs);
                         validations.CloseComponent();
                     }));
                     // Captures the Validations instance so the page can run validation on the
@@ -317,10 +316,11 @@ public partial class Chat : AIManagementComponentBase
                 {
                     footer.OpenComponent<Button>(41);
                     footer.AddComponentParameter(42, "Color", Color.Secondary);
-                    footer.AddComponentParameter(43, "Clicked", EventCallback.Factory.Create<MouseEventArgs>(this, async () => await EditModalCloseClickedAsync()));
+                    footer.AddComponentParameter(43, "Clicked", EventCallback.Factory.Create<MouseEventArgs>(this, async () => await CloseEditWorkspaceModalAsync()));
                     footer.AddAttribute(44, "ChildContent", (RenderFragment)(cancel => cancel.AddContent(45, L["Cancel"])));
                     footer.CloseComponent();
                     footer.OpenComponent<SubmitButton>(46);
+                    footer.AddComponentParameter(47, "Clicked", EventCallback.Factory.Create(this, UpdateOrNavigateToWorkspaceAsync));
                     footer.CloseComponent();
                 }));
                 form.CloseComponent();

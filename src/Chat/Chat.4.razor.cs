@@ -9,19 +9,9 @@ using Volo.AIManagement.Workspaces;
 
 namespace Volo.AIManagement.Blazor.Pages.AIManagement.Chat;
 
-[Route("/ai-management/workspaces/{WorkspaceName}")]
 [Authorize("AIManagement.Workspaces.Playground")]
 public partial class Chat : AIManagementComponentBase
 {
-    protected WorkspaceUpdateInput EditingEntity { get; set; } = default!;
-    protected WorkspaceDetailDto EditingEntityDto { get; set; } = default!;
-    protected List<WorkspaceProviderDto> ProvidersData { get; set; } = default!;
-    /// <summary>
-    /// Provider fields are locked only for a built-in workspace whose system configuration is not
-    /// overridden. A null Dto counts as not built-in, so on first render the fields stay editable.
-    /// </summary>
-    protected bool IsProviderFieldDisabled => EditingEntityDto is { IsSystem: true } && !EditingEntity.OverrideSystemConfiguration;
-
     /// <summary>
     /// Builds the four workspace tabs. Each TabPanel Name is the key the tab set uses to select it,
     /// so renaming one breaks selection of that tab.
@@ -149,7 +139,7 @@ public partial class Chat : AIManagementComponentBase
                 // The checkbox calls a handler rather than setting the flag inline. This lets a
                 // change to the override be followed by more work than the assignment, such as a
                 // re-render that recomputes the lock and the validator.
-                fieldBuilder.AddComponentParameter(289, "ValueChanged", EventCallback.Factory.Create<bool>(this, OnOverrideSystemConfigurationChangedAsync));
+                fieldBuilder.AddComponentParameter(289, "ValueChanged", EventCallback.Factory.Create<bool>(this, OnEditModalOpenValueChangedAsync));
                 fieldBuilder.AddAttribute(290, "ChildContent", (RenderFragment)(checkBuilder => checkBuilder.AddContent(291, L["OverrideSystemConfiguration"].Value)));
                 fieldBuilder.CloseComponent();
             }));

@@ -12,34 +12,26 @@ namespace Volo.AIManagement.Blazor.Pages.AIManagement.Chat;
 
 public partial class Chat : AIManagementComponentBase
 {
+    protected McpServerTestConnectionResultDto? McpServerToolsResult { get; set; }
+
     /// <summary>
-    /// Re-renders before showing so the modal's markup reflects the latest state; the null check
-    /// skips showing when the modal reference is not yet bound.
+    /// Reads the tools of a connected server by connecting to it, then shows them.
     /// </summary>
-    private async Task OpenMcpServerConnectionModalAsync()
+    private async Task ShowMcpServerToolsAsync(Volo.AIManagement.Workspaces.WorkspaceMcpServerDto mcpServerConnection)
     {
-        StateHasChanged();
-        if (McpServerConnectionModal is not null)
+        try
         {
-            await McpServerConnectionModal.Show();
+            McpServerToolsResult = await McpServerAppService.TestConnectionAsync(mcpServerConnection.McpServerId);
+            await OpenMcpServerToolsModalAsync();
+        }
+        catch (Exception ex)
+        {
+            await HandleErrorAsync(ex);
         }
     }
 
     /// <summary>
-    /// The Connect button stays disabled while SelectedMcpServerId is Guid.Empty or a connection is
-    /// in progress.
-    /// </summary>
-    private async Task OpenSelectMcpServerModalAsync()
-    {
-        StateHasChanged();
-        if (SelectMcpServerModal is not null)
-        {
-            await SelectMcpServerModal.Show();
-        }
-    }
-
-    /// <summary>
-    /// Same order as the other openers: re-render first, then show if the reference exists.
+    /// Re-renders first, then shows the modal if its reference exists.
     /// </summary>
     private async Task OpenMcpServerToolsModalAsync()
     {

@@ -6,19 +6,14 @@ using System.Linq;
 using System.Threading.Tasks;
 using Volo.Abp.BlazoriseUI.Components;
 using Volo.AIManagement.McpServers;
-using Volo.AIManagement.Settings;
 using Volo.AIManagement.Workspaces;
-using Volo.AIManagement.Blazor.Pages.AIManagement.Chat.Components.Embedder;
-using Volo.AIManagement.Client.Blazor.Pages.AIManagement.Chat.Components;
 using Volo.Abp.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Forms;
 using Volo.Abp.Application.Dtos;
 using Microsoft.JSInterop;
-using Volo.AIManagement.ApiKeys;
 
 namespace Volo.AIManagement.Blazor.Pages.AIManagement.Chat;
 
-[Route("/ai-management/workspaces/{WorkspaceName}")]
 [Authorize("AIManagement.Workspaces.Playground")]
 public partial class Chat : AIManagementComponentBase
 {
@@ -26,9 +21,9 @@ public partial class Chat : AIManagementComponentBase
     {
         EditingEntity = new WorkspaceUpdateInput();
         EditingEntityDto = null;
-        if (EditWorkspaceModal != null)
+        if (WorkspaceSettingsModal != null)
         {
-            await EditWorkspaceModal.Hide();
+            await WorkspaceSettingsModal.Hide();
         }
     }
 
@@ -36,7 +31,7 @@ public partial class Chat : AIManagementComponentBase
     {
         // Reuse an existing unsaved chat instead of adding another, so repeated clicks never pile
         // up empty conversations.
-        var newChat = chatList.FirstOrDefault(c => !c.IsPersisted);
+        var newChat = _chats.FirstOrDefault(c => !c.IsPersisted);
         if (newChat != null)
         {
             await ActivateChatAsync(newChat.Id);
@@ -45,12 +40,12 @@ public partial class Chat : AIManagementComponentBase
 
         // The id is "chat-" plus the current Unix time in milliseconds.
         var newId = $"chat-{DateTimeOffset.UtcNow.ToUnixTimeMilliseconds()}";
-        var defaultTitle = GetDefaultChatName();
-        chatList.Add(new ChatListItem { Id = newId, Name = defaultTitle });
+        var defaultTitle = GetNewChatName();
+        _chats.Add(new ChatListItem { Id = newId, Name = defaultTitle });
         
-        if (ChatComponent != null)
+        if (_chatClientChat != null)
         {
-            await ChatComponent.CreateConversationAsync(newId);
+            await _chatClientChat.CreateConversationAsync(newId);
         }
 
         await ActivateChatAsync(newId);
@@ -64,32 +59,32 @@ public partial class Chat : AIManagementComponentBase
             return;
         }
 
-        chatList = chatList.Where(c => c.Id != id).ToList();
-        await SaveChatListAsync();
+        _chats = _chats.Where(c => c.Id != id).ToList();
+        await PersistMessagesAsync();
         
-        // These keys must match the format used when the chat was stored, session secret included,
+        // These keys must match the format used when the chat was stored, user id included,
         // or the entries stay behind in browser storage.
-        var messagesStorageKey = $"ai-chat-history-{WorkspaceName}-{_sessionSecret}-{id}";
-        var modelStorageKey = $"ai-chat-model-{WorkspaceName}-{_sessionSecret}-{id}";
+        var messagesStorageKey = $"ai-chat-history-{WorkspaceName}-{_currentUserId}-{id}";
+        var modelStorageKey = $"ai-chat-model-{WorkspaceName}-{_currentUserId}-{id}";
         
         await RemoveLocalStorageItemAsync(messagesStorageKey);
         await RemoveLocalStorageItemAsync(modelStorageKey);
 
         // If the active chat was deleted, fall back to the first chat in display order, or clear
         // the pane when none remain.
-        if (_activeChatId == id)
+        if (_currentChatId == id)
         {
-            if (chatList.Any())
+            if (_chats.Any())
             {
-                var firstChat = GetOrderedChatList()[0];
+                var firstChat = GetChatListNewestFirst()[0];
                 await ActivateChatAsync(firstChat.Id);
             }
             else
             {
-                _activeChatId = null;
-                if (ChatComponent != null)
+                _currentChatId = null;
+                if (_chatClientChat != null)
                 {
-                    await ChatComponent.SwitchConversationAsync(null);
+                    await _chatClientChat.SwitchConversationAsync(null);
                 }
             }
         }
@@ -97,7 +92,7 @@ public partial class Chat : AIManagementComponentBase
         await InvokeAsync(StateHasChanged);
     }
 
-    private async Task HandleMcpServerChipClicked(Volo.AIManagement.McpServers.McpServerDto mcpServer)
+    private async Task ConnectMcpServerAsync(Volo.AIManagement.McpServers.McpServerDto mcpServer)
     {
         if (Workspace == null) return;
 
@@ -106,7 +101,7 @@ public partial class Chat : AIManagementComponentBase
             IsConnectingMcpServer = true;
             await InvokeAsync(StateHasChanged);
 
-            await AIManagementWorkspaceAppService.AddMcpServerConnectionAsync(Workspace.Id, new WorkspaceMcpServerConnectionInput
+            await WorkspaceAppService.AddMcpServerConnectionAsync(Workspace.Id, new WorkspaceMcpServerConnectionInput
             {
                 McpServerId = mcpServer.Id
             });

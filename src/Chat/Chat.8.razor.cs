@@ -6,17 +6,15 @@ using System.Text.Json;
 using System.Threading.Tasks;
 using Blazorise;
 using Blazorise.DataGrid;
-using Blazorise.Extensions;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Web;
 using Microsoft.AspNetCore.Components.Web.Virtualization;
-using Volo.AIManagement.Client.Blazor.Components.ChatClientChat;
+using static Volo.AIManagement.Client.Blazor.Components.ChatClientChat;
 using Volo.AIManagement.Workspaces;
 
 namespace Volo.AIManagement.Blazor.Pages.AIManagement.Chat;
 
-[Route("/ai-management/workspaces/{WorkspaceName}")]
 [Authorize("AIManagement.Workspaces.Playground")]
 public partial class Chat : AIManagementComponentBase
 {
@@ -24,29 +22,36 @@ public partial class Chat : AIManagementComponentBase
     {
         if (e.Key == "Enter")
         {
-            await TYgcRkdJqG();
+            await CommitRenameChatAsync();
         }
     }
 
     /// <summary>
-    /// Escape clears the pending selection and input, then re-renders.
+    /// Escape clears the pending rename and input, then re-renders.
     /// </summary>
     private async Task HandleEscapeKeyAsync(KeyboardEventArgs e)
     {
         if (e.Key == "Escape")
         {
-            EvdMfgLhIf = null;
-            HN7MNJOn2g = null;
-            u6VMd3ZVWT = string.Empty;
+            RenamingChatId = null;
+            _editingChatNameInput = null;
+            _editingChatName = string.Empty;
             await InvokeAsync(StateHasChanged);
         }
+    }
+
+    private async Task LoadDataAsync()
+    {
+        await LoadProvidersAsync();
+        await LoadEmbedderProvidersAsync();
+        await LoadVectorStoreProvidersAsync();
     }
 
     private async Task LoadProvidersAsync()
     {
         try
         {
-            var workspace = await zJt40PnOph.GetProvidersAsync(new WorkspaceGetProvidersInput());
+            var workspace = await WorkspaceAppService.GetProvidersAsync(new WorkspaceGetProvidersInput());
             ProvidersData = workspace.Items.ToList();
         }
         catch (Exception ex)
@@ -59,7 +64,7 @@ public partial class Chat : AIManagementComponentBase
     {
         try
         {
-            var workspace = await zJt40PnOph.GetEmbedderProvidersAsync();
+            var workspace = await WorkspaceAppService.GetEmbedderProvidersAsync();
             EmbedderProvidersData = workspace.Items.ToList();
         }
         catch (Exception ex)
@@ -72,7 +77,7 @@ public partial class Chat : AIManagementComponentBase
     {
         try
         {
-            var workspace = await zJt40PnOph.GetVectorStoreProvidersAsync();
+            var workspace = await WorkspaceAppService.GetVectorStoreProvidersAsync();
             VectorStoreProvidersData = workspace.Items.ToList();
         }
         catch (Exception ex)
@@ -87,14 +92,14 @@ public partial class Chat : AIManagementComponentBase
     /// </summary>
     private async Task SelectOrCreateConversationAsync()
     {
-        if (!hra4Jfc9XD.Any())
+        if (!_chats.Any())
         {
-            await khlcSgXZQI();
+            await HandleNewChatAsync();
         }
         else
         {
-            var item = JwfcOJvvSj();
-            await ptmcpFZb6L(item[0].Id);
+            var item = GetChatListNewestFirst();
+            await ActivateChatAsync(item[0].Id);
         }
         await InvokeAsync(StateHasChanged);
     }
@@ -106,7 +111,7 @@ public partial class Chat : AIManagementComponentBase
     /// </summary>
     private async Task LoadConversationsAsync()
     {
-        var cache = D3FciJRMSn();
+        var cache = GetChatListStorageKey();
         var json = await GetStorageValueAsync(cache);
         var needsSave = false;
 
@@ -117,7 +122,7 @@ public partial class Chat : AIManagementComponentBase
                 // A JSON "null" payload deserializes to null and is treated as an empty list
                 // rather than an error.
                 var items = JsonSerializer.Deserialize<List<ChatListItem>>(json, (JsonSerializerOptions)null) ?? new List<ChatListItem>();
-                hra4Jfc9XD = new List<ChatListItem>(items.Count);
+                _chats = new List<ChatListItem>(items.Count);
                 foreach (var item in items)
                 {
                     if (string.IsNullOrWhiteSpace(item.Id))
@@ -128,28 +133,28 @@ public partial class Chat : AIManagementComponentBase
 
                     if (string.IsNullOrWhiteSpace(item.Name))
                     {
-                        item.Name = k99cKBuTE5();
+                        item.Name = GetNewChatName();
                         needsSave = true;
                     }
                     // Everything read from storage counts as persisted.
                     item.IsPersisted = true;
-                    hra4Jfc9XD.Add(item);
+                    _chats.Add(item);
                 }
             }
             catch
             {
-                hra4Jfc9XD = new List<ChatListItem>();
+                _chats = new List<ChatListItem>();
                 needsSave = true;
             }
         }
         else
         {
-            hra4Jfc9XD = new List<ChatListItem>();
+            _chats = new List<ChatListItem>();
         }
 
         if (needsSave)
         {
-            await sVcckpvK7G();
+            await PersistMessagesAsync();
         }
     }
 
@@ -170,14 +175,14 @@ public partial class Chat : AIManagementComponentBase
         // Newlines are replaced after truncation, so a line break inside the kept text still
         // becomes a single space.
         message = message.Replace("\n", " ");
-        var matched = hra4Jfc9XD.FirstOrDefault(c => c.Id == args.ConversationId);
+        var matched = _chats.FirstOrDefault(c => c.Id == args.ConversationId);
 
         if (matched != null)
         {
             matched.Name = message;
             matched.IsPersisted = true;
 
-            await sVcckpvK7G();
+            await PersistMessagesAsync();
             await InvokeAsync(StateHasChanged);
         }
     }

@@ -24,17 +24,17 @@ public partial class Chat
         {
             // Stored messages load before the chat history so the history can start from them. The
             // finally block always clears the loading flag, even when a load throws.
-            await LoadStoredMessagesAsync();
-            await LoadChatHistoryAsync();
+            await LoadConversationsAsync();
+            await SelectOrCreateConversationAsync();
         }
         finally
         {
-            IsLoading = false;
+            _isChatsLoading = false;
             await InvokeAsync(StateHasChanged);
         }
     }
 
-    protected async override Task SetPermissionsAsync()
+    protected async Task SetPermissionsAsync()
     {
         HasUpdatePermission = await AuthorizationService.IsGrantedAsync("AIManagement.Workspaces.Update");
         HasDataSourcePermission = await AuthorizationService.IsGrantedAsync("AIManagement.WorkspaceDataSources");
@@ -56,9 +56,9 @@ public partial class Chat
         try
         {
             // Clears any data-source state left over from the previous time the editor was opened.
-            if (DataSourceDialog != null)
+            if (EditValidations != null)
             {
-                await DataSourceDialog.ClearAll();
+                await EditValidations.ClearAll();
             }
 
             EditingEntityDto = Workspace;
@@ -75,9 +75,9 @@ public partial class Chat
             EditModalSelectedTab = "Basics";
             ShowEditApiKeyPassword = false;
             ShowEditEmbedderApiKeyPassword = false;
-            await LoadAvailableApiKeysAsync();
-            await LoadAvailableModelsAsync();
-            await LoadAvailableEmbedderModelsAsync();
+            await LoadProvidersAsync();
+            await LoadEmbedderProvidersAsync();
+            await LoadVectorStoreProvidersAsync();
             await InvokeAsync(ShowEditWorkspaceModalAsync);
         }
         catch (Exception ex)
@@ -86,24 +86,29 @@ public partial class Chat
         }
     }
 
-    private async Task RemoveValueFromLocalStorage(string key)
+    private Task ShowEditWorkspaceModalAsync()
+    {
+        return WorkspaceSettingsModal?.Show() ?? Task.CompletedTask;
+    }
+
+    private async Task RemoveLocalStorageItemAsync(string key)
     {
         await LocalStorageService.RemoveItemAsync(key);
     }
 
-    private async Task StartRenameChatAsync(string chatId, string currentName)
+    private async Task StartRenameAsync(string chatId, string currentName)
     {
         // Switching first makes the renamed chat the current one before the rename input is shown.
-        await SwitchConversationAsync(chatId);
+        await ActivateChatAsync(chatId);
         RenamingChatId = chatId;
-        RenamingChatName = currentName;
+        _editingChatName = currentName;
         await InvokeAsync(StateHasChanged);
 
         // The input reference may still be null if it has not rendered yet, so focusing is skipped
         // in that case.
-        if (RenameChatInput != null)
+        if (_editingChatNameInput != null)
         {
-            await RenameChatInput.Focus(true);
+            await _editingChatNameInput.Focus(true);
         }
     }
 
@@ -113,18 +118,18 @@ public partial class Chat
         if (string.IsNullOrEmpty(RenamingChatId))
             return;
 
-        var chat = Chats.FirstOrDefault(x => x.Id == RenamingChatId);
+        var chat = _chats.FirstOrDefault(x => x.Id == RenamingChatId);
         if (chat != null)
         {
             // A blank name is rejected and the chat keeps its old name. The input is reset to that
             // old name.
-            if (string.IsNullOrWhiteSpace(RenamingChatName))
+            if (string.IsNullOrWhiteSpace(_editingChatName))
             {
-                RenamingChatName = chat.Name;
+                _editingChatName = chat.Name;
             }
             else
             {
-                chat.Name = RenamingChatName.Trim();
+                chat.Name = _editingChatName.Trim();
 
                 // Only persisted chats are written back to storage. A chat that was never saved
                 // stays in memory only.
@@ -136,16 +141,16 @@ public partial class Chat
         }
 
         RenamingChatId = null;
-        RenameChatInput = null;
+        _editingChatNameInput = null;
         await InvokeAsync(StateHasChanged);
     }
 
     private async Task PersistMessagesAsync()
     {
-        var storageKey = GetChatStorageKey();
+        var storageKey = GetChatListStorageKey();
         // Chats that are not persisted or have a blank Id are left out, so they are dropped from
         // storage on each save.
-        var chatsToSave = Chats
+        var chatsToSave = _chats
             .Where(chat => chat.IsPersisted && !string.IsNullOrWhiteSpace(chat.Id))
             .ToList();
         var serializedChats = JsonSerializer.Serialize(chatsToSave);
@@ -157,12 +162,12 @@ public partial class Chat
         await LocalStorageService.SetItemAsync(key, value);
     }
 
-    private async Task SwitchConversationAsync(string id)
+    private async Task ActivateChatAsync(string id)
     {
-        CurrentConversationId = id;
-        if (ChatHistoryRef != null)
+        _currentChatId = id;
+        if (_chatClientChat != null)
         {
-            await ChatHistoryRef.SwitchConversationAsync(id);
+            await _chatClientChat.SwitchConversationAsync(id);
         }
 
         await InvokeAsync(StateHasChanged);

@@ -9,7 +9,6 @@ using Microsoft.AspNetCore.Components.Web;
 using Volo.Abp;
 using Volo.Abp.Application.Dtos;
 using Volo.Abp.Application.Services;
-using Volo.Abp.AspNetCore.Components.Web.Theming.ApplicationLayouts;
 using Volo.AIManagement.Workspaces;
 using Volo.AIManagement.McpServers;
 
@@ -24,7 +23,7 @@ public partial class Chat : AIManagementComponentBase
     {
         try
         {
-            if ((EditingForm is null || await EditingForm.ValidateAll()) &&
+            if ((EditValidations is null || await EditValidations.ValidateAll()) &&
                 Workspace is not null)
             {
                 var result = await WorkspaceAppService.UpdateAsync(Workspace.Id, EditingEntity);
@@ -38,7 +37,7 @@ public partial class Chat : AIManagementComponentBase
                 // stored values.
                 Workspace = result;
                 
-                await LoadMcpServersAsync();
+                await LoadWorkspaceMcpServersAsync();
                 
                 if (navigationRequired)
                 {

@@ -41,29 +41,32 @@ public partial class Chat : AIManagementComponentBase
     private ChatClientChat? _chatClientChat;
     private string? _currentChatId;
     private string? _currentUserId;
-    private Modal? _editModal;
+    private Modal? WorkspaceSettingsModal;
     private Validations? EditValidations;
     private string? _editingChatName;
     private TextInput? _editingChatNameInput;
 
     protected WorkspaceDetailDto? Workspace { get; set; }
-    protected List<BreadcrumbItem> BreadcrumbItems { get => wlJ4ttqCwl; set => wlJ4ttqCwl = value; }
+    protected List<BreadcrumbItem> BreadcrumbItems { get => _breadcrumbItems; set => _breadcrumbItems = value; }
 
     
-    protected WorkspaceUpdateInput? EditingEntity { get => RDn4z1AxCD; set => RDn4z1AxCD = value; }
+    protected WorkspaceUpdateInput? EditingEntity { get => _editWorkspaceModel; set => _editWorkspaceModel = value; }
     protected WorkspaceDetailDto? EditingEntityDto { get; set; }
-    protected string? EditModalSelectedTab { get => qhnMXuVvwG; set => qhnMXuVvwG = value; }
-    protected List<WorkspaceProviderDto>? ProvidersData { get => plIMBJNCeo; set => plIMBJNCeo = value; }
-    protected List<EmbedderProviderDto>? EmbedderProvidersData { get => A0dMnLMSpM; set => A0dMnLMSpM = value; }
-    protected List<VectorStoreProviderDto>? VectorStoreProvidersData { get => ISlMQlMovU; set => ISlMQlMovU = value; }
+    protected string? EditModalSelectedTab { get => _activeWizardTab; set => _activeWizardTab = value; }
+    protected List<WorkspaceProviderDto>? ProvidersData { get => _availableLlmProviders; set => _availableLlmProviders = value; }
+    protected List<EmbedderProviderDto>? EmbedderProvidersData { get => _availableEmbedderProviders; set => _availableEmbedderProviders = value; }
+    protected List<VectorStoreProviderDto>? VectorStoreProvidersData { get => _availableVectorStoreProviders; set => _availableVectorStoreProviders = value; }
     protected bool HasUpdatePermission { get; set; }
+    protected bool HasDataSourcePermission { get; set; }
     private bool IsEditingChatName { get; set; }
+    private string? RenamingChatId { get; set; }
     protected bool ShowEditApiKeyPassword { get; set; }
     protected bool ShowEditEmbedderApiKeyPassword { get; set; }
     protected Modal? McpServerConnectionModal { get; set; }
     protected Modal? SelectMcpServerModal { get; set; }
-    protected List<WorkspaceMcpServerDto> WorkspaceMcpServers { get => VqUMFgUbA4; set => VqUMFgUbA4 = value; }
-    protected List<McpServerDto> AvailableMcpServers { get => CdVMTs0vth; set => CdVMTs0vth = value; }
+    protected Modal? McpServerToolsModal { get; set; }
+    protected List<WorkspaceMcpServerDto> WorkspaceMcpServers { get => _workspaceMcpServers; set => _workspaceMcpServers = value; }
+    protected List<McpServerDto> AvailableMcpServers { get => _availableMcpServers; set => _availableMcpServers = value; }
     protected Guid SelectedMcpServerId { get; set; }
     protected bool IsConnectingMcpServer { get; set; }
 
@@ -79,7 +82,7 @@ public partial class Chat : AIManagementComponentBase
             // The workspace is looked up by the route name. If the lookup throws, the catch skips
             // data loading and breadcrumbs, so Workspace stays null, which the Workspace null
             // checks below account for.
-            Workspace = await AppService.GetByNameAsync(WorkspaceName);
+            Workspace = await WorkspaceAppService.GetByNameAsync(WorkspaceName);
             
             await LoadDataAsync();
             await SetBreadcrumbItemsAsync();
@@ -115,7 +118,7 @@ public partial class Chat : AIManagementComponentBase
     {
         // Reverses a copy, so the stored chat list stays oldest-first and only the display order
         // is flipped: stored [A, B, C] shows as [C, B, A].
-        return hra4Jfc9XD.AsEnumerable().Reverse().ToList();
+        return _chats.AsEnumerable().Reverse().ToList();
     }
 
     private string GetChatListStorageKey()
@@ -250,7 +253,8 @@ public partial class Chat : AIManagementComponentBase
         {
             // Errors are reported here and swallowed, so the caller still opens the modal with
             // whatever list was already loaded.
-            WorkspaceMcpServers = await AppService.GetMcpServerConnectionsAsync(Workspace.Id);
+            WorkspaceMcpServers = await WorkspaceAppService.GetMcpServerConnectionsAsync(Workspace.Id);
+            await LoadAvailableMcpServersAsync();
         }
         catch (Exception ex)
         {
@@ -266,23 +270,7 @@ public partial class Chat : AIManagementComponentBase
             // with a choice left over from an earlier attempt.
             SelectedMcpServerId = Guid.Empty;
             IsConnectingMcpServer = false;
-
-            // Only active servers are listed, capped at 1000. Anything past that cap never appears
-            // as a choice.
-            var mcpServers = await McpServerAppService.GetListAsync(new McpServerGetListInput
-            {
-                MaxResultCount = 1000,
-                IsActive = true
-            });
-
-            // Servers already attached to the workspace are filtered out so the same server can't
-            // be attached twice. This relies on WorkspaceMcpServers being current, which
-            // OpenMcpServerConnectionModalAsync ensures.
-            var connectedMcpServerIds = WorkspaceMcpServers.Select(x => x.McpServerId).ToHashSet();
-
-            AvailableMcpServers = mcpServers.Items
-                .Where(x => !connectedMcpServerIds.Contains(x.Id))
-                .ToList();
+            await LoadAvailableMcpServersAsync();
 
             await InvokeAsync(() => SelectMcpServerModal!.Show());
         }
@@ -292,10 +280,30 @@ public partial class Chat : AIManagementComponentBase
         }
     }
 
+    protected virtual async Task LoadAvailableMcpServersAsync()
+    {
+        // Only active servers are listed, capped at 1000. Anything past that cap never appears
+        // as a choice.
+        var mcpServers = await McpServerAppService.GetListAsync(new McpServerGetListInput
+        {
+            MaxResultCount = 1000,
+            IsActive = true
+        });
+
+        // Servers already attached to the workspace are filtered out so the same server can't
+        // be attached twice. This relies on WorkspaceMcpServers being current, which
+        // OpenMcpServerConnectionModalAsync ensures.
+        var connectedMcpServerIds = WorkspaceMcpServers.Select(x => x.McpServerId).ToHashSet();
+
+        AvailableMcpServers = mcpServers.Items
+            .Where(x => !connectedMcpServerIds.Contains(x.Id))
+            .ToList();
+    }
+
     protected virtual async Task CloseSelectMcpServerModalAsync()
     {
+        // The list stays: the inline picker of the connections modal shows it too.
         SelectedMcpServerId = Guid.Empty;
-        AvailableMcpServers = new List<McpServerDto>();
 
         if (SelectMcpServerModal != null)
         {
@@ -337,12 +345,3 @@ public partial class Chat : AIManagementComponentBase
     #endregion
 }
 
-/// <summary>
-/// One entry in the per-user chat list that is kept in local storage under GetChatListStorageKey.
-/// </summary>
-public class ChatListItem
-{
-    public string? Id { get; set; }
-    public string Name { get; set; }
-    public DateTime Timestamp { get; set; }
-}
