@@ -47,7 +47,7 @@ public partial class Chat : AIManagementComponentBase
         }
         else
         {
-            foreach (var chat in _chats)
+            foreach (var chat in GetChatListNewestFirst())
             {
                 // Marks the row as current through both the Active parameter and the "active"
                 // class.
