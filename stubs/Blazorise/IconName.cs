@@ -4,7 +4,8 @@ namespace Blazorise;
 public enum IconName
 {
     Add, Share, Check, CheckCircle, Times, TimesCircle, Wrench, InfoCircle, ChevronUp, ChevronDown,
-    Eye, EyeSlash, Copy, Lock, Unlock
+    Eye, EyeSlash, Copy, Lock, Unlock, ArrowLeft, Edit, Gear, DatabaseEdit, AppleActivity, Braces, Database, Plugins,
+    Close, Delete, Pencil, Info
 }
 
 public static class IconNames
@@ -27,6 +28,18 @@ public static class IconNames
         IconName.Copy => "fa fa-copy",
         IconName.Lock => "fa fa-lock",
         IconName.Unlock => "fa fa-unlock",
+        IconName.ArrowLeft => "fa fa-arrow-left",
+        IconName.Edit => "fa fa-edit",
+        IconName.Gear => "fa fa-cog",
+        IconName.DatabaseEdit => "fa fa-database",
+        IconName.AppleActivity => "fa fa-heartbeat",
+        IconName.Braces => "fa fa-code",
+        IconName.Database => "fa fa-database",
+        IconName.Plugins => "fa fa-plug",
+        IconName.Close => "fa fa-times",
+        IconName.Delete => "fa fa-trash",
+        IconName.Pencil => "fa fa-pencil-alt",
+        IconName.Info => "fa fa-info",
         _ => name?.ToString() ?? string.Empty
     };
 }

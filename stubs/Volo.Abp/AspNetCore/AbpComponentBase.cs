@@ -1,5 +1,5 @@
 // Stand-in for the framework's component base: localized texts of LocalizationResource, the
-// object mapper of ObjectMapperContext, authorization, the message and notification services, and
+// object mapper of ObjectMapperContext, authorization, the current user, the message and notification services, and
 // error handling that shows the error in a message dialog.
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Components;
@@ -8,6 +8,7 @@ using Microsoft.Extensions.Localization;
 using Volo.Abp.AspNetCore.Components.Messages;
 using Volo.Abp.AspNetCore.Components.Notifications;
 using Volo.Abp.ObjectMapping;
+using Volo.Abp.Users;
 
 namespace Volo.Abp.AspNetCore.Components;
 
@@ -30,6 +31,8 @@ public abstract class AbpComponentBase : ComponentBase
     protected IAuthorizationService AuthorizationService => ServiceProvider.GetRequiredService<IAuthorizationService>();
 
     protected IUiMessageService Message => ServiceProvider.GetRequiredService<IUiMessageService>();
+
+    protected ICurrentUser CurrentUser => ServiceProvider.GetRequiredService<ICurrentUser>();
 
     protected IUiNotificationService Notify => ServiceProvider.GetRequiredService<IUiNotificationService>();
 
