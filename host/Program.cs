@@ -9,6 +9,8 @@ using Volo.AIManagement.Blazor;
 using Volo.AIManagement.Permissions;
 
 var builder = WebApplication.CreateBuilder(args);
+// Serves the framework's scripts (blazor.web.js) from the build output in every environment, not only Development.
+builder.WebHost.UseStaticWebAssets();
 builder.Services.AddApplication<AIManagementBlazorModule>();
 builder.Services.Configure<LocalUserOptions>(options => options.GrantedPermissions.UnionWith(AIManagementPermissions.GetAll()));
 builder.Services.AddRazorComponents().AddInteractiveServerComponents();

@@ -4,12 +4,14 @@
 using Blazorise.DataGrid;
 using Localization.Resources.AbpUi;
 using Microsoft.AspNetCore.Components;
+using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Localization;
 
 namespace Volo.Abp.BlazoriseUI.Components;
 
 public class DataGridEntityActionsColumn<TItem> : DataGridColumn<TItem>
 {
+    [ActivatorUtilitiesConstructor]
     public DataGridEntityActionsColumn()
     {
         Sortable = false;
