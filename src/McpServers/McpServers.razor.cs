@@ -191,6 +191,12 @@ public partial class McpServers : AbpCrudPageBase<IMcpServerAppService, McpServe
         EditModalSelectedTab = tabName;
     }
 
+    protected virtual async Task OnTransportFilterChanged(McpServerTransportType? transportType)
+    {
+        GetListInput.TransportType = transportType;
+        await SearchEntitiesAsync();
+    }
+
     protected virtual void ValidateCreateCommand(ValidatorEventArgs args)
     {
         ValidateCommandInput(args, NewEntity.TransportType);

@@ -7,6 +7,9 @@ namespace Blazorise;
 
 public abstract class BaseInputComponent<TValue> : BaseComponent, IValidationInput, IDisposable
 {
+    private TValue? _lastBoundValue;
+    private bool _initialized;
+
     [CascadingParameter] protected Validation? ParentValidation { get; set; }
 
     [Parameter] public string? Placeholder { get; set; }
@@ -41,7 +44,15 @@ public abstract class BaseInputComponent<TValue> : BaseComponent, IValidationInp
         }
     }
 
-    protected override void OnParametersSet() => CurrentValue = BoundValue;
+    /// <summary>The bound value is taken when the parent changes it; otherwise the input keeps what the user chose.</summary>
+    protected override void OnParametersSet()
+    {
+        if (!_initialized || !EqualityComparer<TValue>.Default.Equals(BoundValue, _lastBoundValue))
+        {
+            CurrentValue = _lastBoundValue = BoundValue;
+            _initialized = true;
+        }
+    }
 
     protected async Task SetValueAsync(TValue? value)
     {

@@ -32,6 +32,8 @@ public enum SortDirection { Default, Ascending, Descending }
 
 public enum Display { Always, None, Block, Inline, InlineBlock, Flex }
 
+public enum TooltipPlacement { Top, Bottom, Start, End }
+
 public static class BlazoriseClassNames
 {
     public static string Name(this Color color) => color == Color.Default ? "secondary" : color.ToString().ToLowerInvariant();

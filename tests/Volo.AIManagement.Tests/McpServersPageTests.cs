@@ -152,6 +152,21 @@ public class McpServersPageTests : BunitContext
     }
 
     [Fact]
+    public async Task Transport_filter_lists_the_servers_of_that_transport()
+    {
+        await Service.CreateAsync(new McpServerCreateInput { Name = "files", Command = "npx" });
+        await Service.CreateAsync(new McpServerCreateInput { Name = "remote", TransportType = McpServerTransportType.Sse, Endpoint = "http://127.0.0.1:1/sse" });
+        var page = RenderPage();
+        page.WaitForAssertion(() => Assert.Equal(2, page.FindAll("tbody tr").Count));
+
+        page.Find(".datagrid-filter-row select").Change(nameof(McpServerTransportType.Sse));
+        page.WaitForAssertion(() => Assert.Equal("remote", Names(page)));
+
+        page.Find(".datagrid-filter-row select").Change("");
+        page.WaitForAssertion(() => Assert.Equal(2, page.FindAll("tbody tr").Count));
+    }
+
+    [Fact]
     public void Query_openCreateModal_opens_the_page_with_a_fresh_create_dialog()
     {
         var page = RenderPage("?openCreateModal=true");

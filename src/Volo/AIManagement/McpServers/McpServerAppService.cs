@@ -23,6 +23,7 @@ public class McpServerAppService : IMcpServerAppService
                     || x.Name.Contains(input.Filter, StringComparison.OrdinalIgnoreCase)
                     || x.DisplayName?.Contains(input.Filter, StringComparison.OrdinalIgnoreCase) == true)
                 .Where(x => input.IsActive == null || x.IsActive == input.IsActive)
+                .Where(x => input.TransportType == null || x.TransportType == input.TransportType)
                 .Select(McpServerStoreMapper.ToDto)
                 .ToList();
             return Task.FromResult(AIManagementInMemoryStore.GetPage(servers, input));

@@ -44,4 +44,10 @@ public class McpServerCreateInput
     public string? InputSchema { get; set; }
 
     public string? ToolsConfiguration { get; set; }
+
+    public bool AutoApprove { get; set; }
+
+    public bool AllToolsAllowed { get; set; }
+
+    public bool AllToolsApprovalRequired { get; set; }
 }

@@ -44,6 +44,12 @@ public class McpServerDetailDto : ExtensibleEntityDto<Guid>
 
     public string? ToolsConfiguration { get; set; }
 
+    public bool AutoApprove { get; set; }
+
+    public bool AllToolsAllowed { get; set; }
+
+    public bool AllToolsApprovalRequired { get; set; }
+
     public List<string> Warnings { get; set; } = new();
 
     public DateTime CreationTime { get; set; }

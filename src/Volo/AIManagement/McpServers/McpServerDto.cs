@@ -14,6 +14,13 @@ public class McpServerDto : EntityDto<Guid>
 
     public bool IsActive { get; set; }
 
+    public bool AutoApprove { get; set; }
+
+    public bool AllToolsAllowed { get; set; }
+
+    /// <summary>Whether the user may edit and delete the server; every server the user adds is.</summary>
+    public bool IsEditable { get; set; } = true;
+
     public string? Command { get; set; }
 
     public string? Arguments { get; set; }

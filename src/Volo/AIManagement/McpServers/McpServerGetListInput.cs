@@ -7,4 +7,6 @@ public class McpServerGetListInput : PagedAndSortedResultRequestDto
     public string? Filter { get; set; }
 
     public bool? IsActive { get; set; }
+
+    public McpServerTransportType? TransportType { get; set; }
 }

@@ -31,6 +31,9 @@ public class McpServerUpdateInput : IHasConcurrencyStamp
         RetryDelayMilliseconds = detail.RetryDelayMilliseconds;
         InputSchema = detail.InputSchema;
         ToolsConfiguration = detail.ToolsConfiguration;
+        AutoApprove = detail.AutoApprove;
+        AllToolsAllowed = detail.AllToolsAllowed;
+        AllToolsApprovalRequired = detail.AllToolsApprovalRequired;
     }
 
     [Required]
@@ -73,6 +76,12 @@ public class McpServerUpdateInput : IHasConcurrencyStamp
     public string? InputSchema { get; set; }
 
     public string? ToolsConfiguration { get; set; }
+
+    public bool AutoApprove { get; set; }
+
+    public bool AllToolsAllowed { get; set; }
+
+    public bool AllToolsApprovalRequired { get; set; }
 
     public string? ConcurrencyStamp { get; set; }
 }
