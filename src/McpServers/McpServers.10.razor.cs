@@ -69,34 +69,32 @@ public partial class McpServers : AbpCrudPageBase<IMcpServerAppService, McpServe
 
     protected override async Task UpdateEntityAsync()
     {
+        try
         {
-            try
+            if (!await EditValidationsRef.ValidateAll())
             {
-                if (!await EditValidationsRef.ValidateAll())
-                {
-                    return;
-                }
-
-                EditingEntity.Headers = string.IsNullOrWhiteSpace(EditingEntity.Headers) ? null : EditingEntity.Headers.Trim();
-                EditingEntity.InputSchema = string.IsNullOrWhiteSpace(EditingEntity.InputSchema) ? null : EditingEntity.InputSchema.Trim();
-                EditingEntity.ToolsConfiguration = string.IsNullOrWhiteSpace(EditingEntity.ToolsConfiguration) ? null : EditingEntity.ToolsConfiguration.Trim();
-
-                var updateResult = await AppService.UpdateAsync(EditingEntityId, EditingEntity);
-
-                if (updateResult != null && updateResult.Warnings.Count > 0)
-                {
-                    await Message.Warn(L[updateResult.Warnings.FirstOrDefault()]);
-                }
-
-                await EditModal.Hide();
-                await EditValidationsRef.ClearAll();
-                await InvokeAsync(StateHasChanged);
-                await GetEntitiesAsync();
+                return;
             }
-            catch (Exception ex)
+
+            EditingEntity.Headers = string.IsNullOrWhiteSpace(EditingEntity.Headers) ? null : EditingEntity.Headers.Trim();
+            EditingEntity.InputSchema = string.IsNullOrWhiteSpace(EditingEntity.InputSchema) ? null : EditingEntity.InputSchema.Trim();
+            EditingEntity.ToolsConfiguration = string.IsNullOrWhiteSpace(EditingEntity.ToolsConfiguration) ? null : EditingEntity.ToolsConfiguration.Trim();
+
+            var updateResult = await AppService.UpdateAsync(EditingEntityId, EditingEntity);
+
+            if (updateResult != null && updateResult.Warnings.Count > 0)
             {
-                await HandleErrorAsync(ex);
+                await Message.Warn(L[updateResult.Warnings.FirstOrDefault()]);
             }
+
+            await EditModal.Hide();
+            await EditValidationsRef.ClearAll();
+            await InvokeAsync(StateHasChanged);
+            await GetEntitiesAsync();
+        }
+        catch (Exception ex)
+        {
+            await HandleErrorAsync(ex);
         }
     }
 
