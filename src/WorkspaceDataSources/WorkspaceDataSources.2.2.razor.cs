@@ -51,6 +51,10 @@ public partial class WorkspaceDataSources : AIManagementComponentBase
         builder.CloseComponent();
     };
 
+    string ReIndexConfirmationMessage() => L["AreYouSureYouWantToReIndexThisDocument"];
+
+    string DeleteConfirmationMessage() => L["AreYouSureYouWantToDeleteThisDataSource"];
+
     async Task GetEmbedderProvidersAsync()
     {
         try

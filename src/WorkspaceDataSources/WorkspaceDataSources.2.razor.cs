@@ -9,7 +9,6 @@ using Volo.AIManagement.Workspaces;
 using Volo.Abp.BlazoriseUI.Components;
 using Volo.Abp.BlazoriseUI;
 using Microsoft.AspNetCore.Components.Forms;
-using Volo.AIManagement.Blazor.Localization;
 using Microsoft.Extensions.Options;
 using Microsoft.JSInterop;
 using System.Globalization;
@@ -19,14 +18,6 @@ namespace Volo.AIManagement.Blazor.Pages.AIManagement.WorkspaceDataSources
     public partial class WorkspaceDataSources : AIManagementComponentBase
     {
         [Inject] private IOptions<WorkspaceDataSourceOptions> OptionsAccessor { get; set; } = null!;
-
-        [Inject] private IJSRuntime JsRuntime { get; set; } = null!;
-
-        [Inject] private NavigationManager NavigationManager { get; set; } = null!;
-
-        [Inject] private IWorkspaceAppService WorkspaceAppService { get; set; } = null!;
-
-        [Inject] private IWorkspaceDataSourceAppService WorkspaceDataSourceAppService { get; set; } = null!;
 
         private string Filter = string.Empty;
 

@@ -12,12 +12,9 @@ using Volo.AIManagement.Permissions;
 using Volo.AIManagement.Workspaces;
 using System.Linq.Expressions;
 using Volo.AIManagement.WorkspaceDataSources;
-using Volo.Abp.GlobalFeatures;
-using Volo.AIManagement.GlobalFeatures;
 
 namespace Volo.AIManagement.Blazor.Pages.AIManagement.WorkspaceDataSources;
 
-[Route("/ai-management/workspaces/{WorkspaceId:guid}/data-sources")]
 [Authorize("AIManagement.WorkspaceDataSources")]
 public partial class WorkspaceDataSources
 {

@@ -19,7 +19,6 @@ using Volo.AIManagement.WorkspaceDataSources;
 
 namespace Volo.AIManagement.Blazor.Pages.AIManagement.WorkspaceDataSources;
 
-[Route("/ai-management/workspaces/{WorkspaceId:guid}/data-sources")]
 [Authorize("AIManagement.WorkspaceDataSources")]
 public partial class WorkspaceDataSources : AIManagementComponentBase
 {
@@ -42,13 +41,13 @@ public partial class WorkspaceDataSources : AIManagementComponentBase
     public Guid WorkspaceId { get; set; }
 
     protected WorkspaceDetailDto? Workspace { get; set; }
-    protected string? PageTitle { get => mBPsgRJU7B; set => mBPsgRJU7B = value; }
-    protected List<BreadcrumbItem> BreadcrumbItems { get => ueTsUwSVvQ; set => ueTsUwSVvQ = value; }
-    protected List<WorkspaceDataSourceDto> DataSources { get => UrTs4waccw; set => UrTs4waccw = value; }
+    protected string? PageTitle { get; set; }
+    protected List<BreadcrumbItem> BreadcrumbItems { get; set; } = new();
+    protected List<WorkspaceDataSourceDto> DataSources { get; set; } = new();
     protected int TotalCount { get; set; }
-    protected int CurrentPage { get => xaaskP3NUl; set => xaaskP3NUl = value; }
-    protected int PageSize { get => urvsOOtw6Q; set => urvsOOtw6Q = value; }
-    protected string? FilterText { get => ILAsSN9Nn1; set => ILAsSN9Nn1 = value; }
+    protected int CurrentPage { get; set; } = 1;
+    protected int PageSize { get; set; } = 10;
+    protected string? FilterText { get => Filter; set => Filter = value; }
 
     protected DataGridEntityActionsColumn<WorkspaceDataSourceDto>? EntityActionsColumn { get; set; }
 
@@ -61,12 +60,12 @@ public partial class WorkspaceDataSources : AIManagementComponentBase
     protected Modal? SettingsModal { get; set; }
     protected Validations? SettingsValidationsRef { get; set; }
 
-    protected WorkspaceUpdateInput EditingEntity { get => FtyslhXeu1; set => FtyslhXeu1 = value; }
+    protected WorkspaceUpdateInput EditingEntity { get => WorkspaceUpdateInput; set => WorkspaceUpdateInput = value; }
     protected WorkspaceDetailDto? EditingEntityDto { get; set; }
-    protected string? SettingsModalSelectedTab { get => uFss9w2OQA; set => uFss9w2OQA = value; }
-    protected List<WorkspaceProviderDto> ProvidersData { get => lIEsGl8p66; set => lIEsGl8p66 = value; }
-    protected List<EmbedderProviderDto> EmbedderProvidersData { get => wB4siS5gXO; set => wB4siS5gXO = value; }
-    protected List<VectorStoreProviderDto> VectorStoreProvidersData { get => J1vs7d6dUC; set => J1vs7d6dUC = value; }
+    protected string? SettingsModalSelectedTab { get => SettingsModalTab; set => SettingsModalTab = value; }
+    protected List<WorkspaceProviderDto> ProvidersData { get => ProviderList; set => ProviderList = value; }
+    protected List<EmbedderProviderDto> EmbedderProvidersData { get => FilterEmbedderProviderList; set => FilterEmbedderProviderList = value; }
+    protected List<VectorStoreProviderDto> VectorStoreProvidersData { get => VectorStoreProvidersList; set => VectorStoreProvidersList = value; }
     protected bool ShowSettingsApiKeyPassword { get; set; }
     protected bool ShowSettingsEmbedderApiKeyPassword { get; set; }
 
@@ -90,8 +89,7 @@ public partial class WorkspaceDataSources : AIManagementComponentBase
     {
         LocalizationResource = typeof(Localization.AIManagementResource);
         ObjectMapperContext = typeof(AIManagementBlazorModule);
-        await SetPermissionsAsync();
-        await SetBreadcrumbItemsAsync();
+        await LoadPermissionsForAction();
 
         try
         {
@@ -158,24 +156,6 @@ public partial class WorkspaceDataSources : AIManagementComponentBase
     protected async Task RefreshDataSourcesAsync()
     {
         await GetDataSourcesAsync();
-    }
-
-    private async Task GetDataSourcesAsync()
-    {
-        var result = await WorkspaceDataSourceAppService.GetListByWorkspaceIdAsync(
-            WorkspaceId,
-            new PagedAndSortedResultRequestDto
-            {
-                SkipCount = (CurrentPage - 1) * PageSize,
-                MaxResultCount = PageSize,
-                Sorting = null
-            },
-            FilterText);
-
-        DataSources = result.Items.ToList();
-        // The service reports a long total, but the grid takes an int. A count above int.MaxValue
-        // would overflow here.
-        TotalCount = (int)result.TotalCount;
     }
 
     protected Task NavigateBackAsync()
@@ -409,7 +389,7 @@ public partial class WorkspaceDataSources : AIManagementComponentBase
             await LoadEmbedderProvidersAsync();
             await LoadVectorStoreProvidersAsync();
 
-            await InvokeAsync(() => SettingsModal.Show() ?? Task.CompletedTask);
+            await InvokeAsync(() => SettingsModal?.Show() ?? Task.CompletedTask);
         }
         catch (Exception ex)
         {
@@ -478,13 +458,13 @@ public partial class WorkspaceDataSources : AIManagementComponentBase
         // This runs only from the open settings form, where EditingEntityDto was set by
         // OpenSettingsAsync.
         EditingEntity.Provider = EditingEntityDto!.Provider;
-        EditingEntity.Model = EditingEntityDto.Model;
+        EditingEntity.ModelName = EditingEntityDto.ModelName;
         EditingEntity.ApiKey = EditingEntityDto.ApiKey;
-        EditingEntity.BaseUrl = EditingEntityDto.BaseUrl;
+        EditingEntity.ApiBaseUrl = EditingEntityDto.ApiBaseUrl;
 
         EditingEntity.EmbedderProvider = EditingEntityDto.EmbedderProvider;
-        EditingEntity.EmbedderModel = EditingEntityDto.EmbedderModel;
-        EditingEntity.EmbedderBaseUrl = EditingEntityDto.EmbedderBaseUrl;
+        EditingEntity.EmbedderModelName = EditingEntityDto.EmbedderModelName;
+        EditingEntity.EmbedderApiBaseUrl = EditingEntityDto.EmbedderApiBaseUrl;
         EditingEntity.EmbedderApiKey = EditingEntityDto.EmbedderApiKey;
         EditingEntity.EmbedderApiVersion = EditingEntityDto.EmbedderApiVersion;
 
@@ -497,17 +477,17 @@ public partial class WorkspaceDataSources : AIManagementComponentBase
 
     private async Task LoadProvidersAsync()
     {
-        ProvidersData = (await WorkspaceAppService.GetKernelProvidersAsync()).ToList();
+        ProvidersData = (await WorkspaceAppService.GetProvidersAsync(new WorkspaceGetProvidersInput())).Items.ToList();
     }
 
     private async Task LoadEmbedderProvidersAsync()
     {
-        EmbedderProvidersData = (await WorkspaceAppService.GetEmbedderProvidersAsync()).ToList();
+        EmbedderProvidersData = (await WorkspaceAppService.GetEmbedderProvidersAsync()).Items.ToList();
     }
 
     private async Task LoadVectorStoreProvidersAsync()
     {
-        VectorStoreProvidersData = (await WorkspaceAppService.GetVectorStoreProvidersAsync()).ToList();
+        VectorStoreProvidersData = (await WorkspaceAppService.GetVectorStoreProvidersAsync()).Items.ToList();
     }
 
     protected void ToggleSettingsApiKeyPasswordVisibility()
