@@ -4,7 +4,7 @@ namespace Blazorise;
 public enum IconName
 {
     Add, Share, Check, CheckCircle, Times, TimesCircle, Wrench, InfoCircle, ChevronUp, ChevronDown,
-    Eye, EyeSlash, Copy, Lock, Unlock
+    Eye, EyeSlash, Copy, Lock, Unlock, ArrowLeft, Settings, Poll, SyncAlt, FileUpload, Search
 }
 
 public static class IconNames
@@ -27,6 +27,12 @@ public static class IconNames
         IconName.Copy => "fa fa-copy",
         IconName.Lock => "fa fa-lock",
         IconName.Unlock => "fa fa-unlock",
+        IconName.ArrowLeft => "fa fa-arrow-left",
+        IconName.Settings => "fa fa-cog",
+        IconName.Poll => "fa fa-poll",
+        IconName.SyncAlt => "fa fa-sync-alt",
+        IconName.FileUpload => "fa fa-file-upload",
+        IconName.Search => "fa fa-search",
         _ => name?.ToString() ?? string.Empty
     };
 }

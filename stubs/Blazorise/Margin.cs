@@ -20,6 +20,8 @@ public sealed class Margin
 
     public static Margin Is3 => new("3");
 
+    public static Margin Is4 => new("4");
+
     public Margin FromTop => new(_size, "t");
 
     public Margin FromBottom => new(_size, "b");

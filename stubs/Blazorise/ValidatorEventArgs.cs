@@ -1,5 +1,5 @@
 // Stand-in for Blazorise's validator arguments: the value to check, and the status and error text
-// that a validator sets.
+// that a validator sets; and the ready-made validators of ValidationRule.
 namespace Blazorise;
 
 public class ValidatorEventArgs : EventArgs
@@ -14,4 +14,14 @@ public class ValidatorEventArgs : EventArgs
     public ValidationStatus Status { get; set; }
 
     public string? ErrorText { get; set; }
+}
+
+public static class ValidationRule
+{
+    /// <summary>Accepts every value.</summary>
+    public static void None(ValidatorEventArgs e) => e.Status = ValidationStatus.Success;
+
+    /// <summary>Accepts a value whose text is not empty or white space.</summary>
+    public static void IsNotEmpty(ValidatorEventArgs e) =>
+        e.Status = string.IsNullOrWhiteSpace(e.Value?.ToString()) ? ValidationStatus.Error : ValidationStatus.Success;
 }

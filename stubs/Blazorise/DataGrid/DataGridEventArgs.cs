@@ -52,12 +52,19 @@ public class DataGridRowMouseEventArgs<TItem> : EventArgs
     public MouseEventArgs MouseEventArgs { get; }
 }
 
-public class CellDisplayContext<TItem>
+public class BaseTemplateContext<TItem>
 {
-    public CellDisplayContext(TItem item)
+    public BaseTemplateContext(TItem item)
     {
         Item = item;
     }
 
     public TItem Item { get; }
+}
+
+public class CellDisplayContext<TItem> : BaseTemplateContext<TItem>
+{
+    public CellDisplayContext(TItem item) : base(item)
+    {
+    }
 }
