@@ -4,8 +4,8 @@ namespace Blazorise;
 public enum IconName
 {
     Add, Share, Check, CheckCircle, Times, TimesCircle, Wrench, InfoCircle, ChevronUp, ChevronDown,
-    Eye, EyeSlash, Copy, Lock, Unlock, ArrowLeft, Edit, Gear, DatabaseEdit, AppleActivity, Braces, Database, Plugins,
-    Close, Delete, Pencil, Info
+    Eye, EyeSlash, Copy, Lock, Unlock, ArrowLeft, Settings, Poll, SyncAlt, FileUpload, Search, Edit, Gear, DatabaseEdit,
+    AppleActivity, Braces, Database, Plugins, Close, Delete, Pencil, Info
 }
 
 public static class IconNames
@@ -29,6 +29,11 @@ public static class IconNames
         IconName.Lock => "fa fa-lock",
         IconName.Unlock => "fa fa-unlock",
         IconName.ArrowLeft => "fa fa-arrow-left",
+        IconName.Settings => "fa fa-cog",
+        IconName.Poll => "fa fa-poll",
+        IconName.SyncAlt => "fa fa-sync-alt",
+        IconName.FileUpload => "fa fa-file-upload",
+        IconName.Search => "fa fa-search",
         IconName.Edit => "fa fa-edit",
         IconName.Gear => "fa fa-cog",
         IconName.DatabaseEdit => "fa fa-database",
