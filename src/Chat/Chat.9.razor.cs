@@ -22,8 +22,8 @@ public partial class Chat
 
         try
         {
-            // Stored messages load before the chat history so the history can start from them. The
-            // finally block always clears the loading flag, even when a load throws.
+            // The stored chat list loads before a chat is selected, so the selection can start from it.
+            // The finally block always clears the loading flag, even when a load throws.
             await LoadConversationsAsync();
             await SelectOrCreateConversationAsync();
         }
@@ -55,7 +55,7 @@ public partial class Chat
 
         try
         {
-            // Clears any data-source state left over from the previous time the editor was opened.
+            // Clears any validation messages left over from the previous time the editor was opened.
             if (EditValidations != null)
             {
                 await EditValidations.ClearAll();
