@@ -84,8 +84,12 @@ public class ChatPageTests : BunitContext, IClassFixture<LlmServerFixture>
         }, TimeSpan.FromSeconds(20));
     }
 
-    private static IElement Button(IRenderedComponent<ChatPage> page, string text) =>
-        page.FindAll("button").First(b => b.TextContent.Trim() == text);
+    private static IElement Button(IRenderedComponent<ChatPage> page, string text)
+    {
+        IElement? button = null;
+        page.WaitForAssertion(() => Assert.NotNull(button = page.FindAll("button").FirstOrDefault(b => b.TextContent.Trim() == text)));
+        return button!;
+    }
 
     /// <summary>The input of the modal's field whose label is the text.</summary>
     private static IElement Field(IRenderedComponent<ChatPage> page, string label) =>
@@ -163,12 +167,12 @@ public class ChatPageTests : BunitContext, IClassFixture<LlmServerFixture>
         Send(page, "hello there", "hello there");
 
         ChatRow(page, "hello there").QuerySelector("button[title=Rename]")!.Click();
-        page.Find(".ai-management-chat-history input").Input("Greetings");
+        page.WaitForElement(".ai-management-chat-history input").Input("Greetings");
         page.Find(".ai-management-chat-history input").KeyPress("Enter");
         page.WaitForAssertion(() => Assert.Equal(["Greetings"], ChatNames(page)));
 
         ChatRow(page, "Greetings").QuerySelector("span")!.DoubleClick();
-        page.Find(".ai-management-chat-history input").Input("Other");
+        page.WaitForElement(".ai-management-chat-history input").Input("Other");
         page.Find(".ai-management-chat-history input").KeyDown("Escape");
         page.WaitForAssertion(() => Assert.Equal(["Greetings"], ChatNames(page)));
         var stored = JSInterop.Invocations["localStorage.setItem"].Last(i => (string)i.Arguments[0]! == $"ai-chat-list-support-{UserId}");
