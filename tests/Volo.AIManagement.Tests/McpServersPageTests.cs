@@ -43,16 +43,23 @@ public class McpServersPageTests : BunitContext
         string.Join(",", page.FindAll("tbody tr").Select(r => r.Children[1].TextContent.Trim()));
 
     [Fact]
-    public async Task Lists_the_servers_newest_first()
+    public async Task Lists_the_servers_newest_first_and_pages_and_sorts_them_through_the_service()
     {
-        await Service.CreateAsync(new McpServerCreateInput { Name = "files", TransportType = McpServerTransportType.Stdio, Command = "npx" });
-        await Task.Delay(10);
-        await Service.CreateAsync(new McpServerCreateInput { Name = "remote", TransportType = McpServerTransportType.Sse, Endpoint = "http://127.0.0.1:3001/sse" });
+        for (var i = 1; i <= 12; i++)
+        {
+            await Service.CreateAsync(new McpServerCreateInput { Name = $"s{i:00}", Command = "npx" });
+            await Task.Delay(5);
+        }
 
         var page = RenderPage();
+        page.WaitForAssertion(() => Assert.Equal("s12,s11,s10,s09,s08,s07,s06,s05,s04,s03", Names(page)));
+        Assert.Contains("Standard I/O (stdio)", page.Find("tbody tr").TextContent);
 
-        page.WaitForAssertion(() => Assert.Equal("remote,files", Names(page)));
-        Assert.Contains("Server-sent events (SSE)", page.FindAll("tbody tr")[0].TextContent);
+        page.Button("2", ".pagination").Click();
+        page.WaitForAssertion(() => Assert.Equal("s02,s01", Names(page)));
+
+        page.FindAll("thead th").First(th => th.TextContent.Trim() == "Name").Click();
+        page.WaitForAssertion(() => Assert.Equal("s11,s12", Names(page)));
     }
 
     [Fact]
