@@ -184,6 +184,37 @@ public class McpServersPageTests : BunitContext
     }
 
     [Theory]
+    [InlineData(AIManagementPermissions.McpServers.Create, "Edit,Delete,Test connection")]
+    [InlineData(AIManagementPermissions.McpServers.Update, "Delete")]
+    [InlineData(AIManagementPermissions.McpServers.Delete, "Edit,Test connection")]
+    public async Task Actions_follow_the_permissions_and_openCreateModal_needs_the_create_permission(string withheld, string rowActions)
+    {
+        Services.Configure<LocalUserOptions>(o => o.GrantedPermissions.Remove(withheld));
+        await Service.CreateAsync(new McpServerCreateInput { Name = "files", Command = "npx" });
+
+        var page = RenderPage("?openCreateModal=true");
+
+        page.WaitForAssertion(() => Assert.Equal("files", Names(page)));
+        Assert.Equal(rowActions, string.Join(",", page.FindAll("tbody .entity-action").Select(b => b.TextContent.Trim())));
+        var mayCreate = withheld != AIManagementPermissions.McpServers.Create;
+        Assert.Equal(mayCreate, page.FindAll("button").Any(b => b.TextContent.Trim() == "New MCP server"));
+        Assert.Equal(mayCreate, page.FindAll(".modal").Count == 1);
+    }
+
+    [Fact]
+    public void Create_dialog_stays_open_on_a_click_outside_it_and_closes_on_cancel()
+    {
+        var page = RenderPage("?openCreateModal=true");
+        page.WaitForAssertion(() => Assert.Single(page.FindAll(".modal")));
+
+        page.Find(".modal").Click();
+        Assert.Single(page.FindAll(".modal"));
+
+        page.Button("Cancel", ".modal").Click();
+        page.WaitForAssertion(() => Assert.Empty(page.FindAll(".modal")));
+    }
+
+    [Theory]
     [InlineData("Stdio", "", "node", "The Name field is required.")]
     [InlineData("Stdio", "a", "   ", "A command is required")]
     [InlineData("Stdio", "a", "node", null)]
