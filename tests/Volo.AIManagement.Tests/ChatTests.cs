@@ -111,7 +111,7 @@ public class ChatTests : IClassFixture<LlmServerFixture>
         }
 
         Assert.Equal(("chat-1", "hello there"), (firstMessages.Single().ConversationId, firstMessages.Single().Message));
-        Assert.Contains("4711", chat.FindAll(".chat-message-assistant").Last().TextContent);
+        chat.WaitForAssertion(() => Assert.Contains("4711", chat.FindAll(".chat-message-assistant").Last().TextContent), TimeSpan.FromSeconds(10));
         var key = $"ai-chat-history-playground-{new Volo.Abp.Users.LocalUserOptions().Id}-chat-1";
         var stored = (string)context.JSInterop.Invocations["localStorage.setItem"].Last(i => (string)i.Arguments[0]! == key).Arguments[1]!;
 
