@@ -43,16 +43,23 @@ public class McpServersPageTests : BunitContext
         string.Join(",", page.FindAll("tbody tr").Select(r => r.Children[1].TextContent.Trim()));
 
     [Fact]
-    public async Task Lists_the_servers_newest_first()
+    public async Task Lists_the_servers_newest_first_and_pages_and_sorts_them_through_the_service()
     {
-        await Service.CreateAsync(new McpServerCreateInput { Name = "files", TransportType = McpServerTransportType.Stdio, Command = "npx" });
-        await Task.Delay(10);
-        await Service.CreateAsync(new McpServerCreateInput { Name = "remote", TransportType = McpServerTransportType.Sse, Endpoint = "http://127.0.0.1:3001/sse" });
+        for (var i = 1; i <= 12; i++)
+        {
+            await Service.CreateAsync(new McpServerCreateInput { Name = $"s{i:00}", Command = "npx" });
+            await Task.Delay(5);
+        }
 
         var page = RenderPage();
+        page.WaitForAssertion(() => Assert.Equal("s12,s11,s10,s09,s08,s07,s06,s05,s04,s03", Names(page)));
+        Assert.Contains("Standard I/O (stdio)", page.Find("tbody tr").TextContent);
 
-        page.WaitForAssertion(() => Assert.Equal("remote,files", Names(page)));
-        Assert.Contains("Server-sent events (SSE)", page.FindAll("tbody tr")[0].TextContent);
+        page.Button("2", ".pagination").Click();
+        page.WaitForAssertion(() => Assert.Equal("s02,s01", Names(page)));
+
+        page.FindAll("thead th").First(th => th.TextContent.Trim() == "Name").Click();
+        page.WaitForAssertion(() => Assert.Equal("s11,s12", Names(page)));
     }
 
     [Fact]
@@ -174,6 +181,37 @@ public class McpServersPageTests : BunitContext
         page.WaitForAssertion(() => Assert.Equal("New MCP server", page.Find(".modal .modal-title").TextContent));
         Assert.Equal("", page.Field("Name").GetAttribute("value") ?? "");
         Assert.Equal(nameof(McpServerTransportType.Stdio), page.Field("Transport type").GetAttribute("value"));
+    }
+
+    [Theory]
+    [InlineData(AIManagementPermissions.McpServers.Create, "Edit,Delete,Test connection")]
+    [InlineData(AIManagementPermissions.McpServers.Update, "Delete")]
+    [InlineData(AIManagementPermissions.McpServers.Delete, "Edit,Test connection")]
+    public async Task Actions_follow_the_permissions_and_openCreateModal_needs_the_create_permission(string withheld, string rowActions)
+    {
+        Services.Configure<LocalUserOptions>(o => o.GrantedPermissions.Remove(withheld));
+        await Service.CreateAsync(new McpServerCreateInput { Name = "files", Command = "npx" });
+
+        var page = RenderPage("?openCreateModal=true");
+
+        page.WaitForAssertion(() => Assert.Equal("files", Names(page)));
+        Assert.Equal(rowActions, string.Join(",", page.FindAll("tbody .entity-action").Select(b => b.TextContent.Trim())));
+        var mayCreate = withheld != AIManagementPermissions.McpServers.Create;
+        Assert.Equal(mayCreate, page.FindAll("button").Any(b => b.TextContent.Trim() == "New MCP server"));
+        Assert.Equal(mayCreate, page.FindAll(".modal").Count == 1);
+    }
+
+    [Fact]
+    public void Create_dialog_stays_open_on_a_click_outside_it_and_closes_on_cancel()
+    {
+        var page = RenderPage("?openCreateModal=true");
+        page.WaitForAssertion(() => Assert.Single(page.FindAll(".modal")));
+
+        page.Find(".modal").Click();
+        Assert.Single(page.FindAll(".modal"));
+
+        page.Button("Cancel", ".modal").Click();
+        page.WaitForAssertion(() => Assert.Empty(page.FindAll(".modal")));
     }
 
     [Theory]
