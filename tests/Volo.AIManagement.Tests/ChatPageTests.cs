@@ -230,14 +230,14 @@ public class ChatPageTests : BunitContext, IClassFixture<LlmServerFixture>
         Button(page, "Settings").Click();
         Button(page, "LLM").Click();
         Field(page, "Model name").Input("llm-server-large");
-        page.Find(".modal form").Submit();
+        Button(page, "Save").Click();
 
         page.WaitForAssertion(async () => Assert.Equal("llm-server-large", (await Workspaces.GetAsync(workspace.Id)).ModelName));
         Assert.Empty(navigation.History);
 
         Button(page, "Settings").Click();
         Field(page, "Name").Input("helpdesk");
-        page.Find(".modal form").Submit();
+        Button(page, "Save").Click();
 
         page.WaitForAssertion(() => Assert.EndsWith("/ai-management/workspaces/helpdesk", navigation.Uri));
         Assert.True(navigation.History.Last().Options.ForceLoad);
