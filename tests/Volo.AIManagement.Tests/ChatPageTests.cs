@@ -3,7 +3,6 @@ using AngleSharp.Dom;
 using Bunit;
 using Bunit.TestDoubles;
 using Microsoft.AspNetCore.Authorization;
-using Microsoft.AspNetCore.Components;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.DependencyInjection.Extensions;
 using Volo.Abp;
@@ -81,6 +80,8 @@ public class ChatPageTests : BunitContext, IClassFixture<LlmServerFixture>
             var all = page.FindAll(".chat-message-assistant");
             Assert.Equal(answers + 1, all.Count);
             Assert.Contains(expectedInAnswer, all.Last().TextContent);
+            // The input is enabled again once the whole answer is in and stored.
+            Assert.False(page.Find(".chat-client-chat input.form-control").HasAttribute("disabled"));
         }, TimeSpan.FromSeconds(20));
     }
 
