@@ -55,11 +55,13 @@ public class WorkspaceDataSourcesTests : IClassFixture<LlmServerFixture>
         public void Answer(string answer) => Messages.WaitForAssertion(() =>
             Messages.FindAll(".ui-message button").First(b => b.TextContent.Trim() == answer).Click());
 
-        /// <summary>Uploads through the modal, and waits until the upload has ended.</summary>
+        /// <summary>Uploads through the modal (whose Upload button waits for a file), and waits until the upload has ended.</summary>
         public async Task UploadAsync(string fileName, string text)
         {
             await Button("Upload file").ClickAsync(new());
+            Assert.True(Button("Upload").HasAttribute("disabled"));
             Cut.FindComponent<InputFile>().UploadFiles(InputFileContent.CreateFromText(text, fileName, null, "text/plain"));
+            Assert.False(Button("Upload").HasAttribute("disabled"));
             await Button("Upload").ClickAsync(new());
         }
 
