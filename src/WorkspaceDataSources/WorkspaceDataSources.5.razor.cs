@@ -22,6 +22,30 @@ namespace Volo.AIManagement.Blazor.Pages.AIManagement.WorkspaceDataSources;
 
 public partial class WorkspaceDataSources
 {
+    protected List<WorkspaceDataSourceDto> SelectedDataSources { get; set; } = new();
+
+    private async Task OnReIndexSelectedDataSourcesButtonClickedAsync()
+    {
+        try
+        {
+            foreach (var dataSource in SelectedDataSources)
+            {
+                await WorkspaceDataSourceAppService.ReIndexAsync(dataSource.Id);
+            }
+
+            await Notify.Success(L["ReIndexingStarted"].Value.Replace("{Count}", SelectedDataSources.Count.ToString()));
+            SelectedDataSources = new();
+            await GetDataSourcesAsync();
+        }
+        catch (Exception ex)
+        {
+            await HandleErrorAsync(ex);
+        }
+    }
+
+    /// <summary>The playground chats with the workspace, which draws on all of its data sources.</summary>
+    private Task OnPreviewInPlaygroundButtonClickedAsync(WorkspaceDataSourceDto dataSource) => GoToPlaygroundAsync();
+
     private async Task OpenEditEntityModalAsync()
     {
         var entity = await WorkspaceAppService.GetAsync(WorkspaceId);

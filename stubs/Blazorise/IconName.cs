@@ -4,7 +4,7 @@ namespace Blazorise;
 public enum IconName
 {
     Add, Share, Check, CheckCircle, Times, TimesCircle, Wrench, InfoCircle, ChevronUp, ChevronDown,
-    Eye, EyeSlash, Copy, Lock, Unlock, ArrowLeft, Settings, Poll, SyncAlt, FileUpload, Search
+    Eye, EyeSlash, Copy, Lock, Unlock, ArrowLeft, Settings, Poll, SyncAlt, FileUpload, Search, Sync, Play
 }
 
 public static class IconNames
@@ -33,6 +33,8 @@ public static class IconNames
         IconName.SyncAlt => "fa fa-sync-alt",
         IconName.FileUpload => "fa fa-file-upload",
         IconName.Search => "fa fa-search",
+        IconName.Sync => "fa fa-sync",
+        IconName.Play => "fa fa-play",
         _ => name?.ToString() ?? string.Empty
     };
 }

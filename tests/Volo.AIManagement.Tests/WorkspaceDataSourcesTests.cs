@@ -50,7 +50,10 @@ public class WorkspaceDataSourcesTests : IClassFixture<LlmServerFixture>
 
         public List<IElement> Rows => Cut.FindAll("tbody tr").ToList();
 
-        public IElement Row(string fileName) => Rows.Single(r => r.Children[1].TextContent.Trim() == fileName);
+        public IElement Row(string fileName) => Rows.Single(r => r.Children[2].TextContent.Trim() == fileName);
+
+        /// <summary>The text of a row's Status cell.</summary>
+        public string Status(string fileName) => Row(fileName).Children[6].TextContent.Trim();
 
         public void Answer(string answer) => Messages.WaitForAssertion(() =>
             Messages.FindAll(".ui-message button").First(b => b.TextContent.Trim() == answer).Click());
@@ -61,6 +64,7 @@ public class WorkspaceDataSourcesTests : IClassFixture<LlmServerFixture>
             await Button("Upload file").ClickAsync(new());
             Assert.True(Button("Upload").HasAttribute("disabled"));
             Cut.FindComponent<InputFile>().UploadFiles(InputFileContent.CreateFromText(text, fileName, null, "text/plain"));
+            Cut.Find(".modal textarea").Input($"about {fileName}");
             Assert.False(Button("Upload").HasAttribute("disabled"));
             await Button("Upload").ClickAsync(new());
         }
@@ -100,8 +104,8 @@ public class WorkspaceDataSourcesTests : IClassFixture<LlmServerFixture>
         Assert.Equal(2, page.Rows.Count);
         Assert.Equal("Data sources - support", page.Cut.Find(".page-header h1").TextContent.Trim());
         var notes = page.Row("notes.txt").Children.Select(c => c.TextContent.Trim()).ToList();
-        Assert.Equal(["notes.txt", $"{Notes.Length} Bytes", "text/plain", "Processed"], notes.Skip(1).Take(4));
-        Assert.Equal("Processed", page.Row("guide.md").Children[4].TextContent.Trim());
+        Assert.Equal(["notes.txt", "about notes.txt", $"{Notes.Length} Bytes", "text/plain", "Processed"], notes.Skip(2).Take(5));
+        Assert.Equal("Processed", page.Status("guide.md"));
         Assert.Contains("Uploaded successfully", page.Notifications.Markup);
     }
 
@@ -129,7 +133,7 @@ public class WorkspaceDataSourcesTests : IClassFixture<LlmServerFixture>
         page.Cut.Find("input[placeholder=Search]").Input("GUIDE");
         await page.Cut.Find(".fa-search").ParentElement!.ClickAsync(new());
 
-        page.Cut.WaitForAssertion(() => Assert.Equal("guide.md", Assert.Single(page.Rows).Children[1].TextContent.Trim()));
+        page.Cut.WaitForAssertion(() => Assert.Equal("guide.md", Assert.Single(page.Rows).Children[2].TextContent.Trim()));
     }
 
     [Fact]
@@ -160,28 +164,49 @@ public class WorkspaceDataSourcesTests : IClassFixture<LlmServerFixture>
         Assert.False(string.IsNullOrEmpty(failed.GetAttribute("title")));
     }
 
-    [Fact]
-    public async Task Re_index_one_and_all_process_the_files_again()
+    /// <summary>Both files uploaded while the embedder was unreachable (so failed), and the embedder mended since.</summary>
+    private async Task<Page> RenderWithFailedUploadsAsync()
     {
-        using var page = await RenderAsync(UnreachableEmbedder);
+        var page = await RenderAsync(UnreachableEmbedder);
         await page.UploadAsync("notes.txt", Notes);
         await page.UploadAsync("guide.md", Guide);
-        var workspaces = page.Context.Services.GetRequiredService<IWorkspaceAppService>();
         var update = page.Context.Services.GetRequiredService<Volo.Abp.ObjectMapping.IObjectMapper<Blazor.AIManagementBlazorModule>>()
             .Map<WorkspaceDetailDto, WorkspaceUpdateInput>(page.Workspace);
         update.EmbedderApiBaseUrl = _llm.ApiBaseUrl;
-        await workspaces.UpdateAsync(page.Workspace.Id, update);
+        await page.Context.Services.GetRequiredService<IWorkspaceAppService>().UpdateAsync(page.Workspace.Id, update);
+        return page;
+    }
+
+    [Fact]
+    public async Task Re_index_one_and_all_process_the_files_again()
+    {
+        using var page = await RenderWithFailedUploadsAsync();
 
         page.Button("Re-index", page.Row("notes.txt")).Click();
         page.Answer("Yes");
 
-        page.Cut.WaitForAssertion(() => Assert.Equal("Processed", page.Row("notes.txt").Children[4].TextContent.Trim()));
-        Assert.Equal("Failed", page.Row("guide.md").Children[4].QuerySelector(".badge")!.TextContent.Trim());
+        page.Cut.WaitForAssertion(() => Assert.Equal("Processed", page.Status("notes.txt")));
+        Assert.StartsWith("Failed", page.Status("guide.md"));
 
         page.Button("Re-index all").Click();
         page.Answer("Yes");
 
-        page.Cut.WaitForAssertion(() => Assert.Equal("Processed", page.Row("guide.md").Children[4].TextContent.Trim()));
+        page.Cut.WaitForAssertion(() => Assert.Equal("Processed", page.Status("guide.md")));
+    }
+
+    [Fact]
+    public async Task Re_index_selected_processes_the_ticked_files()
+    {
+        using var page = await RenderWithFailedUploadsAsync();
+        Assert.True(page.Button("Re-index selected").HasAttribute("disabled"));
+
+        page.Row("guide.md").QuerySelector("input[type=checkbox]")!.Change(true);
+        await page.Button("Re-index selected").ClickAsync(new());
+
+        Assert.Equal("Processed", page.Status("guide.md"));
+        Assert.StartsWith("Failed", page.Status("notes.txt"));
+        Assert.Contains("Re-indexing of 1 document(s) started.", page.Notifications.Markup);
+        Assert.True(page.Button("Re-index selected").HasAttribute("disabled"));
     }
 
     [Fact]
