@@ -43,6 +43,17 @@ public partial class WorkspaceDataSources
         }
     }
 
+    /// <summary>Each file goes through the checks and the upload of the upload form, without a description.</summary>
+    private async Task UploadFilesAsync(IReadOnlyList<IBrowserFile> files)
+    {
+        foreach (var file in files)
+        {
+            SelectedFile = file;
+            UploadDescription = null;
+            await UploadFileAsync();
+        }
+    }
+
     /// <summary>The playground chats with the workspace, which draws on all of its data sources.</summary>
     private Task OnPreviewInPlaygroundButtonClickedAsync(WorkspaceDataSourceDto dataSource) => GoToPlaygroundAsync();
 

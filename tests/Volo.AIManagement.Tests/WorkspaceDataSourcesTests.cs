@@ -1,5 +1,6 @@
 using System.Text;
 using AngleSharp.Dom;
+using Blazorise;
 using Bunit;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Components;
@@ -63,7 +64,7 @@ public class WorkspaceDataSourcesTests : IClassFixture<LlmServerFixture>
         {
             await Button("Upload file").ClickAsync(new());
             Assert.True(Button("Upload").HasAttribute("disabled"));
-            Cut.FindComponent<InputFile>().UploadFiles(InputFileContent.CreateFromText(text, fileName, null, "text/plain"));
+            Cut.FindComponent<Modal>().FindComponent<InputFile>().UploadFiles(InputFileContent.CreateFromText(text, fileName, null, "text/plain"));
             Cut.Find(".modal textarea").Input($"about {fileName}");
             Assert.False(Button("Upload").HasAttribute("disabled"));
             await Button("Upload").ClickAsync(new());
@@ -107,6 +108,21 @@ public class WorkspaceDataSourcesTests : IClassFixture<LlmServerFixture>
         Assert.Equal(["notes.txt", "about notes.txt", $"{Notes.Length} Bytes", "text/plain", "Processed"], notes.Skip(2).Take(5));
         Assert.Equal("Processed", page.Status("guide.md"));
         Assert.Contains("Uploaded successfully", page.Notifications.Markup);
+    }
+
+    [Fact]
+    public async Task Upload_files_uploads_each_chosen_file_that_passes_the_checks()
+    {
+        using var page = await RenderAsync();
+
+        page.Cut.FindComponent<FileEdit>().FindComponent<InputFile>().UploadFiles(
+            InputFileContent.CreateFromText(Notes, "notes.txt", null, "text/plain"),
+            InputFileContent.CreateFromText("MZ", "setup.exe"),
+            InputFileContent.CreateFromText(Guide, "guide.md", null, "text/plain"));
+
+        page.Cut.WaitForAssertion(() => Assert.Equal(["Processed", "Processed"], page.Rows.Select(r => r.Children[6].TextContent.Trim())));
+        Assert.Contains("This file type is not allowed.", page.Notifications.Markup);
+        Assert.Equal(["guide.md", "notes.txt"], page.Rows.Select(r => r.Children[2].TextContent.Trim()).Order());
     }
 
     [Theory]
