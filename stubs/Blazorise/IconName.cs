@@ -5,7 +5,7 @@ public enum IconName
 {
     Add, Share, Check, CheckCircle, Times, TimesCircle, Wrench, InfoCircle, ChevronUp, ChevronDown,
     Eye, EyeSlash, Copy, Lock, Unlock, ArrowLeft, Settings, Poll, SyncAlt, FileUpload, Search, Edit, Gear, DatabaseEdit,
-    AppleActivity, Braces, Database, Plugins, Close, Delete, Pencil, Info
+    AppleActivity, Braces, Database, Plugins, Close, Delete, Pencil, Info, Sync, Play
 }
 
 public static class IconNames
@@ -45,6 +45,8 @@ public static class IconNames
         IconName.Delete => "fa fa-trash",
         IconName.Pencil => "fa fa-pencil-alt",
         IconName.Info => "fa fa-info",
+        IconName.Sync => "fa fa-sync",
+        IconName.Play => "fa fa-play",
         _ => name?.ToString() ?? string.Empty
     };
 }
