@@ -4,7 +4,8 @@ namespace Blazorise;
 public enum IconName
 {
     Add, Share, Check, CheckCircle, Times, TimesCircle, Wrench, InfoCircle, ChevronUp, ChevronDown,
-    Eye, EyeSlash, Copy, Lock, Unlock, Refresh
+    Eye, EyeSlash, Copy, Lock, Unlock, ArrowLeft, Settings, Poll, SyncAlt, FileUpload, Search, Edit, Gear, DatabaseEdit,
+    AppleActivity, Braces, Database, Plugins, Close, Delete, Pencil, Info, Sync, Play, Refresh
 }
 
 public static class IconNames
@@ -27,6 +28,25 @@ public static class IconNames
         IconName.Copy => "fa fa-copy",
         IconName.Lock => "fa fa-lock",
         IconName.Unlock => "fa fa-unlock",
+        IconName.ArrowLeft => "fa fa-arrow-left",
+        IconName.Settings => "fa fa-cog",
+        IconName.Poll => "fa fa-poll",
+        IconName.SyncAlt => "fa fa-sync-alt",
+        IconName.FileUpload => "fa fa-file-upload",
+        IconName.Search => "fa fa-search",
+        IconName.Edit => "fa fa-edit",
+        IconName.Gear => "fa fa-cog",
+        IconName.DatabaseEdit => "fa fa-database",
+        IconName.AppleActivity => "fa fa-heartbeat",
+        IconName.Braces => "fa fa-code",
+        IconName.Database => "fa fa-database",
+        IconName.Plugins => "fa fa-plug",
+        IconName.Close => "fa fa-times",
+        IconName.Delete => "fa fa-trash",
+        IconName.Pencil => "fa fa-pencil-alt",
+        IconName.Info => "fa fa-info",
+        IconName.Sync => "fa fa-sync",
+        IconName.Play => "fa fa-play",
         IconName.Refresh => "fa fa-sync",
         _ => name?.ToString() ?? string.Empty
     };

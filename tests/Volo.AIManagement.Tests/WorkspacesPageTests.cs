@@ -201,7 +201,7 @@ public class WorkspacesPageTests : IDisposable
         var support = await CreateSupportAsync();
         RenderPage();
 
-        await ClickAction("support", "MCP servers");
+        await ClickAction("support", "MCP Servers");
         _page.WaitForAssertion(() => Assert.Contains("No MCP servers are connected", Modal("MCP server connections - support").TextContent));
         await Click(Modal("MCP server connections"), "Add MCP server");
         _page.WaitForAssertion(() => Modal("Select an MCP server"));
@@ -254,7 +254,7 @@ public class WorkspacesPageTests : IDisposable
         Assert.Equal("/ai-management/workspaces/support", Row("support").QuerySelector("a")!.GetAttribute("href"));
         await ClickAction("support", "Playground");
         Assert.EndsWith("/ai-management/workspaces/support", navigation.Uri);
-        await ClickAction("support", "Data sources");
+        await ClickAction("support", "Manage data sources");
         Assert.EndsWith($"/ai-management/workspaces/{support.Id}/data-sources", navigation.Uri);
     }
 
@@ -283,7 +283,7 @@ public class WorkspacesPageTests : IDisposable
         RenderPage();
 
         var actions = Row("support").QuerySelectorAll("button.entity-action").Select(b => b.TextContent.Trim());
-        Assert.Equal(["Edit", "MCP servers"], actions);
+        Assert.Equal(["Edit", "MCP Servers"], actions);
         Assert.Empty(_page.Find(".card-header").QuerySelectorAll("button"));
         Assert.Null(Row("support").QuerySelector("a"));
     }
