@@ -33,6 +33,11 @@ public partial class Workspaces : AbpCrudPageBase<
     [Inject]
     protected IJSRuntime JsRuntime { get; set; } = default!;
 
+    [SupplyParameterFromQuery]
+    public string? OpenEditModal { get; set; }
+
+    private WorkspaceDto? _workspaceToEditByQuery;
+
     protected PageToolbar Toolbar { get; } = new();
     protected Modal DuplicateModal { get; set; } = default!;
     protected ResourcePermissionManagementModal PermissionManagementModal { get; set; } = default!;
@@ -110,6 +115,32 @@ public partial class Workspaces : AbpCrudPageBase<
         HasDataSourcesPermission = await AuthorizationService.IsGrantedAsync("AIManagement.WorkspaceDataSources");
 
         InitializeApplicationName();
+        // This runs last so that the policy names, permission flags and application name are all
+        // set before any edit modal opened from the query string uses them.
+        await TryHandleEditModalByQueryAsync();
+    }
+
+    /// <summary>Finds the workspace that the query names (?openEditModal=name); its Edit dialog opens after the first render.</summary>
+    private async Task TryHandleEditModalByQueryAsync()
+    {
+        if (string.IsNullOrWhiteSpace(OpenEditModal) || !HasUpdatePermission)
+        {
+            return;
+        }
+
+        var result = await AppService.GetListAsync(new WorkspaceGetListInput { Filter = OpenEditModal, MaxResultCount = int.MaxValue });
+        _workspaceToEditByQuery = result.Items.FirstOrDefault(x => x.Name.Equals(OpenEditModal, StringComparison.OrdinalIgnoreCase));
+    }
+
+    protected override async Task OnAfterRenderAsync(bool firstRender)
+    {
+        await base.OnAfterRenderAsync(firstRender);
+
+        // The Edit dialog exists once the page has rendered.
+        if (firstRender && _workspaceToEditByQuery != null)
+        {
+            await OpenEditModalAsync(_workspaceToEditByQuery);
+        }
     }
 
     private void InitializeApplicationName()

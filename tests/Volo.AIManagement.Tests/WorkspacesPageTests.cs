@@ -35,8 +35,9 @@ public class WorkspacesPageTests : IDisposable
         _context.Services.Configure<LocalUserOptions>(o => o.GrantedPermissions.UnionWith(granted.Length == 0 ? AIManagementPermissions.GetAll() : granted));
     }
 
-    private void RenderPage()
+    private void RenderPage(string query = "")
     {
+        _context.Services.GetRequiredService<NavigationManager>().NavigateTo("/ai-management/workspaces" + query);
         _messages = _context.Render<UiMessageAlert>();
         _page = _context.Render<WorkspacesPage>();
         _page.WaitForAssertion(() => Assert.NotNull(_page.Find("table")));
@@ -158,6 +159,21 @@ public class WorkspacesPageTests : IDisposable
     }
 
     [Fact]
+    public async Task Query_openEditModal_opens_the_named_workspaces_edit_dialog()
+    {
+        AddServices();
+        await CreateSupportAsync();
+
+        RenderPage("?openEditModal=nobody");
+        Assert.Empty(_page.FindAll(".modal.show"));
+        Assert.Equal(["support"], ListedNames());
+
+        RenderPage("?openEditModal=support");
+        _page.WaitForAssertion(() => Assert.Equal("support", Input(Modal("Edit workspace"), "Workspace name").GetAttribute("value")));
+        Assert.Equal("small", Input(Modal("Edit workspace"), "Model name").GetAttribute("value"));
+    }
+
+    [Fact]
     public async Task Delete_asks_and_removes()
     {
         AddServices();
@@ -183,6 +199,9 @@ public class WorkspacesPageTests : IDisposable
 
         await ClickAction("support", "Duplicate");
         _page.WaitForAssertion(() => Assert.Equal("support", Input(Modal("New workspace"), "Name").GetAttribute("value")));
+        var provider = Input(Modal("New workspace"), "AI provider");
+        Assert.Equal(["OpenAI"], provider.QuerySelectorAll("option:not([hidden])").Select(o => o.GetAttribute("value")));
+        Assert.Equal("OpenAI", provider.GetAttribute("value"));
         await Type(Input(Modal("New workspace"), "Name"), "support-2");
         await Click(Modal("New workspace"), "Create");
 
