@@ -108,6 +108,7 @@ public partial class WorkspaceDataSources : AIManagementComponentBase
                 new WorkspaceDataSourceGetListInput
                 {
                     Filter = FilterText,
+                    Sorting = CurrentSorting,
                     SkipCount = (CurrentPage - 1) * PageSize,
                     MaxResultCount = PageSize
                 }

@@ -47,6 +47,7 @@ public partial class WorkspaceDataSources : AIManagementComponentBase
     protected int TotalCount { get; set; }
     protected int CurrentPage { get; set; } = 1;
     protected int PageSize { get; set; } = 10;
+    protected string? CurrentSorting { get; set; }
     protected string? FilterText { get => Filter; set => Filter = value; }
 
     protected DataGridEntityActionsColumn<WorkspaceDataSourceDto>? EntityActionsColumn { get; set; }
@@ -145,6 +146,15 @@ public partial class WorkspaceDataSources : AIManagementComponentBase
         CurrentPage = args.Page;
         PageSize = args.PageSize;
         await GetDataSourcesAsync();
+    }
+
+    /// <summary>The grid's sort, e.g. "FileName DESC", for the next read; unsorted lists newest first.</summary>
+    protected Task OnDataGridSortsChanged(DataGridSortChangedEventArgs e)
+    {
+        CurrentSorting = e.SortDirection == SortDirection.Default
+            ? null
+            : e.SortField + (e.SortDirection == SortDirection.Descending ? " DESC" : "");
+        return Task.CompletedTask;
     }
 
     protected async Task SearchDataSourcesAsync()

@@ -21,7 +21,7 @@ public class ChatPageTests : BunitContext, IClassFixture<LlmServerFixture>
 {
     private static readonly string UserId = new LocalUserOptions().Id.ToString();
     private readonly LlmServerFixture _llm;
-    private readonly List<string> _confirmations = new();
+    private readonly List<string> _messages = new();
 
     public ChatPageTests(LlmServerFixture llm)
     {
@@ -31,13 +31,14 @@ public class ChatPageTests : BunitContext, IClassFixture<LlmServerFixture>
         Services.AddApplication<AIManagementBlazorModule>();
         Services.Configure<LocalUserOptions>(o => o.GrantedPermissions.UnionWith(AIManagementPermissions.GetAll()));
         JSInterop.Mode = JSRuntimeMode.Loose;
-        // Every confirmation is answered with yes.
-        ((UiMessageService)Services.GetRequiredService<IUiMessageService>()).MessageReceived += message =>
-        {
-            _confirmations.Add(message.Text);
-            message.Answer.TrySetResult(true);
-            return Task.CompletedTask;
-        };
+    }
+
+    /// <summary>Every message is noted and every confirmation is answered with yes.</summary>
+    private Task AnswerYes(UiMessage message)
+    {
+        _messages.Add(message.Text);
+        message.Answer.TrySetResult(true);
+        return Task.CompletedTask;
     }
 
     private IWorkspaceAppService Workspaces => Services.GetRequiredService<IWorkspaceAppService>();
@@ -51,6 +52,10 @@ public class ChatPageTests : BunitContext, IClassFixture<LlmServerFixture>
     private IRenderedComponent<ChatPage> RenderPage(string workspaceName = "support")
     {
         var page = Render<ChatPage>(p => p.Add(c => c.WorkspaceName, workspaceName));
+        // As in the host's layout, messages are listened to once the page has begun to load.
+        var messages = (UiMessageService)Services.GetRequiredService<IUiMessageService>();
+        messages.MessageReceived -= AnswerYes;
+        messages.MessageReceived += AnswerYes;
         page.WaitForAssertion(() => Assert.NotEmpty(page.FindAll(".chat-client-chat, .card-header p")));
         return page;
     }
@@ -123,6 +128,7 @@ public class ChatPageTests : BunitContext, IClassFixture<LlmServerFixture>
         var page = RenderPage("missing");
 
         Assert.Contains(page.FindAll(".card-header"), h => h.TextContent.Contains("Workspace: missing is not available."));
+        Assert.Equal(["There is no workspace named 'missing'."], _messages);
         Assert.Empty(page.FindAll(".chat-client-chat"));
     }
 
@@ -196,7 +202,7 @@ public class ChatPageTests : BunitContext, IClassFixture<LlmServerFixture>
         ChatRow(page, "second chat").QuerySelector("button[title=Delete]")!.Click();
 
         page.WaitForAssertion(() => Assert.Equal(["first chat"], ChatNames(page)));
-        Assert.Equal(["Are you sure you want to delete this chat?"], _confirmations);
+        Assert.Equal(["Are you sure you want to delete this chat?"], _messages);
         Assert.Equal(["first chat"], Messages(page));
         var removed = JSInterop.Invocations["localStorage.removeItem"].Select(i => (string)i.Arguments[0]!);
         Assert.Equal([$"ai-chat-history-support-{UserId}-{id}", $"ai-chat-model-support-{UserId}-{id}"], removed);
@@ -231,14 +237,14 @@ public class ChatPageTests : BunitContext, IClassFixture<LlmServerFixture>
         Button(page, "Settings").Click();
         Button(page, "LLM").Click();
         Field(page, "Model name").Input("llm-server-large");
-        Button(page, "Save").Click();
+        Button(page, "Submit").Click();
 
         page.WaitForAssertion(async () => Assert.Equal("llm-server-large", (await Workspaces.GetAsync(workspace.Id)).ModelName));
         Assert.Empty(navigation.History);
 
         Button(page, "Settings").Click();
         Field(page, "Name").Input("helpdesk");
-        Button(page, "Save").Click();
+        Button(page, "Submit").Click();
 
         page.WaitForAssertion(() => Assert.EndsWith("/ai-management/workspaces/helpdesk", navigation.Uri));
         Assert.True(navigation.History.Last().Options.ForceLoad);
@@ -283,7 +289,7 @@ public class ChatPageTests : BunitContext, IClassFixture<LlmServerFixture>
         Button(page, "MCP Servers").Click();
         Button(page, "Disconnect").Click();
         page.WaitForAssertion(() => Assert.Empty(page.FindAll("tbody tr")));
-        Assert.Equal(["Are you sure you want to disconnect this MCP server?"], _confirmations);
+        Assert.Equal(["Are you sure you want to disconnect this MCP server?"], _messages);
     }
 
     [Fact]

@@ -60,6 +60,14 @@ public class McpServersPageTests : BunitContext
 
         page.FindAll("thead th").First(th => th.TextContent.Trim() == "Name").Click();
         page.WaitForAssertion(() => Assert.Equal("s11,s12", Names(page)));
+
+        // A search lists its first page, and the pager goes with it.
+        page.Find("input.get-list-input-filter").Input("s");
+        page.Button("Submit", "#search-form").Click();
+        page.WaitForAssertion(() => Assert.Equal("s01,s02,s03,s04,s05,s06,s07,s08,s09,s10", Names(page)));
+        Assert.Equal("1", page.Find(".pagination .active").TextContent.Trim());
+        page.Button("2", ".pagination").Click();
+        page.WaitForAssertion(() => Assert.Equal("s11,s12", Names(page)));
     }
 
     [Fact]

@@ -108,6 +108,13 @@ public class WorkspaceDataSourcesTests : IClassFixture<LlmServerFixture>
         Assert.Equal(["notes.txt", "about notes.txt", $"{Notes.Length} Bytes", "text/plain", "Processed"], notes.Skip(2).Take(5));
         Assert.Equal("Processed", page.Status("guide.md"));
         Assert.Contains("Uploaded successfully", page.Notifications.Markup);
+
+        // Newest first until a header sorts the list through the service.
+        foreach (var (header, order) in new[] { ("File name", "guide.md,notes.txt"), ("File name", "notes.txt,guide.md"), ("File size", "guide.md,notes.txt") })
+        {
+            page.Cut.FindAll("thead th").First(th => th.TextContent.Trim().StartsWith(header)).Click();
+            page.Cut.WaitForAssertion(() => Assert.Equal(order, string.Join(",", page.Rows.Select(r => r.Children[2].TextContent.Trim()))));
+        }
     }
 
     [Fact]

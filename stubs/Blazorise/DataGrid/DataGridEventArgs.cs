@@ -1,5 +1,5 @@
 // Stand-in for Blazorise's DataGrid event arguments: the page and sorting that ReadData asks for, the
-// row a mouse event came from, and what a cell template gets.
+// sort a header click sets, the row a mouse event came from, and what a cell template gets.
 using Microsoft.AspNetCore.Components.Web;
 
 namespace Blazorise.DataGrid;
@@ -37,6 +37,20 @@ public class DataGridReadDataEventArgs<TItem> : EventArgs
     public int PageSize { get; }
 
     public IEnumerable<DataGridColumnInfo> Columns { get; }
+}
+
+/// <summary>A column's sort, changed by a header click.</summary>
+public class DataGridSortChangedEventArgs : EventArgs
+{
+    public DataGridSortChangedEventArgs(string sortField, SortDirection sortDirection)
+    {
+        SortField = sortField;
+        SortDirection = sortDirection;
+    }
+
+    public string SortField { get; }
+
+    public SortDirection SortDirection { get; }
 }
 
 public class DataGridRowMouseEventArgs<TItem> : EventArgs

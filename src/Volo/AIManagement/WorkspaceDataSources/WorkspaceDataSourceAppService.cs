@@ -25,10 +25,8 @@ public class WorkspaceDataSourceAppService : IWorkspaceDataSourceAppService
             var query = _store.Values.Select(e => e.DataSource)
                 .Where(d => d.WorkspaceId == workspaceId)
                 .Where(d => string.IsNullOrWhiteSpace(input.Filter) || d.FileName.Contains(input.Filter.Trim(), StringComparison.OrdinalIgnoreCase))
-                .OrderByDescending(d => d.CreationTime)
                 .ToList();
-            return Task.FromResult(new PagedResultDto<WorkspaceDataSourceDto>(
-                query.Count, query.Skip(input.SkipCount).Take(input.MaxResultCount).ToList()));
+            return Task.FromResult(AIManagementInMemoryStore.GetPage(query, input));
         }
     }
 

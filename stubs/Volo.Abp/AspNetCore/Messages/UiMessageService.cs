@@ -38,8 +38,27 @@ public class UiMessage
 
 public class UiMessageService : IUiMessageService
 {
-    /// <summary>Raised for each message; UiMessageAlert shows it.</summary>
-    public event Func<UiMessage, Task>? MessageReceived;
+    private readonly List<UiMessage> _pending = new();
+    private Func<UiMessage, Task>? _messageReceived;
+
+    /// <summary>
+    /// Raised for each message; UiMessageAlert shows it. A message raised before anything listens (e.g. while
+    /// a page loads ahead of the layout's UiMessageAlert) goes to the first listener.
+    /// </summary>
+    public event Func<UiMessage, Task>? MessageReceived
+    {
+        add
+        {
+            _messageReceived += value;
+            foreach (var message in _pending)
+            {
+                value?.Invoke(message);
+            }
+
+            _pending.Clear();
+        }
+        remove => _messageReceived -= value;
+    }
 
     public Task Info(string message, string? title = null) => ShowAsync(UiMessageType.Info, message, title);
 
@@ -54,13 +73,18 @@ public class UiMessageService : IUiMessageService
     private async Task<bool> ShowAsync(UiMessageType type, string message, string? title)
     {
         var uiMessage = new UiMessage(type, message, title);
-        if (MessageReceived == null)
+        if (_messageReceived == null)
         {
-            // Nothing shows messages (no UiMessageAlert in the layout): a confirmation is not given.
-            return false;
+            // Nothing shows messages yet: a message waits for the first listener; a confirmation is not given.
+            if (type != UiMessageType.Confirmation)
+            {
+                _pending.Add(uiMessage);
+            }
+
+            return type != UiMessageType.Confirmation;
         }
 
-        await MessageReceived(uiMessage);
+        await _messageReceived(uiMessage);
         return type != UiMessageType.Confirmation || await uiMessage.Answer.Task;
     }
 }
