@@ -44,7 +44,7 @@ public partial class Chat : AIManagementComponentBase
 
     private bool _isChatsLoading = true;
 
-    private bool _isWorkspaceSettingsModalVisible = true;
+    private bool _isWorkspaceSettingsModalVisible;
 
     private WorkspaceUpdateInput _editWorkspaceModel = new();
 

@@ -34,9 +34,9 @@ public partial class Chat : AIManagementComponentBase
                 item.AddComponentParameter(5, "Class", "py-4 gap-2 text-muted");
                 item.AddAttribute(6, "ChildContent", (RenderFragment)(loading =>
                 {
-                    loading.OpenElement(7, "Spinner");
-                    loading.AddAttribute(8, "Size", "Size.Small");
-                    loading.CloseElement();
+                    loading.OpenComponent<Spinner>(7);
+                    loading.AddComponentParameter(8, "Size", Size.Small);
+                    loading.CloseComponent();
                     loading.OpenComponent<Span>(9);
                     loading.AddAttribute(10, "ChildContent", (RenderFragment)(text => text.AddContent(11, L["Loading"])));
                     loading.CloseComponent();
@@ -198,10 +198,10 @@ public partial class Chat : AIManagementComponentBase
                     body.AddComponentParameter(8, "Class", "py-5 gap-2 text-muted");
                     body.AddAttribute(9, "ChildContent", (RenderFragment)(loading =>
                     {
-                        loading.OpenElement(10, "Spinner");
-                        loading.AddAttribute(11, "Color", "Color.Primary");
-                        loading.AddAttribute(12, "Size", "Size.Small");
-                        loading.CloseElement();
+                        loading.OpenComponent<Spinner>(10);
+                        loading.AddComponentParameter(11, "Color", Color.Primary);
+                        loading.AddComponentParameter(12, "Size", Size.Small);
+                        loading.CloseComponent();
                         loading.OpenComponent<Span>(13);
                         loading.AddAttribute(14, "ChildContent", (RenderFragment)(text => text.AddContent(15, L["Loading"])));
                         loading.CloseComponent();

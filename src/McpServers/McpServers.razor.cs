@@ -348,7 +348,7 @@ public partial class McpServers : AbpCrudPageBase<IMcpServerAppService, McpServe
         {
             // Parsing and re-serializing indents the JSON; for example {"a":1} comes out spread
             // over several indented lines.
-            var jsonDocument = JsonDocument.Parse(jsonString);
+            using var jsonDocument = JsonDocument.Parse(jsonString);
             return JsonSerializer.Serialize(jsonDocument, new JsonSerializerOptions
             {
                 WriteIndented = true

@@ -456,11 +456,12 @@ public partial class WorkspaceDataSources : AIManagementComponentBase
 
     protected async Task OnOverrideSystemConfigurationChanged(bool value)
     {
-        // Turning the override off keeps whatever the user typed. Turning it on resets the
-        // editable fields to the values stored on the workspace dto.
+        // Turning the override on keeps whatever the fields show. Turning it off resets the
+        // locked fields to the values stored on the workspace dto, so edits made while it was on
+        // are not saved.
         EditingEntity.OverrideSystemConfiguration = value;
 
-        if (!value)
+        if (value)
         {
             return;
         }

@@ -148,6 +148,9 @@ public class WorkspacesPageTests : IDisposable
 
         await ClickAction("support", "Edit");
         _page.WaitForAssertion(() => Modal("Edit workspace"));
+        await Click(Modal("Edit workspace"), "Embedder");
+        Assert.Equal(["", "OpenAI"], Input(Modal("Edit workspace"), "Embedder provider").QuerySelectorAll("option:not([hidden])").Select(o => o.GetAttribute("value")));
+        await Click(Modal("Edit workspace"), "Basics");
         await Type(Input(Modal("Edit workspace"), "Description"), "Answers customers.");
         await Click(Modal("Edit workspace"), "AI provider");
         await Type(Input(Modal("Edit workspace"), "Model name"), "large");
