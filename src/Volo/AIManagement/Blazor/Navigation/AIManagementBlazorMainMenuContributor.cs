@@ -18,14 +18,14 @@ public class AIManagementBlazorMainMenuContributor : IMenuContributor
     private Task ConfigureMainMenuAsync(MenuConfigurationContext context)
     {
         var l = context.GetLocalizer<AIManagementResource>();
-                    // The group needs the Workspaces permission, so a user with only the
-                    // McpServers permission sees neither group nor entry.
-                    var aiManagement = new ApplicationMenuItem(
-                AIManagementMenus.GroupName,
-                l["Menu:AIManagement"],
-                url: "#",
-                icon: "fa fa-robot")
-                .RequirePermissions(AIManagementMenus.Workspaces);
+        // The group needs the Workspaces permission, so a user with only the
+        // McpServers permission sees neither group nor entry.
+        var aiManagement = new ApplicationMenuItem(
+            AIManagementMenus.GroupName,
+            l["Menu:AIManagement"],
+            url: "#",
+            icon: "fa fa-robot")
+            .RequirePermissions(AIManagementMenus.Workspaces);
         // The group sits under the Administration menu, not at the top level of the main menu.
         context.Menu.GetAdministration().AddItem(aiManagement);
         aiManagement.AddItem(new ApplicationMenuItem(
