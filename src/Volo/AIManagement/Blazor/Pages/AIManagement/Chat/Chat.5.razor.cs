@@ -1,5 +1,0 @@
-namespace Volo.AIManagement.Blazor.Pages.AIManagement.Chat;
-
-public partial class Chat
-{
-}
