@@ -60,7 +60,7 @@ public partial class Chat : AIManagementComponentBase
         }
 
         _chats = _chats.Where(c => c.Id != id).ToList();
-        await PersistMessagesAsync();
+        await SaveChatListAsync();
         
         // These keys must match the format used when the chat was stored, user id included,
         // or the entries stay behind in browser storage.

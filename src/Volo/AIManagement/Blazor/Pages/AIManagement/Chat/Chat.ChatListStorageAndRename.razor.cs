@@ -40,7 +40,7 @@ public partial class Chat
         HasDataSourcePermission = await AuthorizationService.IsGrantedAsync("AIManagement.WorkspaceDataSources");
     }
 
-    private async Task OnEditModalOpenValueChangedAsync(bool value)
+    private async Task OnOverrideSystemConfigurationChangedAsync(bool value)
     {
         EditingEntity.OverrideSystemConfiguration = value;
         await InvokeAsync(StateHasChanged);
@@ -135,7 +135,7 @@ public partial class Chat
                 // stays in memory only.
                 if (chat.IsPersisted)
                 {
-                    await PersistMessagesAsync();
+                    await SaveChatListAsync();
                 }
             }
         }
@@ -145,7 +145,7 @@ public partial class Chat
         await InvokeAsync(StateHasChanged);
     }
 
-    private async Task PersistMessagesAsync()
+    private async Task SaveChatListAsync()
     {
         var storageKey = GetChatListStorageKey();
         // Chats that are not persisted or have a blank Id are left out, so they are dropped from
@@ -154,10 +154,10 @@ public partial class Chat
             .Where(chat => chat.IsPersisted && !string.IsNullOrWhiteSpace(chat.Id))
             .ToList();
         var serializedChats = JsonSerializer.Serialize(chatsToSave);
-        await SaveStateToStorage(storageKey, serializedChats);
+        await SetLocalStorageItemAsync(storageKey, serializedChats);
     }
 
-    private async Task SaveStateToStorage(string key, string value)
+    private async Task SetLocalStorageItemAsync(string key, string value)
     {
         await LocalStorageService.SetItemAsync(key, value);
     }

@@ -51,8 +51,8 @@ public partial class Chat : AIManagementComponentBase
     {
         try
         {
-            var workspace = await WorkspaceAppService.GetProvidersAsync(new WorkspaceGetProvidersInput());
-            ProvidersData = workspace.Items.ToList();
+            var providers = await WorkspaceAppService.GetProvidersAsync(new WorkspaceGetProvidersInput());
+            ProvidersData = providers.Items.ToList();
         }
         catch (Exception ex)
         {
@@ -64,8 +64,8 @@ public partial class Chat : AIManagementComponentBase
     {
         try
         {
-            var workspace = await WorkspaceAppService.GetEmbedderProvidersAsync();
-            EmbedderProvidersData = workspace.Items.ToList();
+            var providers = await WorkspaceAppService.GetEmbedderProvidersAsync();
+            EmbedderProvidersData = providers.Items.ToList();
         }
         catch (Exception ex)
         {
@@ -77,8 +77,8 @@ public partial class Chat : AIManagementComponentBase
     {
         try
         {
-            var workspace = await WorkspaceAppService.GetVectorStoreProvidersAsync();
-            VectorStoreProvidersData = workspace.Items.ToList();
+            var providers = await WorkspaceAppService.GetVectorStoreProvidersAsync();
+            VectorStoreProvidersData = providers.Items.ToList();
         }
         catch (Exception ex)
         {
@@ -112,7 +112,7 @@ public partial class Chat : AIManagementComponentBase
     private async Task LoadConversationsAsync()
     {
         var cache = GetChatListStorageKey();
-        var json = await GetStorageValueAsync(cache);
+        var json = await GetLocalStorageItemAsync(cache);
         var needsSave = false;
 
         if (!string.IsNullOrEmpty(json))
@@ -154,7 +154,7 @@ public partial class Chat : AIManagementComponentBase
 
         if (needsSave)
         {
-            await PersistMessagesAsync();
+            await SaveChatListAsync();
         }
     }
 
@@ -182,12 +182,12 @@ public partial class Chat : AIManagementComponentBase
             matched.Name = message;
             matched.IsPersisted = true;
 
-            await PersistMessagesAsync();
+            await SaveChatListAsync();
             await InvokeAsync(StateHasChanged);
         }
     }
 
-    private async Task<string> GetStorageValueAsync(string key)
+    private async Task<string> GetLocalStorageItemAsync(string key)
     {
         return await LocalStorageService.GetItemAsync(key);
     }

@@ -139,7 +139,7 @@ public partial class Chat : AIManagementComponentBase
                 // The checkbox calls a handler rather than setting the flag inline. This lets a
                 // change to the override be followed by more work than the assignment, such as a
                 // re-render that recomputes the lock and the validator.
-                fieldBuilder.AddComponentParameter(289, "ValueChanged", EventCallback.Factory.Create<bool>(this, OnEditModalOpenValueChangedAsync));
+                fieldBuilder.AddComponentParameter(289, "ValueChanged", EventCallback.Factory.Create<bool>(this, OnOverrideSystemConfigurationChangedAsync));
                 fieldBuilder.AddAttribute(290, "ChildContent", (RenderFragment)(checkBuilder => checkBuilder.AddContent(291, L["OverrideSystemConfiguration"].Value)));
                 fieldBuilder.CloseComponent();
             }));
@@ -302,11 +302,11 @@ public partial class Chat : AIManagementComponentBase
         // The advanced fields are delegated to their own builders, each wrapped in its own
         // Validation, so a failure in one doesn't mark the other.
         builder.OpenComponent<Validation>(410);
-        builder.AddAttribute(411, "ChildContent", new RenderFragment(BuildProviderAdvancedFirstField));
+        builder.AddAttribute(411, "ChildContent", new RenderFragment(BuildTemperatureField));
         builder.CloseComponent();
         builder.AddMarkupContent(426, "\r\n                                    ");
         builder.OpenComponent<Validation>(427);
-        builder.AddAttribute(428, "ChildContent", new RenderFragment(BuildProviderAdvancedSecondField));
+        builder.AddAttribute(428, "ChildContent", new RenderFragment(BuildSystemPromptField));
         builder.CloseComponent();
     }
 
