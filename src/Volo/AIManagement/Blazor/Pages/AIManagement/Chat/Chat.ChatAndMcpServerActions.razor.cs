@@ -92,7 +92,7 @@ public partial class Chat : AIManagementComponentBase
         await InvokeAsync(StateHasChanged);
     }
 
-    private async Task ConnectMcpServerAsync(Volo.AIManagement.McpServers.McpServerDto mcpServer)
+    private async Task ConnectMcpServerAsync(McpServerDto mcpServer)
     {
         if (Workspace == null) return;
 

@@ -71,7 +71,7 @@ public partial class Chat : AIManagementComponentBase
                         if (!string.IsNullOrEmpty(RenamingChatId) && RenamingChatId == chat.Id)
                         {
                             row.OpenComponent<TextInput>(22);
-                            row.AddComponentParameter(23, "Size", (Size?)Size.Small);
+                            row.AddComponentParameter(23, "Size", Size.Small);
                             // Losing focus commits the rename.
                             row.AddComponentParameter(24, "Blur", EventCallback.Factory.Create<FocusEventArgs>(this, CommitRenameChatAsync));
                             row.AddComponentParameter(25, "KeyPress", EventCallback.Factory.Create<KeyboardEventArgs>(this, (KeyboardEventArgs e) => HandleEnterKeyAsync(e)));
@@ -114,7 +114,7 @@ public partial class Chat : AIManagementComponentBase
                         {
                             actions.OpenComponent<Button>(43);
                             actions.AddComponentParameter(44, "Color", Color.Light);
-                            actions.AddComponentParameter(45, "Size", (Size?)Size.Small);
+                            actions.AddComponentParameter(45, "Size", Size.Small);
                             actions.AddComponentParameter(46, "Outline", true);
                             actions.AddComponentParameter(47, "Border", Border.Is0);
                             actions.AddComponentParameter(48, "Padding", Padding.Is1);
@@ -134,7 +134,7 @@ public partial class Chat : AIManagementComponentBase
 
                             actions.OpenComponent<Button>(56);
                             actions.AddComponentParameter(57, "Color", Color.Light);
-                            actions.AddComponentParameter(58, "Size", (Size?)Size.Small);
+                            actions.AddComponentParameter(58, "Size", Size.Small);
                             actions.AddComponentParameter(59, "Outline", true);
                             actions.AddComponentParameter(60, "Border", Border.Is0);
                             actions.AddComponentParameter(61, "Padding", Padding.Is1);

@@ -121,7 +121,7 @@ public partial class Chat : AIManagementComponentBase
             {
                 // A JSON "null" payload deserializes to null and is treated as an empty list
                 // rather than an error.
-                var items = JsonSerializer.Deserialize<List<ChatListItem>>(json, (JsonSerializerOptions)null) ?? new List<ChatListItem>();
+                var items = JsonSerializer.Deserialize<List<ChatListItem>>(json) ?? new List<ChatListItem>();
                 _chats = new List<ChatListItem>(items.Count);
                 foreach (var item in items)
                 {
