@@ -40,8 +40,7 @@ public partial class Chat : AIManagementComponentBase
 
         // The id is "chat-" plus the current Unix time in milliseconds.
         var newId = $"chat-{DateTimeOffset.UtcNow.ToUnixTimeMilliseconds()}";
-        var defaultTitle = GetNewChatName();
-        _chats.Add(new ChatListItem { Id = newId, Name = defaultTitle });
+        _chats.Add(new ChatListItem { Id = newId, Name = GetNewChatName() });
         
         if (_chatClientChat != null)
         {
@@ -53,8 +52,7 @@ public partial class Chat : AIManagementComponentBase
 
     private async Task HandleDeleteChatAsync(string id)
     {
-        var confirmed = await Message.Confirm(L["AreYouSureYouWantToDeleteThisChat"]);
-        if (!confirmed)
+        if (!await Message.Confirm(L["AreYouSureYouWantToDeleteThisChat"]))
         {
             return;
         }

@@ -74,8 +74,8 @@ public partial class Chat : AIManagementComponentBase
                             row.AddComponentParameter(23, "Size", Size.Small);
                             // Losing focus commits the rename.
                             row.AddComponentParameter(24, "Blur", EventCallback.Factory.Create<FocusEventArgs>(this, CommitRenameChatAsync));
-                            row.AddComponentParameter(25, "KeyPress", EventCallback.Factory.Create<KeyboardEventArgs>(this, (KeyboardEventArgs e) => HandleEnterKeyAsync(e)));
-                            row.AddComponentParameter(26, "KeyDown", EventCallback.Factory.Create<KeyboardEventArgs>(this, (KeyboardEventArgs e) => HandleEscapeKeyAsync(e)));
+                            row.AddComponentParameter(25, "KeyPress", EventCallback.Factory.Create<KeyboardEventArgs>(this, HandleEnterKeyAsync));
+                            row.AddComponentParameter(26, "KeyDown", EventCallback.Factory.Create<KeyboardEventArgs>(this, HandleEscapeKeyAsync));
                             // Stops clicks inside the rename box from bubbling up to the item's
                             // onclick, which would otherwise select the conversation while it is
                             // being renamed.
@@ -316,7 +316,7 @@ public partial class Chat : AIManagementComponentBase
                 {
                     footer.OpenComponent<Button>(41);
                     footer.AddComponentParameter(42, "Color", Color.Secondary);
-                    footer.AddComponentParameter(43, "Clicked", EventCallback.Factory.Create<MouseEventArgs>(this, async () => await CloseEditWorkspaceModalAsync()));
+                    footer.AddComponentParameter(43, "Clicked", EventCallback.Factory.Create<MouseEventArgs>(this, CloseEditWorkspaceModalAsync));
                     footer.AddAttribute(44, "ChildContent", (RenderFragment)(cancel => cancel.AddContent(45, L["Cancel"])));
                     footer.CloseComponent();
                     footer.OpenComponent<SubmitButton>(46);

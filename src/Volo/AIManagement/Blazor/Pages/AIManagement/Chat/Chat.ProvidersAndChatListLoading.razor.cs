@@ -98,8 +98,7 @@ public partial class Chat : AIManagementComponentBase
         }
         else
         {
-            var item = GetChatListNewestFirst();
-            await ActivateChatAsync(item[0].Id);
+            await ActivateChatAsync(GetChatListNewestFirst()[0].Id);
         }
         await InvokeAsync(StateHasChanged);
     }
@@ -111,8 +110,7 @@ public partial class Chat : AIManagementComponentBase
     /// </summary>
     private async Task LoadConversationsAsync()
     {
-        var cache = GetChatListStorageKey();
-        var json = await GetLocalStorageItemAsync(cache);
+        var json = await GetLocalStorageItemAsync(GetChatListStorageKey());
         var needsSave = false;
 
         if (!string.IsNullOrEmpty(json))
