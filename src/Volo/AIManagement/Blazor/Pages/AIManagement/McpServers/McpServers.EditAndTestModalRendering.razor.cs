@@ -32,7 +32,7 @@ namespace Volo.AIManagement.Blazor.Pages.AIManagement.McpServers
             builder.OpenComponent<Icon>(765);
             // The icon shows the action's current state: Eye while the value is in plain text,
             // EyeSlash while it is masked.
-            builder.AddComponentParameter(766, "Name", (object)(ShowEditApiKeyPassword ? IconName.Eye : IconName.EyeSlash));
+            builder.AddComponentParameter(766, "Name", ShowEditApiKeyPassword ? IconName.Eye : IconName.EyeSlash);
             builder.CloseComponent();
         }
 
@@ -56,7 +56,7 @@ namespace Volo.AIManagement.Blazor.Pages.AIManagement.McpServers
 
         private void RenderEditCustomAuthHeaderNameLabel(RenderTreeBuilder builder)
         {
-            builder.AddContent(771, (string)L["CustomAuthHeaderName"]);
+            builder.AddContent(771, L["CustomAuthHeaderName"]);
         }
 
         private void SetEditingCustomAuthHeaderName(string value)
@@ -79,7 +79,7 @@ namespace Volo.AIManagement.Blazor.Pages.AIManagement.McpServers
 
         private void RenderEditCustomAuthHeaderValueLabel(RenderTreeBuilder builder)
         {
-            builder.AddContent(782, (string)L["CustomAuthHeaderValue"]);
+            builder.AddContent(782, L["CustomAuthHeaderValue"]);
         }
 
         private void RenderEditCustomAuthHeaderValueAddons(RenderTreeBuilder builder)
@@ -132,7 +132,7 @@ namespace Volo.AIManagement.Blazor.Pages.AIManagement.McpServers
             builder.AddAttribute(801, "ChildContent", (RenderFragment)(iconBuilder =>
             {
                 iconBuilder.OpenComponent<Icon>(802);
-                iconBuilder.AddComponentParameter(803, "Name", (object)IconName.Copy);
+                iconBuilder.AddComponentParameter(803, "Name", IconName.Copy);
                 iconBuilder.CloseComponent();
             }));
             builder.CloseComponent();
@@ -157,7 +157,7 @@ namespace Volo.AIManagement.Blazor.Pages.AIManagement.McpServers
         private void RenderEditApiKeyVisibilityToggleIcon(RenderTreeBuilder builder)
         {
             builder.OpenComponent<Icon>(812);
-            builder.AddComponentParameter(813, "Name", (object)(ShowEditApiKeyPassword ? IconName.Eye : IconName.EyeSlash));
+            builder.AddComponentParameter(813, "Name", ShowEditApiKeyPassword ? IconName.Eye : IconName.EyeSlash);
             builder.CloseComponent();
         }
 
@@ -170,12 +170,12 @@ namespace Volo.AIManagement.Blazor.Pages.AIManagement.McpServers
 
         private void RenderEditCancelText(RenderTreeBuilder builder)
         {
-            builder.AddContent(822, (string)L["Cancel"]);
+            builder.AddContent(822, L["Cancel"]);
         }
 
         private void RenderEditSaveText(RenderTreeBuilder builder)
         {
-            builder.AddContent(830, (string)L["Save"]);
+            builder.AddContent(830, L["Save"]);
         }
 
         private void SetEditModalRef(object value)
@@ -223,7 +223,7 @@ namespace Volo.AIManagement.Blazor.Pages.AIManagement.McpServers
 
         private void RenderTestConnectionModalTitle(RenderTreeBuilder builder)
         {
-            builder.AddContent(844, (string)L["AvailableTools"]);
+            builder.AddContent(844, L["AvailableTools"]);
         }
     }
 }
