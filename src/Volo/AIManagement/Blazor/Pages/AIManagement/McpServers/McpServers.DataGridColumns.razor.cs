@@ -100,8 +100,6 @@ public partial class McpServers : AbpCrudPageBase<IMcpServerAppService, McpServe
 			Sortable = true,
 			DisplayFormat = "{0:g}"
 		});
-
-		return;
 	}
 
 	protected Task OpenEditModalAsync(McpServerDetailDto entity)

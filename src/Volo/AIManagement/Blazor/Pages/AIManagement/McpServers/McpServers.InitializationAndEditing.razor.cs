@@ -8,7 +8,6 @@ using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Components;
 using Blazorise;
 using System;
-using System.Threading.Tasks;
 using Microsoft.AspNetCore.Components.Web;
 
 namespace Volo.AIManagement.Blazor.Pages.AIManagement.McpServers;
@@ -70,8 +69,7 @@ public partial class McpServers : AbpCrudPageBase<IMcpServerAppService, McpServe
             IsTestingConnection = true;
             await InvokeAsync(StateHasChanged);
 
-            var result = await AppService.TestConnectionAsync(TestingMcpServerId);
-            TestConnectionResult = result;
+            TestConnectionResult = await AppService.TestConnectionAsync(TestingMcpServerId);
             IsTestingConnection = false;
             await InvokeAsync(StateHasChanged);
         }

@@ -20,7 +20,7 @@ namespace Volo.AIManagement.Blazor.Pages.AIManagement.McpServers;
 [Authorize("AIManagement.McpServers")]
 public partial class McpServers : AbpCrudPageBase<IMcpServerAppService, McpServerDetailDto, McpServerDto, Guid, McpServerGetListInput, McpServerCreateInput, McpServerUpdateInput>
 {
-    public McpServers() : base()
+    public McpServers()
     {
         // These policy names decide whether the create, edit and delete actions are visible.
         LocalizationResource = typeof(AIManagementResource);
