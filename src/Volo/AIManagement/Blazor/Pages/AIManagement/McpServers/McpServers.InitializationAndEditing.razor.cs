@@ -90,7 +90,7 @@ public partial class McpServers : AbpCrudPageBase<IMcpServerAppService, McpServe
     /// tab is only changed when the change crosses the Stdio boundary. Http and Sse share the same
     /// tabs, so a change between them leaves the selected tab alone.
     /// </summary>
-    private async Task OnTransportTypeChangedAsync(McpServerTransportType newTransportType)
+    private async Task OnEditTransportTypeChangedAsync(McpServerTransportType newTransportType)
     {
         // The old type must be read before it is overwritten. The tab decision depends on both the
         // old and the new value.
