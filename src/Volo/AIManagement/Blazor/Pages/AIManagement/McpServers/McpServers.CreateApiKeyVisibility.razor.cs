@@ -12,7 +12,6 @@ using Volo.Abp.ObjectMapping;
 
 namespace Volo.AIManagement.Blazor.Pages.AIManagement.McpServers;
 
-[Authorize("AIManagement.McpServers")]
 public partial class McpServers : AbpCrudPageBase<
     IMcpServerAppService,
     McpServerDetailDto,

@@ -13,7 +13,6 @@ using Volo.AIManagement.McpServers;
 
 namespace Volo.AIManagement.Blazor.Pages.AIManagement.McpServers;
 
-[Authorize("AIManagement.McpServers")]
 public partial class McpServers : AbpCrudPageBase<IMcpServerAppService, McpServerDetailDto, McpServerDto, Guid, McpServerGetListInput, McpServerCreateInput, McpServerUpdateInput>
 {
     protected override ValueTask SetToolbarItemsAsync()

@@ -17,7 +17,6 @@ using Microsoft.AspNetCore.Components.Web.Virtualization;
 
 namespace Volo.AIManagement.Blazor.Pages.AIManagement.McpServers;
 
-[Authorize("AIManagement.McpServers")]
 public partial class McpServers : AbpCrudPageBase<
     IMcpServerAppService,
     McpServerDetailDto,

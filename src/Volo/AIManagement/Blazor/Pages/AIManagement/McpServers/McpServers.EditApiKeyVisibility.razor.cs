@@ -6,7 +6,6 @@ using Volo.AIManagement.McpServers;
 
 namespace Volo.AIManagement.Blazor.Pages.AIManagement.McpServers;
 
-[Authorize("AIManagement.McpServers")]
 public partial class McpServers : AbpCrudPageBase<
     IMcpServerAppService,
     McpServerDetailDto,

@@ -12,7 +12,6 @@ using Microsoft.AspNetCore.Components.Web;
 
 namespace Volo.AIManagement.Blazor.Pages.AIManagement.McpServers;
 
-[Authorize(AIManagementPermissions.McpServers.Default)]
 public partial class McpServers : AbpCrudPageBase<IMcpServerAppService, McpServerDetailDto, McpServerDto, Guid, McpServerGetListInput, McpServerCreateInput, McpServerUpdateInput>
 {
     protected async Task SetToEditAsync(McpServerDto entity)

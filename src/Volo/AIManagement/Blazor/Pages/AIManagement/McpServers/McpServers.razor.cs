@@ -17,8 +17,9 @@ using Volo.Abp.BlazoriseUI;
 using Volo.Abp.BlazoriseUI.Components;
 using Volo.AIManagement.Localization;
 using Volo.AIManagement.McpServers;
+using Volo.AIManagement.Permissions;
 namespace Volo.AIManagement.Blazor.Pages.AIManagement.McpServers;
-[Authorize("AIManagement.McpServers")]
+[Authorize(AIManagementPermissions.McpServers.Default)]
 public partial class McpServers : AbpCrudPageBase<IMcpServerAppService, McpServerDetailDto, McpServerDto, Guid, McpServerGetListInput, McpServerCreateInput, McpServerUpdateInput>
 {
     [Parameter]
