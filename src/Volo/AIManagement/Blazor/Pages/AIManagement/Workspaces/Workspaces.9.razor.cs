@@ -1,5 +1,0 @@
-namespace Volo.AIManagement.Blazor.Pages.AIManagement.Workspaces;
-
-public partial class Workspaces
-{
-}
