@@ -14,18 +14,18 @@ public partial class Workspaces : AbpCrudPageBase<IWorkspaceAppService, Workspac
     /// avatar and inside the transport badge, so both always show the same icon; displayName heads
     /// the card while McpServer.Name is shown beneath it in monospace.
     /// </summary>
-    protected virtual RenderFragment RenderTransportBadge(WorkspaceMcpServerDto mcpServer, string transportIcon, string displayName, Color transportBadgeColor)
+    protected virtual RenderFragment RenderMcpServerConnectionCardBody(WorkspaceMcpServerDto mcpServer, string transportIcon, string displayName, Color transportBadgeColor)
     {
-        return __builder =>
+        return builder =>
         {
             // Sequence numbers must stay fixed per call site so Blazor's diff can match frames
             // between renders; if a number is reused or computed at runtime, elements are torn
             // down and rebuilt instead of updated.
-            __builder.OpenComponent<CardBody>(0);
-            __builder.AddAttribute(1, "Padding", Padding.Is3.OnY.Is4.OnX);
+            builder.OpenComponent<CardBody>(0);
+            builder.AddAttribute(1, "Padding", Padding.Is3.OnY.Is4.OnX);
             // Each nested RenderFragment has its own builder, so its sequence numbers only need to
             // be unique within that lambda.
-            __builder.AddAttribute(2, "ChildContent", (RenderFragment)(body =>
+            builder.AddAttribute(2, "ChildContent", (RenderFragment)(body =>
             {
                 body.OpenElement(3, "div");
                 body.AddAttribute(4, "class", "d-flex align-items-center");
@@ -142,7 +142,7 @@ public partial class Workspaces : AbpCrudPageBase<IWorkspaceAppService, Workspac
 
                 body.CloseElement();
             }));
-            __builder.CloseComponent();
+            builder.CloseComponent();
         };
     }
 }

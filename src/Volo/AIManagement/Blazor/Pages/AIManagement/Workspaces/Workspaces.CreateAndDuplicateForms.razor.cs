@@ -141,7 +141,7 @@ public partial class Workspaces : AbpCrudPageBase<IWorkspaceAppService, Workspac
         var item = _availableMcpServers.FirstOrDefault(x => x.Name == NewMcpServerName);
         if (item != null)
         {
-            PrepareMcpServerLookup(item);
+            ToggleMcpServer(item);
         }
         NewMcpServerName = null;
     }
@@ -151,7 +151,7 @@ public partial class Workspaces : AbpCrudPageBase<IWorkspaceAppService, Workspac
         var item = _availableMcpServers.FirstOrDefault(x => x.Name == NewMcpServerName);
         if (item != null)
         {
-            PrepareMcpServerLookupForDuplicate(item);
+            ToggleMcpServerForDuplicate(item);
         }
         NewMcpServerName = null;
     }
@@ -165,7 +165,7 @@ public partial class Workspaces : AbpCrudPageBase<IWorkspaceAppService, Workspac
     /// Toggles a server on the new workspace: if absent, adds a link with one empty AES-encrypted
     /// secret slot per secret key of the server; if present, removes every link to it.
     /// </summary>
-    private void PrepareMcpServerLookup(McpServerDto item)
+    private void ToggleMcpServer(McpServerDto item)
     {
         if (!NewEntity.McpServers.Exists(x => x.McpServerId == item.Id))
         {
@@ -206,7 +206,7 @@ public partial class Workspaces : AbpCrudPageBase<IWorkspaceAppService, Workspac
     /// itself, so repeated calls alternate between adding and removing and never leave two links to
     /// one server.
     /// </summary>
-    private void PrepareMcpServerLookupForDuplicate(McpServerDto item)
+    private void ToggleMcpServerForDuplicate(McpServerDto item)
     {
         if (!DuplicateWorkspaceInput.McpServers.Exists(x => x.McpServerId == item.Id))
         {

@@ -34,12 +34,12 @@ public partial class Workspaces : AbpCrudPageBase<IWorkspaceAppService, Workspac
         // as 0.75 keep two places.
         builder.AddComponentParameter(801, "Step", (decimal?)0.1M);
         builder.AddComponentParameter(802, "Value", EditingEntity.Temperature);
-        // The callback is created with this as the receiver, so after SetTemperature runs the page
+        // The callback is created with this as the receiver, so after SetEditTemperature runs the page
         // re-renders and Value picks up the new number. Clearing the input passes null, which is
         // stored as is.
         builder.AddComponentParameter(803, "ValueChanged", EventCallback.Factory.Create<float?>(this, SetEditTemperature));
         // The surrounding Validation and the Feedback content use ValueExpression to find which
-        // property they validate. It must name the same member that Value reads and SetTemperature
+        // property they validate. It must name the same member that Value reads and SetEditTemperature
         // writes, or validation messages attach to the wrong field.
         builder.AddComponentParameter(804, "ValueExpression", (Expression<Func<float?>>)(() => EditingEntity.Temperature));
         builder.AddAttribute(805, "Feedback", new RenderFragment(BuildTemperatureFeedback));
@@ -118,12 +118,12 @@ public partial class Workspaces : AbpCrudPageBase<IWorkspaceAppService, Workspac
         builder.AddMarkupContent(876, "\r\n                                ");
         builder.OpenComponent<Validation>(877);
         builder.AddComponentParameter(878, "MessageLocalizer", new Func<string, IEnumerable<string>, string>(LH.Localize));
-        builder.AddAttribute(879, "ChildContent", new RenderFragment(BuildThirdEmbedderValidation));
+        builder.AddAttribute(879, "ChildContent", new RenderFragment(BuildModelNameValidation));
         builder.CloseComponent();
         builder.AddMarkupContent(892, "\r\n                                ");
         builder.OpenComponent<Validation>(893);
         builder.AddComponentParameter(894, "MessageLocalizer", new Func<string, IEnumerable<string>, string>(LH.Localize));
-        builder.AddAttribute(895, "ChildContent", new RenderFragment(BuildFourthEmbedderValidation));
+        builder.AddAttribute(895, "ChildContent", new RenderFragment(BuildEditAdditionalValidationContent));
         builder.CloseComponent();
     }
 
@@ -235,14 +235,14 @@ public partial class Workspaces : AbpCrudPageBase<IWorkspaceAppService, Workspac
         EditingEntity.EmbedderModelName = value;
     }
 
-    private void BuildThirdEmbedderValidation(RenderTreeBuilder builder)
+    private void BuildModelNameValidation(RenderTreeBuilder builder)
     {
         builder.OpenComponent<Field>(880);
-        builder.AddAttribute(881, "ChildContent", new RenderFragment(BuildThirdEmbedderFieldContent));
+        builder.AddAttribute(881, "ChildContent", new RenderFragment(BuildEditModelNameFieldContent));
         builder.CloseComponent();
     }
 
-    private void BuildThirdEmbedderFieldContent(RenderTreeBuilder builder)
+    private void BuildEditModelNameFieldContent(RenderTreeBuilder builder)
     {
         builder.OpenComponent<FieldLabel>(882);
         builder.AddAttribute(883, "ChildContent", (RenderFragment)(label => label.AddContent(884, (string)L["ModelName"])));
@@ -255,7 +255,7 @@ public partial class Workspaces : AbpCrudPageBase<IWorkspaceAppService, Workspac
     }
 
     // The embedder block has no checks beyond its fields.
-    private void BuildFourthEmbedderValidation(RenderTreeBuilder builder)
+    private void BuildEditAdditionalValidationContent(RenderTreeBuilder builder)
     {
     }
 

@@ -59,7 +59,7 @@ namespace Volo.AIManagement.Blazor.Pages.AIManagement.Workspaces
             }
         }
 
-        private async Task SwitchMcpServer(WorkspaceMcpServerDto mcpServerConnection)
+        private async Task DisableMcpServerAsync(WorkspaceMcpServerDto mcpServerConnection)
         {
             try
             {
@@ -75,7 +75,7 @@ namespace Volo.AIManagement.Blazor.Pages.AIManagement.Workspaces
             }
         }
 
-        private async Task ActiveMcpServer(WorkspaceMcpServerDto mcpServerConnection)
+        private async Task EnableMcpServerAsync(WorkspaceMcpServerDto mcpServerConnection)
         {
             try
             {

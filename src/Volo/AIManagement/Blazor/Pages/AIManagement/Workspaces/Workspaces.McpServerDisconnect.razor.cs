@@ -17,7 +17,7 @@ namespace Volo.AIManagement.Blazor.Pages.AIManagement.Workspaces;
 
 public partial class Workspaces : AbpCrudPageBase<IWorkspaceAppService, WorkspaceDetailDto, WorkspaceDto, Guid, WorkspaceGetListInput, WorkspaceCreateInput, WorkspaceUpdateInput>
 {
-    protected virtual async Task ClearConnectionAndCloseModalAsync(WorkspaceMcpServerDto mcpServerConnection)
+    protected virtual async Task DisconnectMcpServerAsync(WorkspaceMcpServerDto mcpServerConnection)
     {
         try
         {

@@ -51,7 +51,7 @@ public partial class Workspaces
     /// <summary>
     /// Shows the duplicate modal; the passed entity, which may be null, is not read.
     /// </summary>
-    protected async Task ShowModalAsync(WorkspaceDto? entity)
+    protected async Task ShowDuplicateModalAsync(WorkspaceDto? entity)
     {
         StateHasChanged();
         if (DuplicateModal != null)
