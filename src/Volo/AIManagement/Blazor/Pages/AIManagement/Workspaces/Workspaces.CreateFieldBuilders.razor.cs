@@ -37,7 +37,7 @@ public partial class Workspaces : AbpCrudPageBase<IWorkspaceAppService, Workspac
         builder.AddComponentParameter(350, "Decimals", 2);
         // Each arrow click moves the value by 0.1, e.g. 0.7 becomes 0.8; typed values may be
         // finer, down to the two decimals set above.
-        builder.AddComponentParameter(351, "Step", (decimal?)0.1m);
+        builder.AddComponentParameter(351, "Step", 0.1m);
         builder.AddComponentParameter(352, "Value", NewEntity.Temperature);
         // The callback writes straight into NewEntity, so the form edits the entity being created
         // with no separate copy.
@@ -74,7 +74,7 @@ public partial class Workspaces : AbpCrudPageBase<IWorkspaceAppService, Workspac
         builder.AddMarkupContent(366, "\r\n                                        ");
         // A five-row memo gives room for a prompt that runs over several lines.
         builder.OpenComponent<MemoInput>(367);
-        builder.AddComponentParameter(368, "Rows", (int?)5);
+        builder.AddComponentParameter(368, "Rows", 5);
         builder.AddComponentParameter(369, "Value", NewEntity.SystemPrompt);
         builder.AddComponentParameter(370, "ValueChanged", EventCallback.Factory.Create<string>(this, SetSystemPrompt));
         // The expression names NewEntity.SystemPrompt for validation, in the same way as the

@@ -32,7 +32,7 @@ public partial class Workspaces : AbpCrudPageBase<IWorkspaceAppService, Workspac
         builder.AddComponentParameter(800, "Decimals", 2);
         // With a step of 0.1 and two decimals, spinning up from 0.7 gives 0.8. Typed values such
         // as 0.75 keep two places.
-        builder.AddComponentParameter(801, "Step", (decimal?)0.1M);
+        builder.AddComponentParameter(801, "Step", 0.1M);
         builder.AddComponentParameter(802, "Value", EditingEntity.Temperature);
         // The callback is created with this as the receiver, so after SetEditTemperature runs the page
         // re-renders and Value picks up the new number. Clearing the input passes null, which is
@@ -48,7 +48,7 @@ public partial class Workspaces : AbpCrudPageBase<IWorkspaceAppService, Workspac
 
     private void BuildEditTemperatureLabel(RenderTreeBuilder builder)
     {
-        builder.AddContent(797, (string)L["Temperature"]);
+        builder.AddContent(797, L["Temperature"]);
     }
 
     /// <summary>
@@ -76,7 +76,7 @@ public partial class Workspaces : AbpCrudPageBase<IWorkspaceAppService, Workspac
         builder.CloseComponent();
         builder.AddMarkupContent(816, "\r\n                                        ");
         builder.OpenComponent<MemoInput>(817);
-        builder.AddComponentParameter(818, "Rows", (int?)5);
+        builder.AddComponentParameter(818, "Rows", 5);
         builder.AddComponentParameter(819, "Value", EditingEntity.SystemPrompt);
         builder.AddComponentParameter(820, "ValueChanged", EventCallback.Factory.Create<string>(this, SetEditSystemPrompt));
         builder.AddComponentParameter(821, "ValueExpression", (Expression<Func<string>>)(() => EditingEntity.SystemPrompt));
@@ -86,7 +86,7 @@ public partial class Workspaces : AbpCrudPageBase<IWorkspaceAppService, Workspac
 
     private void BuildEditSystemPromptLabel(RenderTreeBuilder builder)
     {
-        builder.AddContent(815, (string)L["SystemPrompt"]);
+        builder.AddContent(815, L["SystemPrompt"]);
     }
 
     private void SetEditSystemPrompt(string value)
@@ -136,7 +136,7 @@ public partial class Workspaces : AbpCrudPageBase<IWorkspaceAppService, Workspac
 
     private void BuildEmbedderAlertMessage(RenderTreeBuilder builder)
     {
-        builder.AddContent(834, (string)L["EmbedderTooltip"]);
+        builder.AddContent(834, L["EmbedderTooltip"]);
     }
 
     private void BuildEmbedderProviderValidation(RenderTreeBuilder builder)
@@ -164,7 +164,7 @@ public partial class Workspaces : AbpCrudPageBase<IWorkspaceAppService, Workspac
 
     private void BuildEditEmbedderProviderLabel(RenderTreeBuilder builder)
     {
-        builder.AddContent(843, (string)L["EmbedderProvider"]);
+        builder.AddContent(843, L["EmbedderProvider"]);
     }
 
     private void SetEditEmbedderProvider(string value)
@@ -200,7 +200,7 @@ public partial class Workspaces : AbpCrudPageBase<IWorkspaceAppService, Workspac
         // The localized word is framed by literal dashes. For example, if L["Select"] is "Select",
         // the item reads "-- Select --".
         builder.AddContent(853, "-- ");
-        builder.AddContent(854, (string)L["Select"]);
+        builder.AddContent(854, L["Select"]);
         builder.AddContent(855, " --");
     }
 
@@ -227,7 +227,7 @@ public partial class Workspaces : AbpCrudPageBase<IWorkspaceAppService, Workspac
 
     private void BuildEditEmbedderModelNameLabel(RenderTreeBuilder builder)
     {
-        builder.AddContent(868, (string)L["EmbedderModelName"]);
+        builder.AddContent(868, L["EmbedderModelName"]);
     }
 
     private void SetEditEmbedderModelName(string value)
@@ -245,7 +245,7 @@ public partial class Workspaces : AbpCrudPageBase<IWorkspaceAppService, Workspac
     private void BuildEditModelNameFieldContent(RenderTreeBuilder builder)
     {
         builder.OpenComponent<FieldLabel>(882);
-        builder.AddAttribute(883, "ChildContent", (RenderFragment)(label => label.AddContent(884, (string)L["ModelName"])));
+        builder.AddAttribute(883, "ChildContent", (RenderFragment)(label => label.AddContent(884, L["ModelName"])));
         builder.CloseComponent();
         builder.OpenComponent<TextInput>(885);
         builder.AddComponentParameter(886, "Value", EditingEntity.ModelName);
