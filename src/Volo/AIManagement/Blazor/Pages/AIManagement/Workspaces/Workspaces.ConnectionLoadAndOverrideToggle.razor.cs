@@ -7,11 +7,12 @@ using Volo.Abp.Application.Dtos;
 using Volo.Abp.BlazoriseUI;
 using Volo.AIManagement.Localization;
 using Volo.AIManagement.McpServers;
+using Volo.AIManagement.Permissions;
 using Volo.AIManagement.Workspaces;
 
 namespace Volo.AIManagement.Blazor.Pages.AIManagement.Workspaces;
 
-[Authorize("AIManagement.Workspaces")]
+[Authorize(AIManagementPermissions.Workspaces.Default)]
 public partial class Workspaces : AbpCrudPageBase<
     IWorkspaceAppService,
     WorkspaceDetailDto,

@@ -20,11 +20,12 @@ using Volo.Abp.PermissionManagement.Blazor.Components;
 using Volo.AIManagement;
 using Volo.AIManagement.Workspaces;
 using Volo.AIManagement.McpServers;
+using Volo.AIManagement.Permissions;
 using Volo.AIManagement.Blazor;
 
 namespace Volo.AIManagement.Blazor.Pages.AIManagement.Workspaces
 {
-    [Authorize("AIManagement.Workspaces")]
+    [Authorize(AIManagementPermissions.Workspaces.Default)]
     public partial class Workspaces : AbpCrudPageBase<IWorkspaceAppService, WorkspaceDetailDto, WorkspaceDto, Guid, WorkspaceGetListInput, WorkspaceCreateInput, WorkspaceUpdateInput>
     {
         private async Task ConnectMcpServerAsync(McpServerDto mcpServer)

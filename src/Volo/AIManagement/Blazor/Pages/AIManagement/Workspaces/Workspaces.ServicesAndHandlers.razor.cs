@@ -11,6 +11,7 @@ using Volo.Abp.AspNetCore.Components.Web;
 using Volo.Abp.BlazoriseUI;
 using Volo.AIManagement.Localization;
 using Volo.AIManagement.McpServers;
+using Volo.AIManagement.Permissions;
 using Volo.AIManagement.Workspaces;
 
 namespace Volo.AIManagement.Blazor.Pages.AIManagement.Workspaces;
@@ -94,7 +95,7 @@ public partial class Workspaces : AbpCrudPageBase<IWorkspaceAppService, Workspac
         // The first argument is the permission provider key for workspaces, and the workspace id
         // string identifies the entry it applies to.
         await PermissionManagementModal.OpenAsync(
-            "Volo.AIManagement.Workspaces.Workspace",
+            AIManagementPermissions.ResourceName,
             entity.Id.ToString(),
             entity.Name);
     }

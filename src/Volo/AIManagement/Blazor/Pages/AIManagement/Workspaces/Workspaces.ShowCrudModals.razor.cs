@@ -17,10 +17,11 @@ using Volo.Abp;
 using Volo.AIManagement.Blazor;
 using Volo.AIManagement.Workspaces;
 using Volo.AIManagement.McpServers;
+using Volo.AIManagement.Permissions;
 
 namespace Volo.AIManagement.Blazor.Pages.AIManagement.Workspaces;
 
-[Authorize("AIManagement.Workspaces")]
+[Authorize(AIManagementPermissions.Workspaces.Default)]
 public partial class Workspaces
 {
     /// <summary>

@@ -14,12 +14,13 @@ using Volo.Abp.BlazoriseUI;
 using Volo.Abp.PermissionManagement.Blazor.Components;
 using Volo.AIManagement.Localization;
 using Volo.AIManagement.McpServers;
+using Volo.AIManagement.Permissions;
 using Volo.AIManagement.Workspaces;
 using IApplicationInfoAccessor = Volo.Abp.IApplicationInfoAccessor;
 
 namespace Volo.AIManagement.Blazor.Pages.AIManagement.Workspaces;
 
-[Authorize("AIManagement.Workspaces")]
+[Authorize(AIManagementPermissions.Workspaces.Default)]
 [Route("/ai-management/workspaces")]
 public partial class Workspaces : AbpCrudPageBase<
     IWorkspaceAppService,
@@ -102,17 +103,17 @@ public partial class Workspaces : AbpCrudPageBase<
         LocalizationResource = typeof(AIManagementResource);
         ObjectMapperContext = typeof(AIManagementBlazorModule);
 
-        CreatePolicyName = "AIManagement.Workspaces.Create";
-        UpdatePolicyName = "AIManagement.Workspaces.Update";
-        DeletePolicyName = "AIManagement.Workspaces.Delete";
+        CreatePolicyName = AIManagementPermissions.Workspaces.Create;
+        UpdatePolicyName = AIManagementPermissions.Workspaces.Update;
+        DeletePolicyName = AIManagementPermissions.Workspaces.Delete;
         await base.OnInitializedAsync();
 
         // Check permissions
-        HasPlaygroundPermission = await AuthorizationService.IsGrantedAsync("AIManagement.Workspaces.Playground");
+        HasPlaygroundPermission = await AuthorizationService.IsGrantedAsync(AIManagementPermissions.Workspaces.Playground);
         // These flags are read once, when the page initialises. Permission changes made during the
         // session do not show until the page reloads.
-        HasManagePermissionsPermission = await AuthorizationService.IsGrantedAsync("AIManagement.Workspaces.ManagePermissions");
-        HasDataSourcesPermission = await AuthorizationService.IsGrantedAsync("AIManagement.WorkspaceDataSources");
+        HasManagePermissionsPermission = await AuthorizationService.IsGrantedAsync(AIManagementPermissions.Workspaces.ManagePermissions);
+        HasDataSourcesPermission = await AuthorizationService.IsGrantedAsync(AIManagementPermissions.WorkspaceDataSources.Default);
 
         InitializeApplicationName();
         // This runs last so that the policy names, permission flags and application name are all
