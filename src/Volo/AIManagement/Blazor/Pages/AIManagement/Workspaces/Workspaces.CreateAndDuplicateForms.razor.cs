@@ -35,7 +35,7 @@ public partial class Workspaces : AbpCrudPageBase<IWorkspaceAppService, Workspac
 
     // State of the in-place MCP server dialogs of the create and duplicate modals.
     protected McpServerDialogState McpServerModal { get; } = new();
-    protected McpServerDialogState DuplicateMcpServer { get; } = new();
+    protected McpServerDialogState DuplicateMcpServerModal { get; } = new();
     protected Guid? EditingMcpServerId { get; set; }
     private McpServerDialog _mcpServerModalForm = default!;
     private McpServerDialog _mcpServerModalFormForDuplicate = default!;
