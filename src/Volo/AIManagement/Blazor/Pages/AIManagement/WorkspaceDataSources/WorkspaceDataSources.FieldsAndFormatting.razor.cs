@@ -27,7 +27,7 @@ namespace Volo.AIManagement.Blazor.Pages.AIManagement.WorkspaceDataSources
 
         private List<WorkspaceProviderDto> ProviderList = new();
 
-        private List<EmbedderProviderDto> FilterEmbedderProviderList = new();
+        private List<EmbedderProviderDto> EmbedderProviderList = new();
 
         private List<VectorStoreProviderDto> VectorStoreProvidersList = new();
 

@@ -65,7 +65,7 @@ public partial class WorkspaceDataSources : AIManagementComponentBase
     protected WorkspaceDetailDto? EditingEntityDto { get; set; }
     protected string? SettingsModalSelectedTab { get => SettingsModalTab; set => SettingsModalTab = value; }
     protected List<WorkspaceProviderDto> ProvidersData { get => ProviderList; set => ProviderList = value; }
-    protected List<EmbedderProviderDto> EmbedderProvidersData { get => FilterEmbedderProviderList; set => FilterEmbedderProviderList = value; }
+    protected List<EmbedderProviderDto> EmbedderProvidersData { get => EmbedderProviderList; set => EmbedderProviderList = value; }
     protected List<VectorStoreProviderDto> VectorStoreProvidersData { get => VectorStoreProvidersList; set => VectorStoreProvidersList = value; }
     protected bool ShowSettingsApiKeyPassword { get; set; }
     protected bool ShowSettingsEmbedderApiKeyPassword { get; set; }
