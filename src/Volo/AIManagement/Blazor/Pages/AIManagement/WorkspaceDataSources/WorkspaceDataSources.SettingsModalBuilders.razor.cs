@@ -53,7 +53,7 @@ public partial class WorkspaceDataSources : AIManagementComponentBase
     private void BuildSettingsModalBody(RenderTreeBuilder builder)
     {
         builder.OpenComponent<Validations>(305);
-        builder.AddAttribute(306, "Model", (object)EditingEntity);
+        builder.AddAttribute(306, "Model", EditingEntity);
         builder.AddAttribute(307, "ValidateOnLoad", false);
         builder.AddAttribute(308, "ChildContent", (RenderFragment)BuildSettingsTabs);
         // The reference is captured so the page can run validation of the whole form before
