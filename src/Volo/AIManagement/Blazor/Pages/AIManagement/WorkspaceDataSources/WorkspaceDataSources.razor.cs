@@ -204,7 +204,7 @@ public partial class WorkspaceDataSources : AIManagementComponentBase
         SelectedFile = args.File;
     }
 
-    protected virtual Task ClosingUploadModal(Blazorise.ModalClosingEventArgs eventArgs)
+    protected virtual Task ClosingUploadModal(ModalClosingEventArgs eventArgs)
     {
         // Only a close caused by clicking outside the modal is cancelled. The Escape key, the
         // close button and code calls still close it, so a half-filled form is not lost by a stray
@@ -419,7 +419,7 @@ public partial class WorkspaceDataSources : AIManagementComponentBase
         }
     }
 
-    protected virtual Task ClosingSettingsModal(Blazorise.ModalClosingEventArgs eventArgs)
+    protected virtual Task ClosingSettingsModal(ModalClosingEventArgs eventArgs)
     {
         // This is the same rule as for the upload modal: only a close caused by losing focus is
         // blocked.
