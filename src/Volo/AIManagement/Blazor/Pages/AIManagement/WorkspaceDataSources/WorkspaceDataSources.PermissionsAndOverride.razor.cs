@@ -24,23 +24,12 @@ public partial class WorkspaceDataSources
     /// </summary>
     private async Task LoadPermissionsForAction()
     {
-        var policyNames = new string?[] {
-            "AIManagement.WorkspaceDataSources.Create",
-            "AIManagement.WorkspaceDataSources.Delete",
-            "AIManagement.WorkspaceDataSources.Download",
-            "AIManagement.WorkspaceDataSources.ReIndex",
-            "AIManagement.Workspaces.Update",
-            "AIManagement.Workspaces.Playground",
-        };
-
-        // Each flag reads the policy at a fixed index in policyNames, so reordering or inserting
-        // an entry there silently swaps permissions; keep both lists in the same order.
-        HasCreatePermission = await AuthorizationService.IsGrantedAsync(policyNames.ElementAt(0)!);
-        HasDeletePermission = await AuthorizationService.IsGrantedAsync(policyNames.ElementAt(1)!);
-        HasDownloadPermission = await AuthorizationService.IsGrantedAsync(policyNames.ElementAt(2)!);
-        HasReIndexPermission = await AuthorizationService.IsGrantedAsync(policyNames.ElementAt(3)!);
-        HasUpdateWorkspacePermission = await AuthorizationService.IsGrantedAsync(policyNames.ElementAt(4)!);
-        HasPlaygroundPermission = await AuthorizationService.IsGrantedAsync(policyNames.ElementAt(5)!);
+        HasCreatePermission = await AuthorizationService.IsGrantedAsync("AIManagement.WorkspaceDataSources.Create");
+        HasDeletePermission = await AuthorizationService.IsGrantedAsync("AIManagement.WorkspaceDataSources.Delete");
+        HasDownloadPermission = await AuthorizationService.IsGrantedAsync("AIManagement.WorkspaceDataSources.Download");
+        HasReIndexPermission = await AuthorizationService.IsGrantedAsync("AIManagement.WorkspaceDataSources.ReIndex");
+        HasUpdateWorkspacePermission = await AuthorizationService.IsGrantedAsync("AIManagement.Workspaces.Update");
+        HasPlaygroundPermission = await AuthorizationService.IsGrantedAsync("AIManagement.Workspaces.Playground");
     }
 
     private async Task OnOverrideSystemConfigurationClickedAsync(bool value)
