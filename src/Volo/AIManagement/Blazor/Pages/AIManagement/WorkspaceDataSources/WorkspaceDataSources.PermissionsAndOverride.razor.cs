@@ -22,7 +22,7 @@ public partial class WorkspaceDataSources
     /// The markup shows or hides each action button from these flags, so buttons stay hidden until
     /// this has run and the page re-renders.
     /// </summary>
-    private async Task LoadPermissionsForAction()
+    private async Task LoadPermissionsAsync()
     {
         HasCreatePermission = await AuthorizationService.IsGrantedAsync("AIManagement.WorkspaceDataSources.Create");
         HasDeletePermission = await AuthorizationService.IsGrantedAsync("AIManagement.WorkspaceDataSources.Delete");

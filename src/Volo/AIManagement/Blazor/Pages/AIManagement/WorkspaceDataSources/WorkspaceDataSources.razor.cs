@@ -90,7 +90,7 @@ public partial class WorkspaceDataSources : AIManagementComponentBase
     {
         LocalizationResource = typeof(Localization.AIManagementResource);
         ObjectMapperContext = typeof(AIManagementBlazorModule);
-        await LoadPermissionsForAction();
+        await LoadPermissionsAsync();
 
         try
         {
