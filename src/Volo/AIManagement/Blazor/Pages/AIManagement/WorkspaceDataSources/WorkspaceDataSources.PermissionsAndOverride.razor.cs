@@ -36,7 +36,7 @@ public partial class WorkspaceDataSources
     {
         // The markup's fieldset is disabled while this flag is false, so setting it here and
         // re-rendering unlocks or locks the configuration table right away.
-        EditingEntity!.OverrideSystemConfiguration = value;
+        EditingEntity.OverrideSystemConfiguration = value;
         await InvokeAsync(StateHasChanged);
     }
 }
