@@ -66,12 +66,12 @@ public partial class McpServers : AbpCrudPageBase<IMcpServerAppService, McpServe
         
         try
         {
-           await OpenFreshCreateModalAsync();
+            await OpenFreshCreateModalAsync();
         }
         finally
         {
             IsCreateInProgress = false;
-             await InvokeAsync(StateHasChanged);
+            await InvokeAsync(StateHasChanged);
         }
     }
 
@@ -88,7 +88,7 @@ public partial class McpServers : AbpCrudPageBase<IMcpServerAppService, McpServe
         NewEntity.TransportType = newTransportType;
 
         // Clear validation errors after the transport type has changed,
-        // otherwise loosing the fields will cause validation errors annoying the user.
+        // otherwise losing the fields will cause validation errors annoying the user.
         if (CreateValidationsRef is not null)
         {
             await CreateValidationsRef.ClearAll();
